@@ -1,0 +1,7 @@
+namespace GuiTemplates.TempCriticalHandler
+{
+    /// <summary>
+    /// The choice offered to the user when storage is critical: abort or continue.
+    /// </summary>
+    public enum StorageCriticalResponse { ABORT, PROCEED }
+}

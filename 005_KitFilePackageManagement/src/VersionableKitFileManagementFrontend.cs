@@ -1,0 +1,6 @@
+namespace KitFilePackageManagement
+{
+
+    public delegate void FinalizePanelData(object sender, FinalizePanelDataArgs e);
+
+}

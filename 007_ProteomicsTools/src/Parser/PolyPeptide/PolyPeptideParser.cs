@@ -1,0 +1,9 @@
+namespace ProteomicsTools.Parser.PolyPeptide
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class PolyPeptideParser
+    {
+    }
+}
