@@ -155,7 +155,7 @@ namespace ProteomicsTools.MSAlgorithms
                 //find best set of peaks among the candidates.
                 if (newExtensiveMode)
                 {
-                    var candidatesFound = FeatureDetectionUtil.FindBestFeaturesAndRemoveFromPool(candidates, hashBuckets, minIsotopesWithin: 1, minBound: 1, minMatchLength: tolerance);
+                    var candidatesFound = FeatureDetectionUtil.FindBestFeaturesAndRemoveFromPool(candidates, hashBuckets, 1, 1, tolerance);
                     foreach (MSFeature mf in candidatesFound)
                     {
                         // Score weights the shape match by the intensity of the first isotope, so
@@ -291,7 +291,7 @@ namespace ProteomicsTools.MSAlgorithms
                 // The looser pass adds a fixed 0.0109135 m/z to the regression tolerance.
                 double mzTolerance = lowerTolerance ? featureToleranceRegression.predict(p.ApexMZ) + 0.0109135 : featureToleranceRegression.predict(p.ApexMZ);
                 double[] measured;
-                var isotopes = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out measured, mzTolerance, minSignal: tolerance);
+                var isotopes = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out measured, mzTolerance, minMatchLength: tolerance);
                 isotopes = FeatureDetectionUtil.scoreFeature(isotopes, charge, measured, out double bestScore, out double correlation, out int isoCount);
                 //here we check any matches of length >2 (so not just peak p and one more).
                 if (isotopes != null && isotopes.Count > 2)

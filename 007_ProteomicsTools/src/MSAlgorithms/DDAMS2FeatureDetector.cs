@@ -117,7 +117,7 @@ namespace ProteomicsTools.MSAlgorithms
             for (int charge = maxCharge; charge >= 1; charge--)
             {
                 double[] mzTolerance;
-                var isotopes = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out mzTolerance, peakToleranceAtMz);
+                var isotopes = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out mzTolerance, peakToleranceAtMz, 2);
 
                 if (isotopes != null)
                 {

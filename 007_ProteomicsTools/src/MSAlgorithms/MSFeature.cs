@@ -47,6 +47,8 @@ namespace ProteomicsTools.MSAlgorithms
 
         public ushort Charge { get; set; }
 
+        public List<MSFeature> Features { get { return new List<MSFeature> { this }; } }
+
         public MSPeak MonoIsotopic
         {
             get

@@ -143,10 +143,7 @@ namespace ProteomicsTools.MSAlgorithms
                             // vector stays the same length as the series.
                             measuredValues[i] = isotopeVersions[i].Select(x => x == null ? 1.0 : x.Intensity).ToArray();
 
-                            // Its length is the number of shifts, not the number of measured
-                            // values, so the predicted and measured vectors here can differ in
-                            // length.
-                            double[] iPredicted = new double[measuredValues.Length];
+                            double[] iPredicted = new double[measuredValues[i].Length];
                             Buffer.BlockCopy(predictedMass, 0, iPredicted, 0, sizeof(double) * iPredicted.Length);
 
                             iPredicted = TELVOTROStatistics.Stats.Stats.normalize(iPredicted);

@@ -184,7 +184,7 @@ namespace ProteomicsTools.MSAlgorithms
                         if (psets[i][0] != null) //possible if it was excluded.
                         {
                             //determine similarity score
-                            isotopeIntensities[i] = psets[i].Select(x => x == null ? 1 : x.Intensity).ToArray(); //.normalize(); - we need to consider relative elution profile intensities too as they were normalized a bit earlier.
+                            isotopeIntensities[i] = psets[i].Select(x => x == null ? 1.0 : x.Intensity).ToArray(); //.normalize(); - we need to consider relative elution profile intensities too as they were normalized a bit earlier.
                             var c1 = new double[isotopeIntensities[i].Length];
                             // BlockCopy counts bytes, so 8 * length copies that many doubles. If
                             // the prediction is shorter than the subset, it throws and the catch

@@ -43,6 +43,7 @@ namespace ProteomicsTools.MSAlgorithms
         public MassRankedFeatureDictionary(Dictionary<int, List<MSFeature>> allFeatures, Scoring.IMSFeatureRanking ranking)
         {
             this.rankedFeatures = ranking.getRankedFeatures(allFeatures);
+            buildChargeMap(this.rankedFeatures);
         }
 
         /// <summary>
@@ -54,6 +55,7 @@ namespace ProteomicsTools.MSAlgorithms
             var a = new Dictionary<int, List<MSFeature>>();
             a[0] = allFeatures;
             this.rankedFeatures = ranking.getRankedFeatures(a);
+            buildChargeMap(this.rankedFeatures);
         }
 
         /// <summary>

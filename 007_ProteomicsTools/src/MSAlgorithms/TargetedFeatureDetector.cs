@@ -53,7 +53,7 @@ namespace ProteomicsTools.MSAlgorithms {
                     if (Stats.between(p.ApexMZ, startMz, endMz)) {
                         started = true;
                         double[] logRatios;
-                        List<MSPeak> peaksInFeature = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out logRatios, tolMz);
+                        List<MSPeak> peaksInFeature = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out logRatios, tolMz, 2);
                         double score, intensity;
                         int nStrong;
                         peaksInFeature = FeatureDetectionUtil.scoreFeature(peaksInFeature, charge, logRatios, out score, out intensity, out nStrong);

@@ -54,10 +54,7 @@ namespace ProteomicsTools.ToleranceStrategies
 	public class StaticTolerance : AMassToleranceStrategy
 	{
 		protected PropertiesManagerNS.DoubleProperty ms1tolerance = new PropertiesManagerNS.DoubleProperty(5.0, " MS1 Tolerance (Th)", "The mass tolerance in thompson.\nThe selected mass tolerence will be applied +/- the expected (calibrated) m/z value.", EnvironmentVariables.SoftwareVersionType.Community, new double?(0.0), null, null);
-		/// <summary>
-		/// This MS2 setting carries the same label text as the MS1 setting.
-		/// </summary>
-		protected PropertiesManagerNS.DoubleProperty ms2tolerance = new PropertiesManagerNS.DoubleProperty(5.0, " MS1 Tolerance (Th)", "The mass tolerance in thompson.\nThe selected mass tolerence will be applied +/- the expected (calibrated) m/z value.", EnvironmentVariables.SoftwareVersionType.Community, new double?(0.0), null, null);
+		protected PropertiesManagerNS.DoubleProperty ms2tolerance = new PropertiesManagerNS.DoubleProperty(5.0, " MS2 Tolerance (Th)", "The mass tolerance in thompson.\nThe selected mass tolerence will be applied +/- the expected (calibrated) m/z value.", EnvironmentVariables.SoftwareVersionType.Community, new double?(0.0), null, null);
 		protected override AMassRecalibration doSetTolerance(AMassRecalibration cal, bool MS1, bool mainCalibration)
 		{
 			// The wrapper receives 0 as its first value and the Thomson tolerance as its second;

@@ -180,7 +180,7 @@ namespace ProteomicsTools.MSAlgorithms.Deprecated
 						observed = IsotopicFrequencyCalculator.getIsotopicFrequencyByRegression(mass, (int)maxIsotopes, 0, 3);
 					else
 						observed = IsotopicFrequencyCalculator.getIsotopicFrequencyByRegression(mass);
-					double[] actualArray = isotopes.Select(x => (x == null) ? 0 : x.Intensity).ToArray();
+					double[] actualArray = isotopes.Select(x => (x == null) ? 0.0 : x.Intensity).ToArray();
 					double[] expected = new double[actualArray.Length];
 					int runner = 0;
 					int matchedPeaks = 0;
