@@ -137,6 +137,7 @@ namespace ChartLib.Elements
         /// </summary>
         private void setBarChartSettings()
         {
+            originalYAxis = yAxisLabel ?? "";
             if (this.BarSettings.Type != BarType.Cluster)
             {
                 if (usePercentage.Checked)

@@ -51,7 +51,7 @@ namespace ChartLib.Elements
                 {
                     fillColor = ((BarItem)curve).Bar.Fill.Color;
                 }
-                Label entry = new Label();
+                System.Windows.Forms.Label entry = new System.Windows.Forms.Label();
                 entry.AutoSize = true;
                 entry.Text = curve.Label.Text;
                 entry.Image = drawLegendImage(curve.Color, fillColor, style, lineStrength);

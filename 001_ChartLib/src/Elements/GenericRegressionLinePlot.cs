@@ -21,7 +21,7 @@ namespace ChartLib.Elements
         protected DataSet regressionLinePlotData = null;
         protected DataSet[] pointsPlotData = null;
 
-        public GenericRegressionLinePlot() : base(LineChartPanel.OneDataPointBehavior.ShowPoint)
+        public GenericRegressionLinePlot() : base(OneDataPointBehavior.ShowPoint)
         {
             this.Dock = DockStyle.Fill;
         }
@@ -54,11 +54,11 @@ namespace ChartLib.Elements
             {
                 double[] rx = reg.getXValues();
                 double[] ry = reg.getYValues();
-                pointsPlotData = new DataSet[1] { new DataSet(x: rx, y: ry, label: "", fillArea: false, isRect: false, userColor: TemplateColors.TELVOTRO_RED, dashStyle: DashStyle.Solid, pointWidth: null, lineWidth: 7.2f, symbol: SymbolType.None) };
+                pointsPlotData = new DataSet[1] { new DataSet(xValues: rx, yValues: ry, label: "", fillArea: false, lineVisible: false, userColor: TemplateColors.TELVOTRO_RED, style: DashStyle.Solid, lineWidth: null, symbolSize: 7.2f, symbolType: SymbolType.None) };
                 addData(pointsPlotData);
             }
 
-            regressionLinePlotData = new DataSet(x.ToArray(), y.ToArray(), reg.ToString(), isRect: true, fillArea: false, userColor: Color.Black, dashStyle: DashStyle.Solid, pointWidth: null, lineWidth: 7.2f, symbol: SymbolType.None);
+            regressionLinePlotData = new DataSet(x.ToArray(), y.ToArray(), reg.ToString(), lineVisible: true, fillArea: false, userColor: Color.Black, style: DashStyle.Solid, lineWidth: null, symbolSize: 7.2f, symbolType: SymbolType.None);
             addData(new DataSet[1] { regressionLinePlotData });
             // Pads the x range by 10% of its width on each side, e.g. 0..50 becomes -5..55, and
             // the y range runs 0 to 110% of the highest prediction.
@@ -80,16 +80,17 @@ namespace ChartLib.Elements
             addData(new DataSet[] {
                 new DataSet(new double[,] { { x }, { y } },
                     label:"",
-                    isRect:false,
+                    lineVisible:false,
                     fillArea:false,
                     userColor:GuiTemplates.TemplateColors.TELVOTRO_TURQOISE,
-                    dashStyle:DashStyle.Solid,
-                    pointWidth:null,
-                    lineWidth:7.2f)
+                    style:DashStyle.Solid,
+                    lineWidth:null,
+                    symbolSize:7.2f)
             });
             addData(new DataSet[] { this.regressionLinePlotData });
-            // pointsPlotData stays null when no source points were drawn.
-            addData(this.pointsPlotData);
+            // pointsPlotData stays null when no source points were drawn, and is then left out.
+            if (this.pointsPlotData != null)
+                addData(this.pointsPlotData);
             repaintMe();
         }
         public string Title

@@ -41,7 +41,7 @@ namespace ChartLib.Elements {
         public class ZoomSetting {
             public readonly double? MinX, MaxX, MinY, MaxY;
 
-            public ZoomSetting(double? xMin, double? xMax, double? yMin, double? yMax) {              
+            public ZoomSetting(double? xMin, double? xMax, double? yMin = null, double? yMax = null) {              
                 MinX = xMin;
                 MaxX = xMax;
                 MinY = yMin;
@@ -106,7 +106,7 @@ namespace ChartLib.Elements {
         /// after it. Items added through addCustomToolStripItem(s) are disposed here too, so
         /// callers give up ownership of them. setZoomToFullDefaultItem is not in this list.
         /// </summary>
-        public void Dispose() {
+        public override void Dispose() {
             FlushForRebuild();
             showLegendMenu.Dispose();
             showPointValuesItem.Dispose();
@@ -463,7 +463,7 @@ namespace ChartLib.Elements {
         /// Null bounds leave that side of an axis unchanged. The redraw and the AxisChanged event
         /// happen only when at least one bound was set and the panel has a size above zero.
         /// </summary>
-        public void setZoom(double? minX, double? maxX, double? minY, double? maxY) {
+        public void setZoom(double? minX, double? maxX, double? minY, double? maxY = null) {
             bool changed = false;
 
             if (minX != null) {

@@ -1305,7 +1305,7 @@ namespace ChartLib.Elements
         }
 
 
-        public void Dispose()
+        public override void Dispose()
         {
             showPointLabelsMenu.Dispose();
             useLogScaleItem.Dispose();

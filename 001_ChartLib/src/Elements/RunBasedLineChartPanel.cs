@@ -108,9 +108,9 @@ namespace ChartLib.Elements {
                                             TemplateColors.TELVOTRO_GREEN,
                                             System.Drawing.Color.FromArgb(13, TemplateColors.TELVOTRO_GREEN));
                         selectionGraphObject.Border.Style = System.Drawing.Drawing2D.DashStyle.Dash;
-                        // The box is positioned with an X chart fraction and the Y axis scale, and
+                        // The box is positioned with the X axis scale and a Y chart fraction, and
                         // is kept inside the chart rectangle.
-                        selectionGraphObject.Location.CoordinateFrame = CoordType.XChartFractionYScale;
+                        selectionGraphObject.Location.CoordinateFrame = CoordType.XScaleYChartFraction;
                         selectionGraphObject.IsClippedToChartRect = true;
                         selectionGraphObject.ZOrder = ZOrder.E_BehindCurves;
                         graphPane.GraphObjList.Add(selectionGraphObject);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using ZedGraph;
@@ -78,6 +79,7 @@ namespace ChartLib.Elements {
         /// type turns AllowRelative off for good.
         /// </summary>
         private void setBarChartSettings() {
+            originalYAxis = yAxisLabel ?? "";
             if (BarSettings.Type == BarType.SortedOverlay || BarSettings.Type == BarType.Stack) {
                 if (usePercentage.Checked) {
                     BarSettings.Type = BarType.Stack;
@@ -234,6 +236,16 @@ namespace ChartLib.Elements {
         }
 
         public void exportChartData(string dest) {
+            // One row per x value up to the longest data set, one y column per data set, as in
+            // BarChartPanel.exportChartData.
+            using (StreamWriter w = new StreamWriter(dest)) {
+                w.WriteLine("XLabel" + string.Concat(chartData.Select(d => "\t" + d.label)));
+                int max = chartData.Count > 0 ? chartData.Max(d => d.XDataPoints.Length) : 0;
+                for (int i = 0; i < max; ++i) {
+                    SimpleDataSet first = chartData.First(d => i < d.XDataPoints.Length);
+                    w.WriteLine(first.XDataPoints[i] + string.Concat(chartData.Select(d => "\t" + (i < d.YDataPoints.Length ? d.YDataPoints[i].ToString() : ""))));
+                }
+            }
         }
         public void addData(IEnumerable<SimpleDataSet> data) {
             chartData.AddRange(data);

@@ -71,6 +71,7 @@ namespace ChartLib.Elements
                 int alpha = Math.Max(Math.Min((int)(255 * opacity), 255), 0);
 
                 Fill fill = new Fill(Color.FromArgb(alpha, curve.Color));
+                curve.Bar.Fill = fill;
 
                 counter++;
             }

@@ -43,6 +43,8 @@ namespace ChartLib.PlottingFramework
             if (chart != null)
             {
                 chart.BarSettings.Type = getBarType();
+                chart.refreshMe();
+                chart.resetAxis();
             }
         }
     
@@ -56,7 +58,12 @@ namespace ChartLib.PlottingFramework
 
         protected override BarChartPanel doGetNewChartInstance()
         {
-            BarChartPanel chart = new BarChartPanel(getDefaultOpacity(),getBarType());
+            // The panel's own "Relative" item is switched off: this plottable offers its own.
+            BarChartPanel chart = new BarChartPanel(getDefaultOpacity(), getBarType(), null, null, false);
+            chart.BarSettings.Type = getBarType();
+            useRelative.Click -= useRelative_Click;
+            useRelative.Click += useRelative_Click;
+            chart.setCustomMenuStripItems(new ToolStripItem[] { useRelative });
             return chart;
         }
 
