@@ -107,7 +107,7 @@ namespace GuiTemplates.TELVOTROWizard
             Cursor = Cursors.AppStarting;
             if (this.SelectedPage.OnNextClick(true, true))
             {
-                SkipToFinishMode skipMode = this.SelectedPage.getSkipToFinishMode();
+                SkipToFinishMode skipMode = currentIndex == pages.Length - 1 ? SkipToFinishMode.FINISHANDCLOSE : this.SelectedPage.getSkipToFinishMode();
 
                 resultObject = SelectedPage.GetResultContainer();
                 int lastSkippedIndex = -1;
@@ -132,8 +132,7 @@ namespace GuiTemplates.TELVOTROWizard
                 }
                 else
                 {
-                    // With NONE and no refusing page nothing happens; setPage is not called, so
-                    // the cursor is left as AppStarting.
+                    // The last page always finishes and closes, whatever its own mode.
                     if (skipMode == SkipToFinishMode.TOLASTPAGE)
                     {
                         setPage(pages.Length - 1);
