@@ -88,6 +88,7 @@ namespace Telerik.WinControls
         private readonly PictureBox iconBox = new PictureBox();
         private readonly RichTextBox textBox = new RichTextBox();
         private readonly FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
+        private readonly Font boldFont;
 
         public RadMessageBoxForm()
         {
@@ -98,6 +99,7 @@ namespace Telerik.WinControls
             StartPosition = FormStartPosition.CenterParent;
             BackColor = Color.White;
             ClientSize = new Size(380, 150);
+            boldFont = new Font(Font, FontStyle.Bold);
 
             iconBox.SizeMode = PictureBoxSizeMode.CenterImage;
             iconBox.Dock = DockStyle.Left;
@@ -132,15 +134,11 @@ namespace Telerik.WinControls
             iconBox.Visible = iconBox.Image != null;
 
             textBox.Clear();
-            Font regular = Font;
-            using (Font bold = new Font(Font, FontStyle.Bold))
+            foreach (KeyValuePair<string, bool> run in RadMessageBox.ParseRuns(text))
             {
-                foreach (KeyValuePair<string, bool> run in RadMessageBox.ParseRuns(text))
-                {
-                    textBox.SelectionStart = textBox.TextLength;
-                    textBox.SelectionFont = run.Value ? bold : regular;
-                    textBox.AppendText(run.Key);
-                }
+                textBox.SelectionStart = textBox.TextLength;
+                textBox.SelectionFont = run.Value ? boldFont : Font;
+                textBox.AppendText(run.Key);
             }
             textBox.SelectionStart = 0;
             int lines = Math.Max(1, textBox.Lines.Length);
@@ -162,6 +160,15 @@ namespace Telerik.WinControls
                     CancelButton = b;
                 }
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                boldFont.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>The answers of a button set, in the order they are shown from the right.</summary>
