@@ -411,7 +411,7 @@ namespace PropertiesManagerNS
             String name = content[1];
             Object val = Enum.Parse(type, name);
             String variableName = content[2];
-            String description = String.IsNullOrEmpty(content[1]) ? null : content[3];
+            String description = String.IsNullOrEmpty(content[3]) ? null : content[3];
             SoftwareVersionType version = parseVersion(content[4]);
             return new EnumProperty(val, variableName, description, version);
         }
@@ -508,7 +508,7 @@ namespace PropertiesManagerNS
                 ChoiceProperty.findStart(line);
                 String[] content = line.Split(PropertiesCollection.DELIMITER);
                 String value = content[0];
-                SoftwareVersionType version = parseVersion(content[2]);
+                SoftwareVersionType version = parseVersion(content[3]);
                 String choicesPart = line.Substring(line.LastIndexOf("CHOICES{"));
                 bool separator = false;
                 int boolIndex = (choicesPart.LastIndexOf("}")) + 1;
@@ -518,7 +518,7 @@ namespace PropertiesManagerNS
                 }
                 choicesPart = choicesPart.Substring(0, choicesPart.LastIndexOf("}"));
                 choicesPart = choicesPart.Replace("CHOICES{", "");
-                String[] choices = choicesPart.Split(PropertiesCollection.DELIMITER);
+                String[] choices = choicesPart.Split(new[] { PropertiesCollection.DELIMITER }, StringSplitOptions.RemoveEmptyEntries);
                 return new StringParsingRuleProperty(value, content[1], String.IsNullOrEmpty(content[2]) ? null : content[2], choices, version, null, separator);
             }
             catch
@@ -600,7 +600,7 @@ namespace PropertiesManagerNS
 
             public bool hasSeparator()
             {
-                return this.Separator == null;
+                return this.Separator != null;
             }
 
             public override bool Equals(object obj)
@@ -648,7 +648,7 @@ namespace PropertiesManagerNS
                 ChoiceProperty.findStart(line);
                 String[] content = line.Split(PropertiesCollection.DELIMITER);
                 String value = content[0];
-                SoftwareVersionType version = parseVersion(content[2]);
+                SoftwareVersionType version = parseVersion(content[3]);
                 String choicesPart = line.Substring(line.LastIndexOf("CHOICES{"));
                 bool separator = false;
                 int boolIndex = (choicesPart.LastIndexOf("}")) + 1;
@@ -658,7 +658,7 @@ namespace PropertiesManagerNS
                 }
                 choicesPart = choicesPart.Substring(0, choicesPart.LastIndexOf("}"));
                 choicesPart = choicesPart.Replace("CHOICES{", "");
-                String[] choices = choicesPart.Split(PropertiesCollection.DELIMITER);
+                String[] choices = choicesPart.Split(new[] { PropertiesCollection.DELIMITER }, StringSplitOptions.RemoveEmptyEntries);
                 return new StringNamingPatternProperty(value, content[1], String.IsNullOrEmpty(content[2]) ? null : content[2], choices, version, null, separator);
             }
             catch
