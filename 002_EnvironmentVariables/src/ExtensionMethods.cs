@@ -182,11 +182,10 @@ namespace EnvironmentVariables
                 {
                     i++;
                 }
-                else if (c == '\\' && i + 1 < cell.Length - 1)
+                else if (c == '\\' && i + 1 < cell.Length - 1 && "\\nr".IndexOf(cell[i + 1]) >= 0)
                 {
                     i++;
-                    char next = cell[i];
-                    c = next == 'n' ? '\n' : (next == 'r' ? '\r' : next);
+                    c = cell[i] == 'n' ? '\n' : (cell[i] == 'r' ? '\r' : '\\');
                 }
                 text.Append(c);
             }
@@ -209,15 +208,30 @@ namespace EnvironmentVariables
             for (int i = 0; i < line.Length; i++)
             {
                 char c = line[i];
-                if (c == QUOTE)
+                if (quoted)
                 {
-                    quoted = !quoted;
+                    if (c == '\\' && i + 1 < line.Length && "\\nr".IndexOf(line[i + 1]) >= 0)
+                    {
+                        i++;
+                    }
+                    else if (c == QUOTE)
+                    {
+                        // A doubled quote stands for one quote; a single one ends the quoted text.
+                        if (i + 1 < line.Length && line[i + 1] == QUOTE)
+                        {
+                            i++;
+                        }
+                        else
+                        {
+                            quoted = false;
+                        }
+                    }
                 }
-                else if (c == '\\' && quoted)
+                else if (c == QUOTE && i == start)
                 {
-                    i++;
+                    quoted = true;
                 }
-                else if (c == separator && !quoted)
+                else if (c == separator)
                 {
                     cells.Add(line.Substring(start, i - start).parseCSVCell());
                     start = i + 1;
