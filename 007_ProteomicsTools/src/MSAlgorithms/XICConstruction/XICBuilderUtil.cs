@@ -101,12 +101,12 @@ namespace ProteomicsTools.MSAlgorithms.XICConstruction
                 double predictedIsotopeMass = mz;
                 if (isotopeIndex >= 0){
                     trueIsotopeMass = isotopics[isotopeIndex];
-                    predictedIsotopeMass = trueIsotopeMass - monoIsotopicWithError;
+                    predictedIsotopeMass = trueIsotopeMass - shift;
                 }
                 else {
                     double mod = -(MASS_NEUTRON / (double)charge);
                     trueIsotopeMass = correctMonoIsotopic + mod;
-                    predictedIsotopeMass = shift + mod;
+                    predictedIsotopeMass = trueIsotopeMass - shift;
                 }
                 fs[k] = new FragmentInfo(fragmentIndex, isotopeIndex, (float)trueIsotopeMass, (float)predictedIsotopeMass, tolerance);
             }
