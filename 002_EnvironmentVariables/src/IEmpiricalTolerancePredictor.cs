@@ -1,8 +1,8 @@
 namespace EnvironmentVariables
 {
     /// <summary>
-    /// The name under which ResolutionBasedPPMTolerancePredictor implements the tolerance
-    /// predictor contract of ProteomicsTools.MSAlgorithms.Resolution.
+    /// The name under which some predictors implement
+    /// ProteomicsTools.MSAlgorithms.Resolution.IEmpiricalTolerancePredictor; it adds nothing.
     /// </summary>
     public interface IEmpiricalTolerancePredictor : ProteomicsTools.MSAlgorithms.Resolution.IEmpiricalTolerancePredictor
     {
