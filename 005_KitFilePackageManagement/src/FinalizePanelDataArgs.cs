@@ -1,4 +1,4 @@
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using System.Collections.Generic;
 
 namespace KitFilePackageManagement {

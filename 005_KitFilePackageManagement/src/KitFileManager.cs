@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ProteomicsTransferObjects;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using ReaderInterface;
 using ProteomicsTools;
 using ProteomicsTools.Data;
@@ -386,7 +386,7 @@ namespace KitFilePackageManagement
             if (versionFile != null)
             {
                 // Loads only headers, without protein data, to keep memory low.
-                return versionFile.getAttachedFASTAFiles(headerOnly:true);
+                return versionFile.getAttachedFASTAFiles(loadOnlyHeader:true);
             }
             return null;
         }
@@ -841,7 +841,7 @@ namespace KitFilePackageManagement
             {
                     // gather meta data (on behalf of cached values)
                     result = ManagedFASTAFile.gatherAllCombinedMeta(idPickerID,
-                       fastas, caseSensitive:true,convertHash:true);
+                       fastas, onlyPerfectMatch:true,collapseUnique:true);
                 if (result == null)
                 {
                     // A miss is cached as an empty header, so ids with no match are not searched

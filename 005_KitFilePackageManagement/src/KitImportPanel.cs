@@ -399,7 +399,7 @@ namespace KitFilePackageManagement {
             // forward and 100 other rows give ("900", "1000").
             var psms = new Tuple<string, string>(peptideCount.ToString(), (peptideCount + pepXMLCount).ToString());
 
-            meta[SpectralLibraryExtension.KIT_EXPERIMENT_SUMMARY_INFO_KEY] = SpectralLibraryExtension.getGenesisExperimentOverviewString(protGrps, protIds, noProts, pepsUniq, modPeps, precs, mRegr, psms, "", "Imported", false);
+            meta[SpectralLibraryExtension.KIT_EXPERIMENT_SUMMARY_INFO_KEY] = SpectralLibraryExtension.getGenesisExperimentOverviewString(protGrps, protIds, noProts, pepsUniq, modPeps, precs, mRegr, psms, "", "Imported", false, groupSummary.Count);
 
             foreach (var pair in groupSummary) {
                 meta[SpectralLibraryExtension.getGenesisRunSummaryKey(pair.Key, "", pair.Key)] = SpectralLibraryExtension.getGenesisRunSummaryInfo(new Tuple<string, string>(String.Empty, pair.Value.proteinGroups.Count.ToString()), new Tuple<string, string>(String.Empty, pair.Value.proteinIds.Count.ToString()), pair.Value.peptides.Count, pair.Value.modifiedPeptides.Count, pair.Value.precursor.Count, pair.Value.fragmentCount, "N/A", "N/A", true);

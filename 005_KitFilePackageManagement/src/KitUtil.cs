@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 
 namespace KitFilePackageManagement
 {

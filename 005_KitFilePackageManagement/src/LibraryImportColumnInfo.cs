@@ -1,5 +1,5 @@
 using DataImportGridNS;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using System.Collections.Generic;
 using System.Linq;
 

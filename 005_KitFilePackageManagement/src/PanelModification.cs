@@ -1,5 +1,5 @@
 using MessageLoggerNS;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using ReaderInterface;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using EnvironmentVariables;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using System;
 using System.Collections.Generic;
 

@@ -12,25 +12,9 @@ namespace DataImportGridNS
         protected string[] keywords = new string[0];
         protected string[][] synonymes = new string[0][];
 
-        public SynonymeHandler()
-        {
-        }
-
-        public SynonymeHandler(string[] keywords, string[][] synonymes)
-        {
-            this.keywords = keywords;
-            this.synonymes = synonymes;
-        }
-
         public string[] getKeywords()
         {
             return (string[])this.keywords.Clone();
-        }
-
-        public string[] getSynonymes(string keyword)
-        {
-            int index = Array.IndexOf(this.keywords, keyword);
-            return index >= 0 && this.synonymes[index] != null ? (string[])this.synonymes[index].Clone() : new string[0];
         }
 
         /// <summary>

@@ -16,7 +16,8 @@ using TransferObjects;
 
 namespace KitFilePackageManagement.FileFormatVersions
 {
-    public enum Versions { VKV1, VKV2, VKV3, VKV4_Zipped_FASTA, VKV5_ManagedFASTA, VKV6_DigestOptions, VKV7_GeneAnnotation, VKV8_ExtensiveMeta}
+    public enum Versions { VKV1, VKV2, VKV3, VKV4_Zipped_FASTA, VKV5_ManagedFASTA, VKV6_DigestOptions, VKV7_GeneAnnotation, VKV8_ExtensiveMeta,
+        VKV0 = VKV1, Kit_v3 = VKV3, VKV5 = VKV6_DigestOptions, VKV6 = VKV7_GeneAnnotation, VKV7 = VKV8_ExtensiveMeta}
 
     public class VersionableKitFileWriter
     {

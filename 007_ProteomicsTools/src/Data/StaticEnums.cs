@@ -12,7 +12,12 @@ namespace ProteomicsTools.Data
         External,
         Spectronaut_Library,
         TT_Kit,
-        Raw
+        Raw,
+        Unknown,
+        // the kit files' names of the first three types
+        IRT = iRT_Kit,
+        HRM = HRM_Kit,
+        SC = 6
     }
 
     /// <summary>

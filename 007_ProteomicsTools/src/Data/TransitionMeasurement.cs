@@ -37,7 +37,19 @@ namespace ProteomicsTools.Data
 			tg_precursorLossType, tg_precursorCharge, t_primaryIsotopeCanonicalFragmentMoleculeId, t_canonicalFragmentMoleculeId, t_fragmentMoleculeId, t_fragmentIonCharge, t_fragmentIonSeries, t_fragmentIonNumber, t_fragmentIonLossType, t_manuallyExcludedFromQuantification,
 			t_excludeFromQuantification, t_excludeFromAssay, t_mysqlId, t_transitionId, t_transitionLabel, t_transitionAnnotation, t_isMetaMatched, tg_Q1, tg_DecoyOriginalQ1, tg_decoyOriginalSequence,
 			tg_driftTime, t_Q3, t_collisionEnergy, t_declusteringPotential, t_dwellTime, t_cycleTime, eg_polarity, eg_predictedRT, eg_isScheduled, eg_schedulingWindow,
-			eg_schedulingWindowStartRT, eg_schedulingWindowEndRT, eg_isiSRM, eg_iSRMTrigger, eg_iSRMType, eg_manualValidation, eg_comment, tg_comment, t_comment, eg_ProfilePeakStartRTs, eg_ProfilePeakEndRTs, eg_SourceSpecificiRT
+			eg_schedulingWindowStartRT, eg_schedulingWindowEndRT, eg_isiSRM, eg_iSRMTrigger, eg_iSRMType, eg_manualValidation, eg_comment, tg_comment, t_comment, eg_ProfilePeakStartRTs, eg_ProfilePeakEndRTs, eg_SourceSpecificiRT,
+			// the kit files' columns
+			PeptideModAllString, IntLabeledPeptide, LabeledPeptide, ProductCharge, FragmentType, FragmentLossType, TELVOTROProteinInferenceGroup, UniprotProteinId, ProteinIds, FastaSpecies,
+			TELVOTROInferenceId, IntModifiedPeptide, IsProteotypic, EntryName, RawRunName, ProteinGroupQvalue, RetentionTimeNormalized, PrecursorEvidenceCount, PG_ProteinId, PG_ProteinName,
+			PG_GeneName, ProteinDescription, ProteinGroupDescription, GeneDescription, DecoyAlgorithm, PG_Index, PG_StrippedSequence, PG_Method, PG_Species, Precursor_Mz,
+			PrecursorMonoisotopicPeakIntensity, PrecursorNormalizedMonoisotopicPeakIntensity, PrecursorIndex, PrecursorLabel, Precursor_Z, IntPepIndex, IntModifiedPepIdex, PepId, ModifiedPepId, Magda_FragmentMz,
+			Magda_FragmentId, Magda_Height, FragmentSeriesNumber, Filter, Magda_User, Magda_Comment, TRANSITION_MODIFIED_SEQUENCE, PEPTIDE_FORMULA, PEPTIDE_MODIFIED, PEPTIDE_MODIFIED_SAVE,
+			PEPTIDE_CE, PEPTIDE_COLLISION_ENERGY, PEPTIDE_COLLISION_ENERGY_SAVE, PEPTIDE_CE_SAVE, PRODUCT_DETECTINGWINDOW, PARENT_DRIFTTIME, FORWARD_ONLY, COMPETITOR_COUNT, TRANS_NAME, PROTEIN_NAME,
+			// the same kit columns under the names of the kit manager and of the library import panel
+			StrippedPeptide = PG_StrippedSequence, PEPTIDE_SEQUENCE = PG_StrippedSequence, PrecursorCharge = Precursor_Z, PEPTIDE_CHARGE = Precursor_Z, PrecursorMz = Precursor_Mz, PARENT_MZ = Precursor_Mz,
+			ProductMz = Magda_FragmentMz, PRODUCT_MZ = Magda_FragmentMz, PRODUCT_CHARGE = ProductCharge, FragmentNumber = FragmentSeriesNumber, PRODUCT_NUMBER = FragmentSeriesNumber, ION_SERIES = FragmentType,
+			GeneNames = PG_GeneName, Protein_Description = ProteinDescription, Workflow = PG_Method, iRT = RetentionTimeNormalized, PARENT_RETENTION_TIME = RetentionTimeNormalized,
+			ModifiedPeptide = ModifiedPepId, PEPTIDE_MODIFIED_SEQUENCE = ModifiedPepId, PROTEIN_ACCESSION = PG_ProteinId, ORIGINAL_LIBRARY_ID = RawRunName
 		}
 
 		public enum WorkFlow
