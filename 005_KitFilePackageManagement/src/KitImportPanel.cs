@@ -220,6 +220,11 @@ namespace KitFilePackageManagement {
 
             file.SetMeta(data);
             file.Close();
+
+            // hands on the kit just written, with the icon shown in the panel
+            kit = new KitFileManager(destination);
+            kit.setIcon(this.iconLabel.Image);
+            kit.commitMetaChanges();
             return res;
         }
 

@@ -346,6 +346,9 @@ namespace KitFilePackageManagement.FileFormatVersions
                 }
                 this.versionInfoData.Remove(version);
                 this.versionInfoMeta.Remove(version);
+                // copies without the freed slot, so that the next version is added last
+                this.versionInfoData = new Dictionary<string, int>(this.versionInfoData);
+                this.versionInfoMeta = new Dictionary<string, int>(this.versionInfoMeta);
                 return true;
             }
             return false;
@@ -606,7 +609,7 @@ namespace KitFilePackageManagement.FileFormatVersions
 
         public ReaderInterface.AReader getDataReader(bool buffered = true)
         {
-            if (buffered)
+            if (buffered || this.srcFilePath == null)
             {
                 if (this._tableData == null)
                 {
@@ -652,16 +655,16 @@ namespace KitFilePackageManagement.FileFormatVersions
 
         public bool hasProteinInferenceInformation()
         {
-            return (this.header != null && this.header.FASTAFile != null && this.header.FASTAFile.Length > 0);
+            return this.compressedFasta != null || (this.header != null && this.header.FASTAFile != null && this.header.FASTAFile.Length > 0);
         }
         public bool hasGeneAnnotation()
         {
-            return (this.header != null && this.header.GeneAnnotation != null && this.header.GeneAnnotation.Length > 0);
+            return this.geneAnnotationData != null || (this.header != null && this.header.GeneAnnotation != null && this.header.GeneAnnotation.Length > 0);
         }
 
         public bool hasExtensiveMeta()
         {
-            return (this.header != null && this.header.ExtensiveMeta != null && this.header.ExtensiveMeta.Length > 0);
+            return this.extensiveMeta != null || (this.header != null && this.header.ExtensiveMeta != null && this.header.ExtensiveMeta.Length > 0);
         }
         public Dictionary<string, string> getExtensiveMeta()
         {
@@ -684,8 +687,7 @@ namespace KitFilePackageManagement.FileFormatVersions
         {
             if (hasGeneAnnotation())
             {
-                Stream fastaStream = new FileStream(this.srcFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                fastaStream.Position = header.GeneAnnotation.Offset;
+                Stream fastaStream = new MemoryStream(this.getAttachedGOBytes());
                 int annotations = fastaStream.readInt();
                 int[] lenghtPointers = new int[annotations];
                 for (int i = 0; i < annotations; i++)
@@ -693,12 +695,13 @@ namespace KitFilePackageManagement.FileFormatVersions
                     lenghtPointers[i] = fastaStream.readInt();
                 }
                 long startDataPointer = fastaStream.Position;
+                long dataOffset = 0;
                 ManagedGeneAnnotationFile[] anno = new ManagedGeneAnnotationFile[annotations];
                 for (int i = 0; i < annotations; i++)
                 {
                     if (i > 0)
                     {
-                        fastaStream.Position = startDataPointer + lenghtPointers[i - 1];
+                        fastaStream.Position = startDataPointer + (dataOffset += lenghtPointers[i - 1]);
                     }
                     anno[i] = ManagedGeneAnnotationFile.loadFromStream(fastaStream, loadOnlyHeader);
                 }
@@ -774,11 +777,8 @@ namespace KitFilePackageManagement.FileFormatVersions
         {
             if (this.hasProteinInferenceInformation())
             {
-                Stream fastaStream = new FileStream(this.srcFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-
                 DigestOptions[] optionsUsed = null;
-                MemoryStream mem = VersionableKitFile.getBlock(fastaStream, header.FASTAFile.Offset, header.FASTAFile.Length); //the fasta file of the kit                
-                fastaStream.Close();
+                MemoryStream mem = new MemoryStream(this.getAttachedFASTABytes()); //the fasta file of the kit
                 int numOfFastas = mem.readInt();
                 if (numOfFastas > 0)
                 {
@@ -911,6 +911,7 @@ namespace KitFilePackageManagement.FileFormatVersions
                 writer.CloseChildStream = true;
                 stream.Write(dat, 0, dat.Length);
                 writer.Close();
+                this.bindToFile(this.srcFilePath);
 
 
             }
@@ -951,14 +952,22 @@ namespace KitFilePackageManagement.FileFormatVersions
             reader.Close();
             writer.Close();
 
-            if (this.header != null)
-            {
-                this.header.Version = FileHeader.getLatestFileVersion();
-            }
+            this.bindToFile(destination);
             if (reload)
             {
                 this._tableData = null;
             }
+        }
+
+        /// <summary>
+        /// Reads the header of the file just written, so that later lazy reads find its blocks.
+        /// </summary>
+        private void bindToFile(string path)
+        {
+            this.srcFilePath = path;
+            Stream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            this.header = new FileHeader(stream);
+            stream.Close();
         }
 
         internal static byte[] writeDictionary<K, V>(Dictionary<K, V> info, int SEED1, int SEED2)
