@@ -1,0 +1,6 @@
+/// <summary>
+/// The namespace of the product's shared transfer objects; the kit files import it and use none of its types.
+/// </summary>
+namespace TransferObjects
+{
+}
