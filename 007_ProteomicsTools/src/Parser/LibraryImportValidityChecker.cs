@@ -1,5 +1,5 @@
 using FragLib.TransferObjects;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using ProteomicsTools.Molecule;
 using System;
 using System.Collections.Generic;

@@ -26,8 +26,8 @@ namespace ProteomicsTools.Parser.MaxQuantModificationFile
 
         private const string fileNotFoundMsg = "modifications.xml not found or is inaccessible. Please check file parameters!";
 
-        private static Regex siteRegex = new Regex(@"([^x]*)([xyz]*)\((.*)\)", RegexOptions.Compiled);
-        private static Regex regexWithoutAmount = new Regex(@"([^x]*)([xyz]*)", RegexOptions.Compiled);
+        private static Regex siteRegex = new Regex(@"([^xyz]*)([xyz]*)\((.*)\)", RegexOptions.Compiled);
+        private static Regex regexWithoutAmount = new Regex(@"([^xyz]*)([xyz]*)", RegexOptions.Compiled);
         private static Regex pdSiteRegex = new Regex(@"(^[0-9]*)([a-zA-Z]+)\((.*)\)", RegexOptions.Compiled);
         #endregion
 

@@ -2,7 +2,7 @@ using DataImportGridNS;
 using EnvironmentVariables;
 using MessageLoggerNS;
 using ObserverLib;
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using ReaderInterface;
 using System;
 using System.Collections.Generic;
@@ -107,7 +107,7 @@ namespace ProteomicsTools.Parser.SpreadSheetParser
         {
             get;
             set;
-        }
+        } = true;
 
         public void Abort()
         {

@@ -1,4 +1,4 @@
-using ProteomicsTools.Data.TransitionMeasurement;
+using static ProteomicsTools.Data.TransitionMeasurement;
 using ProteomicsTools.DB;
 using System;
 using System.Collections.Generic;
@@ -60,8 +60,7 @@ namespace ProteomicsTools.Parser.TransitionAnnotation
 
         /// <summary>
         /// Chooses a layout with detectTransitionAnnotationFormat and parses with it; throws when
-        /// no layout matches. LPPIDFormat is never returned by detection, so that branch is reached
-        /// only if detection changes.
+        /// no layout matches.
         /// </summary>
         public Dictionary<EnumMTFKeys, object> parse(string transitionAnnotation)
         {
@@ -88,14 +87,14 @@ namespace ProteomicsTools.Parser.TransitionAnnotation
         }
 
         /// <summary>
-        /// Order matters: the dotted check runs first, then the two semicolon checks, and the
-        /// underscore layout is tried last. An underscore annotation whose precursor charge is
+        /// Order matters: the dotted check runs first, then the two semicolon checks, then the
+        /// underscore layout and the LPPID layout. An underscore annotation whose precursor charge is
         /// followed by '.' instead of '_' would be taken as the dotted format.
         /// </summary>
         public TransitionAnnotationParser.ETransitionAnnotation detectTransitionAnnotationFormat(string transitionAnnotation)
         {
             Match match = Regex.Match(transitionAnnotation, this.detectBGSmProphetGSFormatRegex);
-            return Regex.Match(transitionAnnotation, this.detectBGSFormatRegex).Success ? TransitionAnnotationParser.ETransitionAnnotation.BGSFormat : (Regex.Match(transitionAnnotation, this.detectElutionGroupFormatRegex).Success || Regex.Match(transitionAnnotation, this.detectElutionGroupFormatRegexSmall).Success ? TransitionAnnotationParser.ETransitionAnnotation.ElutionGroupFormat : (match.Success ? TransitionAnnotationParser.ETransitionAnnotation.BGSOldMProphetFormat : TransitionAnnotationParser.ETransitionAnnotation.Unknown));
+            return Regex.Match(transitionAnnotation, this.detectBGSFormatRegex).Success ? TransitionAnnotationParser.ETransitionAnnotation.BGSFormat : (Regex.Match(transitionAnnotation, this.detectElutionGroupFormatRegex).Success || Regex.Match(transitionAnnotation, this.detectElutionGroupFormatRegexSmall).Success ? TransitionAnnotationParser.ETransitionAnnotation.ElutionGroupFormat : (match.Success ? TransitionAnnotationParser.ETransitionAnnotation.BGSOldMProphetFormat : (Regex.Match(transitionAnnotation, this.detectLPPIDFormatRegex).Success ? TransitionAnnotationParser.ETransitionAnnotation.LPPIDFormat : TransitionAnnotationParser.ETransitionAnnotation.Unknown)));
         }
 
         /// <summary>

@@ -305,9 +305,9 @@ namespace ProteomicsTools.TransferObjects.SearchEngine.Modification
             if (bgsMidHash.ContainsKey(key))
             {
                 Title = bgsMidHash[key];
-                Title.Replace("[", "\\[");
-                Title.Replace("]", "\\]");
-                Title.Replace(MID_MOD_SEPARATOR.ToString(), "\\" + MID_MOD_SEPARATOR);
+                Title = Title.Replace("[", "\\[");
+                Title = Title.Replace("]", "\\]");
+                Title = Title.Replace(MID_MOD_SEPARATOR.ToString(), "\\" + MID_MOD_SEPARATOR);
             } else {
                 Title = key;
             }
@@ -340,9 +340,9 @@ namespace ProteomicsTools.TransferObjects.SearchEngine.Modification
             TotalChemicalFormula = new ChemicalFormula(TotalChemicalFormulaString);
             PositionType = positionType;
             Type = type;
-            Title.Replace("[", "\\[");
-            Title.Replace("]", "\\]");
-            Title.Replace(MID_MOD_SEPARATOR.ToString(), "\\" + MID_MOD_SEPARATOR);
+            Title = Title.Replace("[", "\\[");
+            Title = Title.Replace("]", "\\]");
+            Title = Title.Replace(MID_MOD_SEPARATOR.ToString(), "\\" + MID_MOD_SEPARATOR);
             this.mass = mass;
             cumulative = isCumulativeTotalChemForm();
             this.editable = editable;
