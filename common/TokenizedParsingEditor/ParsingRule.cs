@@ -177,6 +177,11 @@ namespace TokenizedParsingEditor
             return new ParsingRule(elements[2], elements[0], bool.Parse(elements[1]));
         }
 
+        public static ParsingRule ParseBytes(byte[] buffer)
+        {
+            return ParseString(CachingFramework.BinaryConverter.readString(buffer));
+        }
+
         public override bool Equals(object obj)
         {
             return obj is ParsingRule && getParsableString().Equals(((ParsingRule)obj).getParsableString());

@@ -8,7 +8,6 @@ using CachingFramework;
 using ProteomicsTools.TransferObjects.Parsing;
 using ProteomicsTools.TransferObjects.Interfaces;
 using ProteomicsTools.TransferObjects.Digest;
-using ProteomicsTools.TransferObjects.Util;
 using EnvironmentVariables;
 using System.IO.Compression;
 
@@ -308,7 +307,7 @@ namespace ProteomicsTools.TransferObjects
 
         public void ReplaceIsolycineWithLycine()
         {
-            foreach (IProtein protein in entries)
+            foreach (IProtein protein in Entries)
             {
                 ((FASTAFileProteinEntry)protein).ReplaceIsolycineWithLycine();
             }
@@ -689,6 +688,8 @@ namespace ProteomicsTools.TransferObjects
                     File.Delete(destination);
                 }
                 File.Move(tmpDestination, destination);
+                filePath = destination.Replace("/", "\\");
+                fileVersion = FASTAFileVersion.V1;
             }
             catch
             {
