@@ -230,5 +230,20 @@ namespace Tests
             Assert.Throws<InvalidOperationException>(() => rule.InferenceToken = "Species");
             Assert.Throws<ArgumentException>(() => ParsingRule.generate(">$[Accession]$ $[Species]$", new HashSet<string> { "Accession" }, '$', "bad", false));
         }
+    
+        [Fact]
+        public void AnnotatorSetsMetaAndInferenceIdByRule()
+        {
+            DigestProtein first = new DigestProtein(0, "PEPTIDEK", ">sp|P02768|ALBU_HUMAN Serum albumin OS=Homo sapiens GN=ALB PE=1 SV=2", "a.fasta");
+            DigestProtein second = new DigestProtein(1, "PEPTIDER", ">sp|P01308|INS_HUMAN Insulin OS=Homo sapiens GN=INS PE=1 SV=1", "b.fasta");
+            List<IProtein>[] lists = new[] { new List<IProtein> { first, second }, new List<IProtein> { first } };
+            new FastaAnnotator(new Dictionary<string, FASTAParsingRule> { { "a.fasta", UniProtRule() } }).annotate(lists);
+            Assert.Equal("P02768", first.InferenceId);
+            Assert.Equal("ALB", first.Meta["Gene"]);
+            Assert.Equal("1", second.InferenceId);
+            Assert.Null(second.Meta);
+            new FastaAnnotator(UniProtRule()).annotate(lists);
+            Assert.Equal("P01308", second.InferenceId);
+        }
     }
 }
