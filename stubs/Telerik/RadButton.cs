@@ -53,11 +53,6 @@ namespace Telerik.WinControls.UI
             UseVisualStyleBackColor = false;
         }
 
-        public RootRadElement RootElement
-        {
-            get { return rootElement; }
-        }
-
         public RadButtonElement ButtonElement
         {
             get { return buttonElement; }

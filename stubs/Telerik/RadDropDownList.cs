@@ -61,7 +61,7 @@ namespace Telerik.WinControls.UI
         }
 
         /// <summary>The list that holds the item, or null.</summary>
-        public RadDropDownList Owner { get; internal set; }
+        internal RadDropDownList Owner { get; set; }
 
         public string Text
         {
@@ -77,8 +77,6 @@ namespace Telerik.WinControls.UI
         }
 
         public object Value { get; set; }
-
-        public object Tag { get; set; }
 
         public bool TextWrap { get; set; }
 
@@ -138,28 +136,10 @@ namespace Telerik.WinControls.UI
             this.owner = owner;
         }
 
-        public int Count
-        {
-            get { return owner.BaseItems.Count; }
-        }
-
-        public RadListDataItem this[int index]
-        {
-            get { return (RadListDataItem)owner.BaseItems[index]; }
-        }
-
         public void Add(RadListDataItem item)
         {
             item.Owner = owner;
             owner.BaseItems.Add(item);
-        }
-
-        public void AddRange(IEnumerable<RadListDataItem> items)
-        {
-            foreach (RadListDataItem item in items)
-            {
-                Add(item);
-            }
         }
 
         public bool Remove(RadListDataItem item)
@@ -172,21 +152,6 @@ namespace Telerik.WinControls.UI
             owner.ForgetVisualItem(item);
             item.Owner = null;
             return true;
-        }
-
-        public void Clear()
-        {
-            foreach (RadListDataItem item in this)
-            {
-                item.Owner = null;
-                owner.ForgetVisualItem(item);
-            }
-            owner.BaseItems.Clear();
-        }
-
-        public int IndexOf(RadListDataItem item)
-        {
-            return owner.BaseItems.IndexOf(item);
         }
 
         public IEnumerator<RadListDataItem> GetEnumerator()
@@ -214,7 +179,6 @@ namespace Telerik.WinControls.UI
     /// </summary>
     public class RadDropDownList : ComboBox, ISupportInitialize
     {
-        private readonly RootRadElement rootElement;
         private readonly RadListDataItemCollection items;
         private readonly Dictionary<RadListDataItem, RadListVisualItem> visualItems = new Dictionary<RadListDataItem, RadListVisualItem>();
         private CreatingVisualListItemEventHandler creatingVisualListItem;
@@ -224,7 +188,6 @@ namespace Telerik.WinControls.UI
 
         public RadDropDownList()
         {
-            rootElement = new RootRadElement(this);
             items = new RadListDataItemCollection(this);
             base.DropDownStyle = ComboBoxStyle.DropDown;
         }
@@ -241,11 +204,6 @@ namespace Telerik.WinControls.UI
             {
                 creatingVisualListItem -= value;
             }
-        }
-
-        public RootRadElement RootElement
-        {
-            get { return rootElement; }
         }
 
         internal ObjectCollection BaseItems

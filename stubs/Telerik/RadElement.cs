@@ -139,23 +139,8 @@ namespace Telerik.WinControls
             return found;
         }
 
-        /// <summary>The control whose tree holds this element, or null while detached.</summary>
-        public Control ElementTreeControl
-        {
-            get
-            {
-                RadElement e = this;
-                while (e.Parent != null)
-                {
-                    e = e.Parent;
-                }
-                RootRadElement root = e as RootRadElement;
-                return root != null ? root.Owner : null;
-            }
-        }
-
         /// <summary>Size that the element takes when painted: measured when AutoSize is on.</summary>
-        public virtual Size GetDesiredSize()
+        internal virtual Size GetDesiredSize()
         {
             return size;
         }
@@ -186,7 +171,7 @@ namespace Telerik.WinControls
         }
 
         /// <summary>Paints this element at origin plus Location, then its visible children.</summary>
-        public void Paint(Graphics g, Point origin)
+        internal void Paint(Graphics g, Point origin)
         {
             if (visibility != ElementVisibility.Visible)
             {
@@ -225,17 +210,17 @@ namespace Telerik.WinControls
         }
 
         /// <summary>Entry points for the owning control, which hit-tests the mouse.</summary>
-        public void RaiseMouseDown(MouseEventArgs e)
+        internal void RaiseMouseDown(MouseEventArgs e)
         {
             OnMouseDown(e);
         }
 
-        public void RaiseMouseUp(MouseEventArgs e)
+        internal void RaiseMouseUp(MouseEventArgs e)
         {
             OnMouseUp(e);
         }
 
-        public void RaiseClick(EventArgs e)
+        internal void RaiseClick(EventArgs e)
         {
             OnClick(e);
         }
@@ -281,7 +266,7 @@ namespace Telerik.WinControls
 
         public Control Owner { get; private set; }
 
-        public event EventHandler ElementChanged;
+        internal event EventHandler ElementChanged;
 
         /// <summary>Elements without a font of their own take the control's.</summary>
         public override Font Font

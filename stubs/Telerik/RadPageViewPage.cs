@@ -34,13 +34,5 @@ namespace Telerik.WinControls.UI
     /// </summary>
     public class RadTreeNode : TreeNode
     {
-        public RadTreeNode()
-        {
-        }
-
-        public RadTreeNode(string text)
-            : base(text)
-        {
-        }
     }
 }

@@ -45,11 +45,6 @@ namespace Telerik.WinControls.UI
             rootElement.Children.Add(panelElement);
         }
 
-        public RootRadElement RootElement
-        {
-            get { return rootElement; }
-        }
-
         public RadPanelElement PanelElement
         {
             get { return panelElement; }
@@ -83,11 +78,6 @@ namespace Telerik.WinControls.UI
                 Size = desiredSize;
             }
             PerformLayout();
-        }
-
-        public void LoadElementTree()
-        {
-            LoadElementTree(Size.Empty);
         }
 
         public override Rectangle DisplayRectangle

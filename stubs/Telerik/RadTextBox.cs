@@ -74,11 +74,6 @@ namespace Telerik.WinControls.UI
             rootElement.ElementChanged += rootElement_ElementChanged;
         }
 
-        public RootRadElement RootElement
-        {
-            get { return rootElement; }
-        }
-
         public RadTextBoxElement TextBoxElement
         {
             get { return textBoxElement; }
