@@ -1,0 +1,14 @@
+namespace FragLib.TransferObjects
+{
+    /// <summary>
+    /// A theoretical or measured fragment ion: series, position, charge and m/z.
+    /// </summary>
+    public interface IFragmentIon
+    {
+        IonTypes Type { get; set; }
+        ushort Position { get; set; }
+        ushort Charge { get; set; }
+        double Mz { get; set; }
+        double Mass { get; }
+    }
+}
