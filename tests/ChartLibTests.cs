@@ -593,7 +593,7 @@ namespace Tests
         public void PlottablesBuildTheirChartForTheSelectedNode()
         {
             var lines = new Lines();
-            RadPanel outer = Track(lines.getPanel(new RadTreeNode("node")));
+            RadPanel outer = Track(lines.getPanel(new RadTreeNode() { Text = "node" }));
             LineChartPanel chart = outer.Controls.OfType<LineChartPanel>().Single();
             Assert.Equal("node", chart.GraphPane.CurveList[0].Label.Text);
             Assert.True(chart.ShowSelection);
@@ -601,7 +601,7 @@ namespace Tests
             Assert.Empty(lines.getPanel(null).Controls);
 
             var stacks = new Stacks();
-            Track(stacks.getPanel(new RadTreeNode("stacked")));
+            Track(stacks.getPanel(new RadTreeNode() { Text = "stacked" }));
             Assert.Equal(BarType.Stack, stacks.Chart.BarSettings.Type);
             Assert.Single(ContextMenu(stacks.Chart), t => t == "Relative");
             stacks.Relative.PerformClick();
