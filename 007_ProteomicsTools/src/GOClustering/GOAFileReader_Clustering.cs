@@ -30,7 +30,7 @@ namespace ProteomicsTools.GOClustering
 
             foreach (string line in File.ReadLines(filepath))
             {
-                if (IsPartOfHeader(line) == false)
+                if (IsPartOfHeader(line) == false && !line.Split(new char[] { '\t' }, 5)[3].Contains("NOT"))
                 {
                     lineNo++;
 

@@ -95,9 +95,7 @@ namespace ProteomicsTools.TransferObjects {
         #region Interface properties/methods
         public ManagedGeneAnnotationFile[] AnnotationFiles {
             get { return new ManagedGeneAnnotationFile[] { this }; }
-            set {
-                AnnotationFiles = value;
-            }
+            set { }
         }
 
         /// <summary>
@@ -316,7 +314,7 @@ namespace ProteomicsTools.TransferObjects {
         /// <param name="stream"></param>
         public void saveToStream(Stream stream) {
             // The file is always stamped with the newest format version.
-            version = Util.getLastEnumEntry<GeneAnnotationFileVersion>();
+            version = EnvironmentVariables.Util.getLastEnumEntry<GeneAnnotationFileVersion>();
             Dictionary<string, List<GeneAnnotationEntry>> allEntries = Entries;
             stream.write(((int)version).toByte());
             byte[] tmp = name.toByte();
@@ -513,6 +511,7 @@ namespace ProteomicsTools.TransferObjects {
                 // Only files read as GAF skip comment lines.
                 if ((isGAF && !line.StartsWith("!")) || !isGAF) {
                     string[] lineItems = line.ContextSplit(seperator);
+                    if (isGAF && lineItems[3].Contains("NOT")) continue;
                     string proteinID = lineItems[proteinIDColumn];
                     var termStr = "Unknown";
                     if (termColumn >= 0) {
@@ -549,6 +548,7 @@ namespace ProteomicsTools.TransferObjects {
                     entry.Add(e);
                 }
             }
+            result.nrOfEntries = result.allEntries.Count;
             return result;
         }
 

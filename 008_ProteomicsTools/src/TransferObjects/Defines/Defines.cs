@@ -1,0 +1,4 @@
+namespace ProteomicsTools.TransferObjects.Defines
+{
+    // Imported by OntologyBasedAnnotation; it holds no type of its own.
+}
