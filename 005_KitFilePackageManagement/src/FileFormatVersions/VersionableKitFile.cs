@@ -42,8 +42,8 @@ namespace KitFilePackageManagement.FileFormatVersions
             return false;
         }
 
-        private List<TableCommands.ATableCommand> _metaHistoryCommands = new List<TableCommands.ATableCommand>();
-        private List<TableCommands.ATableCommand> _tableHistoryCommands = new List<TableCommands.ATableCommand>();
+        private List<ATableCommand> _metaHistoryCommands = new List<ATableCommand>();
+        private List<ATableCommand> _tableHistoryCommands = new List<ATableCommand>();
         private FileHeader header;
         private Dictionary<String, int> versionInfoMeta;
         private Dictionary<String, int> versionInfoData;
