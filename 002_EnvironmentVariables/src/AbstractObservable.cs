@@ -21,8 +21,16 @@ namespace EnvironmentVariables
                     observers.Add(observer);
                 }
             }
+            onSubscribe();
             return new Unsubscriber(this, observer);
         }
+
+        /// <summary>
+        /// Called after each new subscription.
+        /// </summary>
+        protected abstract void onSubscribe();
+
+        public abstract void Dispose();
 
         protected void NotifyObservers(T value)
         {
