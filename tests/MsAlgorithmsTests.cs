@@ -6,7 +6,9 @@ using BGSMSEnums;
 using EnvironmentVariables;
 using MassRecalibrationLibrary;
 using PropertiesManagerNS;
+using ProteomicsTools;
 using ProteomicsTools.MSAlgorithms;
+using ProteomicsTools.MSAlgorithms.Scoring;
 using ProteomicsTools.MSAlgorithms.XICConstruction;
 using ProteomicsTools.MSAlgorithms.XICConstruction.PeakSelectionStrategy;
 using ProteomicsTools.SpeclibCaching;
@@ -90,6 +92,15 @@ namespace Tests
                 peaks.Add(new MSPeak(m - 0.005f, m + 0.005f, (float)(intensity * relative[i]), 0, m));
             }
             return peaks;
+        }
+
+        /// <summary>
+        /// An envelope whose isotope intensities are the ones predicted for its mass.
+        /// </summary>
+        private static List<MSPeak> predictedEnvelope(double mz, int charge, float intensity, int length)
+        {
+            double[] relative = FeatureDetectionUtil.getRelativeIntensities((mz - PROTON) * charge).Take(length).ToArray();
+            return envelope(mz, charge, intensity / (float)relative.Max(), relative);
         }
 
         private static IProperty property(object owner, string name)
@@ -222,6 +233,97 @@ namespace Tests
             builder = new SimpleLargeIonSetXICBuilder(scans, new float[] { 1f }, true);
             double whole = 1000 * 500.0 / 20000 / 2.3548 * Math.Sqrt(2 * Math.PI);
             Assert.InRange(pick(new FullIntegrationStrategy()), 0.904 * whole, 0.95 * whole);
+        }
+
+        // Job 7c: rounds of best non-clashing candidates find each envelope once, at its
+        // monoisotope and charge, also where two envelopes interleave.
+        [Fact]
+        public void IsotopeFeaturesOfInterleavedEnvelopesAreFoundAtTheirCharge()
+        {
+            var peaks = new List<MSPeak>();
+            peaks.AddRange(predictedEnvelope(600.30, 2, 1000, 5));
+            peaks.AddRange(predictedEnvelope(600.55, 1, 800, 4));
+            peaks.AddRange(predictedEnvelope(901.40, 3, 500, 5));
+            List<MSFeature> features = new MSFeatureDetector_MKIII(10).detectFeatures(peaks);
+
+            Assert.Equal(new[] { "600.30/2", "600.55/1", "901.40/3" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
+            Assert.Empty(new MSFeatureDetector_MKIII(10).detectFeatures(new List<MSPeak>()));
+        }
+
+        // Job 10: the best-scoring feature for each target m/z and charge; a target without
+        // peaks gives none.
+        [Fact]
+        public void TargetedFeaturesAreFoundAtTheirTargets()
+        {
+            var peaks = predictedEnvelope(700.35, 2, 1000, 5).Concat(predictedEnvelope(850.42, 3, 600, 5)).OrderBy(p => p.ApexMZ).ToList();
+            TargetedFeatureDetector detector = new TargetedFeatureDetector(10);
+
+            MSFeature f = detector.getBestScoringFeature(peaks, 700.35, 2);
+            Assert.Equal(700.35, f.MZ, 2);
+            Assert.Equal(2, f.Charge);
+            Assert.True(f.Isotopes.Count(p => p != null) >= 4);
+
+            var found = detector.getBestScoringFeatures(peaks, new List<Pair<float, byte>>
+            {
+                new Pair<float, byte>(850.42f, 3), new Pair<float, byte>(500f, 2), new Pair<float, byte>(700.35f, 2)
+            });
+            Assert.Equal(new[] { 700.35, 850.42 }, found.Select(x => Math.Round(x.MZ, 2)));
+        }
+
+        // Job 12: features are ranked by intensity within each 100 Da bucket and keyed by mass
+        // hash; the ranked dictionary knows the highest charge seen near a mass.
+        [Fact]
+        public void FeaturesAreRankedPerMassBucketWithTheirCharges()
+        {
+            var features = new Dictionary<int, List<MSFeature>>
+            {
+                { 0, new List<MSFeature> { new MSFeature(envelope(401.2, 2, 100, 1, 0.5), 2), new MSFeature(envelope(801.4, 1, 500, 1, 0.5), 1) } },
+                { 1, new List<MSFeature> { new MSFeature(envelope(267.8, 3, 300, 1, 0.5), 3), new MSFeature(envelope(1500.6, 1, 50, 1, 0.5), 1) } }
+            };
+            var ranked = new MSFeatureRanking().getRankedFeatures(features);
+            var byMass = ranked.Values.SelectMany(x => x).ToDictionary(r => Math.Round(r.MZ, 1), r => r.Rank);
+            Assert.Equal(3, byMass[801.4]);
+            Assert.Equal(1, byMass[267.8]);
+            Assert.Equal(1, byMass[1500.6]);
+            Assert.True(ranked.ContainsKey(FeatureDetectionUtil.MassToHash((401.2 - PROTON) * 2)));
+
+            MassRankedFeatureDictionary dictionary = new MassRankedFeatureDictionary(features, new MSFeatureRanking());
+            Assert.Equal(3, dictionary.getMaxObservedChargeAt(800.4));
+            Assert.Equal(1, dictionary.getMaxObservedChargeAt(1499.6));
+            Assert.Equal(3, dictionary.getMaxObservedChargeAt(20000));
+        }
+
+        // Job 14: centroids of several scans within 5 ppm merge into one, summed, at their
+        // intensity-weighted m/z.
+        [Fact]
+        public void ScansMergeIntoOneCentroidScan()
+        {
+            ScanMerger merger = new ScanMerger();
+            merger.AddScan(centroidScan(500.000, 100, 600.0, 10));
+            merger.AddScan(centroidScan(500.002, 300, 600.1, 20));
+            float[,] merged = merger.BuildScan();
+
+            Assert.Equal(3, merged.GetLength(1));
+            Assert.Equal(500.0015, merged[0, 0], 3);
+            Assert.Equal(400f, merged[1, 0]);
+            Assert.Equal(new[] { 10f, 20f }, new[] { merged[1, 1], merged[1, 2] });
+            Assert.Equal(0, merger.BuildScan().GetLength(1));
+        }
+
+        // Job 15: peaks are kept under their m/z hash up to the table's maximum m/z.
+        [Fact]
+        public void PeakHashTableKeepsPeaksUnderTheirHash()
+        {
+            PeakHashTable table = new PeakHashTable(0, 1000);
+            MSPeak peak = new MSPeak(500.19f, 500.21f, 10, 0, 500.2f);
+            table.Add(table.ToHash(500.2), new List<MSPeak> { peak });
+
+            List<MSPeak> found;
+            Assert.True(table.TryGetValue(500, out found));
+            Assert.Same(peak, found[0]);
+            Assert.Equal(new[] { 500 }, table.Keys);
+            Assert.False(table.ContainsKey(2000));
+            Assert.Throws<IndexOutOfRangeException>(() => table.Add(2000, new List<MSPeak>()));
         }
 
         // Job 20: the calibration search of the main calibration raises the Dynamic factor to 2;
