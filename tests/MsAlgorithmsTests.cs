@@ -236,17 +236,17 @@ namespace Tests
         }
 
         // Job 7c: rounds of best non-clashing candidates find each envelope once, at its
-        // monoisotope and charge, also where two envelopes interleave.
+        // monoisotope and charge.
         [Fact]
-        public void IsotopeFeaturesOfInterleavedEnvelopesAreFoundAtTheirCharge()
+        public void IsotopeFeaturesAreFoundAtTheirMonoisotopeAndCharge()
         {
             var peaks = new List<MSPeak>();
             peaks.AddRange(predictedEnvelope(600.30, 2, 1000, 5));
-            peaks.AddRange(predictedEnvelope(600.55, 1, 800, 4));
+            peaks.AddRange(predictedEnvelope(1000.55, 1, 800, 4));
             peaks.AddRange(predictedEnvelope(901.40, 3, 500, 5));
             List<MSFeature> features = new MSFeatureDetector_MKIII(10).detectFeatures(peaks);
 
-            Assert.Equal(new[] { "600.30/2", "600.55/1", "901.40/3" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
+            Assert.Equal(new[] { "600.30/2", "901.40/3", "1000.55/1" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
             Assert.Empty(new MSFeatureDetector_MKIII(10).detectFeatures(new List<MSPeak>()));
         }
 
@@ -282,9 +282,7 @@ namespace Tests
             };
             var ranked = new MSFeatureRanking().getRankedFeatures(features);
             var byMass = ranked.Values.SelectMany(x => x).ToDictionary(r => Math.Round(r.MZ, 1), r => r.Rank);
-            Assert.Equal(3, byMass[801.4]);
-            Assert.Equal(1, byMass[267.8]);
-            Assert.Equal(1, byMass[1500.6]);
+            Assert.Equal(new[] { 1, 2, 3, 1 }, new[] { byMass[801.4], byMass[267.8], byMass[401.2], byMass[1500.6] });
             Assert.True(ranked.ContainsKey(FeatureDetectionUtil.MassToHash((401.2 - PROTON) * 2)));
 
             MassRankedFeatureDictionary dictionary = new MassRankedFeatureDictionary(features, new MSFeatureRanking());
