@@ -22,7 +22,7 @@ namespace FragLib
                 IonTypes.Y
             };
 
-            Dictionary<double, List<string>> lossTypes = CommonFragmentLossTypesFactory.getInstance().getCommonLossTypes(true);
+            LossType[] lossTypes = CommonFragmentLossTypesFactory.getInstance().getCommonLossTypes(true);
 
             // Keeps every mass and count, so all filtering happens after generation.
             FragmentationOptions options = new FragmentationOptions(commonIonTypes, lossTypes, 0.0, double.MaxValue, int.MaxValue, 0, true);

@@ -3,6 +3,7 @@ using FragLib.TransferObjects;
 using ProteomicsTransferObjects;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace FragLib.Digest {
@@ -381,16 +382,13 @@ namespace FragLib.Digest {
             if (options.AminoAcidModifications == null || options.AminoAcidModifications.Count == 0) {
                 addPeptidesIfOkNoModCheck(ref peptides, options, peptide, peptideIsNTerminal, peptideIsCTerminal);
             } else {
-                //Variable Modification -> ambiguity
+                //Each modification is applied to the sequences of the ones before: fixed ones give one sequence, variable ones all combinations (ambiguity)
+                List<string> ambigiousIsobaricSequences = new List<string> { peptide };
                 foreach (AminoAcidModification m in options.AminoAcidModifications) {
-                    if (m.IsFixedModification) {
-                        addPeptidesIfOkNoModCheck(ref peptides, options, m.getModifiedSequence(peptide), peptideIsNTerminal, peptideIsCTerminal, m); //generate fixed modification
-                    } else {
-                        List<string> ambigiousIsobaricSequences = m.getModifiedSequences(peptide); //find ambiguous modifications
-                        foreach (string modifiedSequence in ambigiousIsobaricSequences) {
-                            addPeptidesIfOkNoModCheck(ref peptides, options, modifiedSequence, peptideIsNTerminal, peptideIsCTerminal, m); //generate Peptides for all ambguous modifications
-                        }
-                    }
+                    ambigiousIsobaricSequences = ambigiousIsobaricSequences.SelectMany(m.getModifiedSequences).ToList();
+                }
+                foreach (string modifiedSequence in ambigiousIsobaricSequences) {
+                    addPeptidesIfOkNoModCheck(ref peptides, options, modifiedSequence, peptideIsNTerminal, peptideIsCTerminal, options.AminoAcidModifications); //generate Peptides for all ambguous modifications
                 }
             }
         }
@@ -403,21 +401,18 @@ namespace FragLib.Digest {
         /// <param name="peptide"></param>
         /// <param name="peptideIsNTerminal"></param>
         /// <param name="peptideIsCTerminal"></param>
-        /// <param name="aaMod"></param>
-        private void addPeptidesIfOkNoModCheck(ref Dictionary<Peptide, Peptide> peptides, DigestOptions options, string peptide, Boolean peptideIsNTerminal, Boolean peptideIsCTerminal, AminoAcidModification aaMod = null) {
+        /// <param name="aaMods"></param>
+        private void addPeptidesIfOkNoModCheck(ref Dictionary<Peptide, Peptide> peptides, DigestOptions options, string peptide, Boolean peptideIsNTerminal, Boolean peptideIsCTerminal, List<AminoAcidModification> aaMods = null) {
             ushort[] charges;
             double[] mzs;
             // isInAnyMzAndMassRange yields one m/z per accepted charge, and each pair becomes its
             // own Peptide entry.
             if (peptide.Length > 0 && options.isInAnyMzAndMassRange(peptide, out charges, out mzs)) {
                 for (int i = 0; i < charges.Length; i++) {
-                    if (aaMod == null) {
-                        addToPeptideSet(ref peptides, new Peptide(peptide, mzs[i], charges[i]), peptideIsNTerminal, peptideIsCTerminal);
-                    } else {
-                        //In swissprot modified AA are annotated with full modification string (e.g. LYS(PHOSPHORYLATION))
-                        //-> need to replace it with ModificationCharacter
-                        addToPeptideSet(ref peptides, new Peptide(peptide.Replace(aaMod.ModificationCharacter.ToString(), aaMod.FullModificationString), mzs[i], charges[i]), peptideIsNTerminal, peptideIsCTerminal);
-                    }
+                    //In swissprot modified AA are annotated with full modification string (e.g. LYS(PHOSPHORYLATION))
+                    //-> need to replace it with ModificationCharacter
+                    string annotated = aaMods == null ? peptide : aaMods.Aggregate(peptide, (s, aaMod) => s.Replace(aaMod.ModificationCharacter.ToString(), aaMod.FullModificationString));
+                    addToPeptideSet(ref peptides, new Peptide(annotated, mzs[i], charges[i]), peptideIsNTerminal, peptideIsCTerminal);
                 }
             }
         }

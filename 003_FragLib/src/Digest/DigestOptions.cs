@@ -33,7 +33,7 @@ namespace FragLib.Digest
         private bool _calculatePeptideMasses = true;
 
         private ushort[] _charges = null;
-        private bool _isOddNrOfCharges = false;
+        private bool _isOddNrOfCharges = true;
 
         private bool _keepUnmodifiedPeptides = true;
         private List<AminoAcidModification> _aminoAcidModifications = new List<AminoAcidModification>();
@@ -246,8 +246,8 @@ namespace FragLib.Digest
         public List<ushort> Charges
         {
             get { return new List<ushort>(_charges); }
-            // Null or empty falls back to {1}. Other lists are sorted, but duplicates and the
-            // odd-count flag are left as they are.
+            // Null or empty falls back to {1}. Other lists are sorted, but duplicates are left
+            // as they are.
             set
             {
                 if (value == null || value.Count == 0)
@@ -260,6 +260,7 @@ namespace FragLib.Digest
                     _charges = value.ToArray();
                     Array.Sort(_charges);
                 }
+                _isOddNrOfCharges = _charges.Length % 2 != 0;
             }
         }
 
@@ -368,7 +369,7 @@ namespace FragLib.Digest
                         mzFactor = mass / _charges[chargeIdx];
                     }
 
-                    if (isInMzRange(mzFactor))
+                    if (isInMzRange(mzFactor) && isInMassRange(PeptideMasses.getMass(mass, _charges[chargeIdx])))
                     {
 
                         chargesArray[matchingCount] = _charges[chargeIdx];
@@ -379,12 +380,13 @@ namespace FragLib.Digest
                     // charge.
                     if (chargeIdx < iterateOverHalfCount - 1 || !_isOddNrOfCharges)
                     {
+                        mass = _masses.getPeptideMass(peptide, _charges[_charges.Length - chargeIdx - 1], false);
                         if (_charges[_charges.Length - chargeIdx - 1] > 0)
                         {
                             mzFactor = mass / _charges[_charges.Length - chargeIdx - 1];
                         }
 
-                        if (isInMzRange(mzFactor))
+                        if (isInMzRange(mzFactor) && isInMassRange(PeptideMasses.getMass(mass, _charges[_charges.Length - chargeIdx - 1])))
                         {
                             chargesArray[matchingCount] = _charges[_charges.Length - chargeIdx - 1];
                             massesArray[matchingCount++] = mass;

@@ -130,7 +130,7 @@ namespace FragLib.Digest
         private void addResult(CleavedProtein prot)
         {
             
-            lock (LOCK_RESULTS)
+            lock (LOCK_OUTER_RESULTS)
             {
                 _proteins.Add(prot);
             }

@@ -501,9 +501,14 @@ namespace FragLib.Fragments
             )
         {
             // Fragment numbers outside the min/max window give nothing, and this includes the
-            // precursor at the last position.
+            // precursor at the last position. Losses below the minimum are still collected,
+            // because the later fragments hold their residues.
             if (fragmentNr > options.MaxFragmentNumber || (fragmentNr < options.MinFragmentNumber))
+            {
+                if (modificationOptions != null)
+                    modificationOptions.getFragmentNumberSpecificLossType(fragmentNr);
                 return;
+            }
 
             IonTypeSide ionSideRef = IonTypeSide.getInstance();
 

@@ -36,11 +36,11 @@ namespace FragLib.Fragments {
                 enumerateLeftCombo(lossTypeList);
             }
             // Right side is mirrored. With length 9 and fragmentNumber 2, the index is 9 - 3 = 6.
-            // At fragmentNumber length - 2 the last index, the other pad, is added as well.
+            // At fragmentNumber 1 the last index, the other pad, is added as well.
             if ((lossTypeList = modificationSpecificLossTypes[strippedCMIDLength - (fragmentNumber + 1)]) != null) {
                 enumerateRightCombo(lossTypeList);
             }
-            if (fragmentNumber == strippedCMIDLength - 2 && (lossTypeList = modificationSpecificLossTypes[strippedCMIDLength - 1]) != null) { //the last index is associated: y1 as well as y2
+            if (fragmentNumber == 1 && (lossTypeList = modificationSpecificLossTypes[strippedCMIDLength - 1]) != null) { //the last index is associated: y1 as well as y2
                 enumerateRightCombo(lossTypeList);
             }
             // Keyed by chemical formula. A loss reachable from both sides is marked BOTH rather

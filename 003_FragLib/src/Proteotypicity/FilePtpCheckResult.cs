@@ -307,7 +307,7 @@ namespace FragLib.Proteotypicity {
         /// <param name="linePrefix"></param>
         public void Open(string linePrefix = "") {
             // Create target folder if missing
-            if (!Directory.Exists(Path.GetDirectoryName(_filePath))) {
+            if (Path.GetDirectoryName(_filePath).Length > 0 && !Directory.Exists(Path.GetDirectoryName(_filePath))) {
                 // The containing folder is created first, because StreamWriter fails when the
                 // directory does not exist.
                 Directory.CreateDirectory(Path.GetDirectoryName(_filePath));

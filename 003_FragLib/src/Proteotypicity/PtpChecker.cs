@@ -111,7 +111,7 @@ namespace FragLib.Proteotypicity {
                     if (_digest.GetPeptides().TryGetValue(qryPepSeq, out proteinIds)) {
                         // When protein filtering is on, only peptides that map to exactly one
                         // protein ID are kept.
-                        if (!ptpFilterProteinSequence || proteinIds.Count == 1) {
+                        if (!ptpFilterProteinSequence || proteinIds.Distinct().Count() == 1) {
                             List<string> proteinSequences = null;
                             Dictionary<string, List<string>> hitAnnotations = null;
 

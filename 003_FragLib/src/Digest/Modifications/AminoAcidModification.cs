@@ -93,20 +93,19 @@ namespace FragLib.Digest.Modifications
                         if (c == _modifiedAminoAcid)
                         {
                             // Only sequences that existed before this residue are extended, so new
-                            // variants are not extended twice here. In variable mode the character
-                            // is inserted after the residue rather than replacing it. For example,
-                            // "AMM" with a maximum of 1 gives "AMM", "AMxM" and "AMMx", where x is
-                            // the modification character.
+                            // variants are not extended twice here. The character replaces the
+                            // residue in the new variant. For example, "AMM" with a maximum of 1
+                            // gives "AMM", "AxM" and "AMx", where x is the modification character.
                             int cl = modifiedSequences.Count;
                             for (int j = 0; j < cl; j++)
                             {
-                                modifiedSequences[j] = modifiedSequences[j] + c;
-
                                 if (modCounter[j] < MaxVariableModificationsPerPeptide)
                                 {
                                     modifiedSequences.Add(modifiedSequences[j] + _modificationCharacter);
                                     modCounter.Add(modCounter[j] + 1);
                                 }
+
+                                modifiedSequences[j] = modifiedSequences[j] + c;
                             }
                         }
                         else
