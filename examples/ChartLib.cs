@@ -30,6 +30,7 @@ namespace Examples
             line.ShowSelection = true;
 
             HistogramPanel histogram = new HistogramPanel();
+            histogram.InitSelectionPanel();
             histogram.addData(new DataSet1D(Enumerable.Range(0, 400).Select(i => normal(random, 0, 1)).ToArray(), "control", true, true));
             histogram.addData(new DataSet1D(Enumerable.Range(0, 400).Select(i => normal(random, 1.5, 0.8)).ToArray(), "treated", true, true));
             histogram.setTitle("Histogram");

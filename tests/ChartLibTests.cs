@@ -551,6 +551,28 @@ namespace Tests
             Assert.Equal(8, entry.getUpperWhiskers());
         }
 
+        private class RedToBlue : EnvironmentVariables.Drawing.AColorGradientGenerator
+        {
+            public override Color getColor(double value)
+            {
+                int share = (int)(255 * (value - Min) / (Max - Min));
+                return Color.FromArgb(255 - share, 0, share);
+            }
+        }
+
+        [Fact]
+        public void GradientLegendDrawsMinToMax()
+        {
+            var legend = Track(new ChartLib.Coloring.ColorGradientLegendPanel(new RedToBlue() { Min = 0, Max = 10 }) { Size = new Size(220, 40) });
+            using (Bitmap image = new Bitmap(220, 40))
+            {
+                legend.DrawToBitmap(image, new Rectangle(0, 0, 220, 40));
+                Color left = image.GetPixel(legend.Padding.Left, 8), right = image.GetPixel(220 - legend.Padding.Right - 1, 8);
+                Assert.True(left.R > 240 && left.B < 15, left.ToString());
+                Assert.True(right.B > 240 && right.R < 15, right.ToString());
+            }
+        }
+
         private class Context : ASoftwareContext
         {
             public override void setSelectedNode(RadTreeNode selected, RadTreeNode lastSelected) { }
