@@ -476,7 +476,12 @@ namespace ProteomicsTools.GUIElements
                     ls2.LinkClick += new EventHandler(LabelSpecification_RemoveLinkClick);
                     ls2.SaveDestination = path;
                     savedModsDrowDownList.Items.Add(ls2);
-                    savedModsDrowDownList.Items.OrderBy(x => x.Text);
+                    // Re-adding the items in name order sorts the list; OrderBy alone leaves it as it is.
+                    foreach (RadListDataItem item in savedModsDrowDownList.Items.OrderBy(x => x.Text).ToList())
+                    {
+                        savedModsDrowDownList.Items.Remove(item);
+                        savedModsDrowDownList.Items.Add(item);
+                    }
                     savedModsDrowDownList.SelectedItem = ls2;
                 }
 
