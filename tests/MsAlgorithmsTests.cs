@@ -24,28 +24,41 @@ namespace Tests
         private const double NEUTRON = 1.0033548;
 
         /// <summary>
-        /// A profile scan [2,n] (row 0 m/z, row 1 intensity) of Gaussian peaks at the given
-        /// resolving power, sampled 20 points per FWHM over the given m/z range.
+        /// A profile scan [2,n] (row 0 m/z, row 1 intensity) of Gaussian peaks, each as wide as
+        /// its m/z over the resolving power at it, sampled 20 points per width within 8 sigma of
+        /// each peak; the scan has no points between peaks that far apart.
         /// </summary>
-        private static float[,] profileScan(double from, double to, double resolution, params double[] mzIntensityPairs)
+        private static float[,] profileScan(Func<double, double> resolution, params double[] mzIntensityPairs)
         {
-            double step = from / resolution / 20;
-            int n = (int)((to - from) / step);
-            float[,] scan = new float[2, n];
-            for (int i = 0; i < n; i++)
+            var points = new SortedDictionary<double, double>();
+            for (int p = 0; p < mzIntensityPairs.Length; p += 2)
             {
-                double mz = from + i * step;
-                double y = 0;
-                for (int p = 0; p < mzIntensityPairs.Length; p += 2)
+                double fwhm = mzIntensityPairs[p] / resolution(mzIntensityPairs[p]);
+                double step = fwhm / 20;
+                for (double mz = Math.Round((mzIntensityPairs[p] - 3.4 * fwhm) / step) * step; mz < mzIntensityPairs[p] + 3.4 * fwhm; mz += step)
                 {
-                    double sigma = mzIntensityPairs[p] / resolution / 2.3548;
-                    double d = (mz - mzIntensityPairs[p]) / sigma;
-                    y += mzIntensityPairs[p + 1] * Math.Exp(-0.5 * d * d);
+                    double y = 0;
+                    for (int q = 0; q < mzIntensityPairs.Length; q += 2)
+                    {
+                        double d = (mz - mzIntensityPairs[q]) / (mzIntensityPairs[q] / resolution(mzIntensityPairs[q]) / 2.3548);
+                        y += mzIntensityPairs[q + 1] * Math.Exp(-0.5 * d * d);
+                    }
+                    points[Math.Round(mz, 6)] = y;
                 }
-                scan[0, i] = (float)mz;
-                scan[1, i] = (float)y;
+            }
+            float[,] scan = new float[2, points.Count];
+            int i = 0;
+            foreach (var kvp in points)
+            {
+                scan[0, i] = (float)kvp.Key;
+                scan[1, i++] = (float)kvp.Value;
             }
             return scan;
+        }
+
+        private static float[,] profileScan(double resolution, params double[] mzIntensityPairs)
+        {
+            return profileScan(mz => resolution, mzIntensityPairs);
         }
 
         private static double[,] toDouble(float[,] scan)
@@ -229,7 +242,7 @@ namespace Tests
 
             // Full integration: the area of a profile Gaussian from about its 25% points, more than
             // the area between them and less than the whole.
-            scans = new float[][,] { profileScan(499.9, 500.1, 20000, 500.0, 1000) };
+            scans = new float[][,] { profileScan(20000, 500.0, 1000) };
             builder = new SimpleLargeIonSetXICBuilder(scans, new float[] { 1f }, true);
             double whole = 1000 * 500.0 / 20000 / 2.3548 * Math.Sqrt(2 * Math.PI);
             Assert.InRange(pick(new FullIntegrationStrategy()), 0.904 * whole, 0.95 * whole);
