@@ -134,6 +134,7 @@ namespace ProteomicsTools
 
                 foreach (var task in processTasks)
                     addResults(task.minPPMDeltaPer10Th);
+                trainingData += processTasks.Count;
             }
 
             public void Export(String dest)
