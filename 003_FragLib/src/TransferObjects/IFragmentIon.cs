@@ -1,7 +1,9 @@
+using ProteomicsTools.Molecule;
+
 namespace FragLib.TransferObjects
 {
     /// <summary>
-    /// A theoretical or measured fragment ion: series, position, charge and m/z.
+    /// A theoretical or measured fragment ion: series, position, charge, m/z and neutral loss.
     /// </summary>
     public interface IFragmentIon
     {
@@ -10,5 +12,6 @@ namespace FragLib.TransferObjects
         ushort Charge { get; set; }
         double Mz { get; set; }
         double Mass { get; }
+        LossType LossType { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace ProteomicsTools.Molecule
         private static char[] AAs = new char[] { 'A', 'R', 'N', 'D', 'C', 'E', 'Q', 'G', 'H', 'K', 'M', 'F', 'P', 'S', 'T', 'W', 'Y', 'V', 'I', 'L' };
 
         /// <summary>
-        /// Keeps nr residues, from the end for a, b and c ions and from the start for all others.
+        /// Keeps nr residues, from the start for a, b and c ions and from the end for all others.
         /// Null or empty input gives an empty string, and nr at or above the length returns the
         /// input unchanged.
         /// </summary>
@@ -35,13 +35,13 @@ namespace ProteomicsTools.Molecule
                 if (type == IonTypes.a || type == IonTypes.b || type == IonTypes.c)
                 {
                     // BlockCopy counts bytes and a char takes two, so offsets and lengths are
-                    // doubled. For "PEPTIDE" with nr 3, the copy starts at byte 8 and takes 6
-                    // bytes, giving "IDE".
-                    System.Buffer.BlockCopy(dummy, 2 * (dummy.Length - nr), result, 0, 2 * nr);
+                    // doubled. For "PEPTIDE" with nr 3, the copy takes the first 6 bytes, giving
+                    // "PEP"; C-terminal ions start at byte 8 and give "IDE".
+                    System.Buffer.BlockCopy(dummy, 0, result, 0, 2 * nr);
                 }
                 else
                 {
-                    System.Buffer.BlockCopy(dummy, 0, result, 0, 2 * nr);
+                    System.Buffer.BlockCopy(dummy, 2 * (dummy.Length - nr), result, 0, 2 * nr);
                 }
                 return new string(result);
             }

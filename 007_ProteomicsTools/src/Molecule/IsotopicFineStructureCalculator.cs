@@ -197,6 +197,14 @@ namespace ProteomicsTools.Molecule
             foreach(KeyValuePair<string, IsotopeCount> kvp in formula.IsotopeCountDic)
             {
                 string atomSymbol = kvp.Value.PrimaryIsotopeAtomicSymbol;
+                if (kvp.Value.NaturalIsotopeRank != 1)
+                {
+                    // A label isotope such as 13C or 15N is fixed: it adds its own mass and no
+                    // natural spread, and leaves the element's entries to its light atoms.
+                    result.MonoIsotopicMass += kvp.Value.getMonoisotopicMass().Value;
+                    result.MonoAtomicNumber += kvp.Value.Count * kvp.Value.MassNumber;
+                    continue;
+                }
                 IsotopeEntry dummy = isotopes[atomSymbol];
                 // The probability of 0 to 5 heavy atoms among Count atoms. Higher counts are
                 // truncated, so the probabilities sum to less than 1 for large molecules.

@@ -41,11 +41,11 @@ namespace ProteomicsTools.Molecule
             }
             catch (Exception e)
             {
-                // On an exception the current lossType is returned and nothing is cached, so the
-                // same input retries the parse on its next call.
+                // On an exception no-loss is returned and nothing is cached, so the same input
+                // retries the parse on its next call.
                 MessageLogger.getInstance().logLine("Error parsing Loss Type: " + e.Message, ErrorLevel.ERROR, MessageType.INTERNAL, e);
             }
-            return lossType;
+            return lossType ?? CommonFragmentLossTypesFactory.getInstance().getNoLossLossType();
         }
     }
 }

@@ -29,23 +29,23 @@ namespace ProteomicsTools.TestClasses
 			Console.WriteLine("");
 			// The samples cover plain formulas, isotope tags in parentheses, charges given as plus
 			// and minus signs, and isotope numbers 17 to 21 on sodium carbonate.
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C6H12O6");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C5(13)CH12O6");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "H3O+");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "D3O+");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "T3O+");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "OH-");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "SO4--");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Mg++");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na+Cl-");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "NaCl");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2CO3");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(17)CO3");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(18)CO3");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(19)CO3");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(20)CO3");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(21)CO3");
-			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Fe");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C6H12O6");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C5(13)CH12O6");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "H3O+");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "D3O+");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "T3O+");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "OH-");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "SO4--");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Mg++");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na+Cl-");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "NaCl");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2CO3");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(17)CO3");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(18)CO3");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(19)CO3");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(20)CO3");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(21)CO3");
+			TestModifiablePolyPeptideElement.testFunctionality(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Fe");
 			// Every enum value is combined with the negative delta "C-4" to see how each kind
 			// handles a removal.
 			Array values = Enum.GetValues(typeof(ModifiablePolyPeptideElement.EnumMPPEID));
@@ -65,24 +65,24 @@ namespace ProteomicsTools.TestClasses
 			Console.WriteLine("");
 			Console.WriteLine("testing null constructor:");
 			// A null formula is passed on purpose; any exception is caught and printed.
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, null);
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C6H12O6");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C5(13)CH12O6");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "H3O+");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "D3O+");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "T3O+");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "OH-");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "SO4--");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Mg++");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na+Cl-");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "NaCl");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2CO3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(17)CO3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(18)CO3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(19)CO3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(20)CO3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(21)CO3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Fe");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, null);
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C6H12O6");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C5(13)CH12O6");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "H3O+");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "D3O+");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "T3O+");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "OH-");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "SO4--");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Mg++");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na+Cl-");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "NaCl");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2CO3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(17)CO3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(18)CO3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(19)CO3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(20)CO3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(21)CO3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Fe");
 			Array values = Enum.GetValues(typeof(ModifiablePolyPeptideElement.EnumMPPEID));
 			for (int i = 0; i < values.Length; i++)
 			{
@@ -91,20 +91,20 @@ namespace ProteomicsTools.TestClasses
 			}
 			// The negative deltas, including one isotope removal, check which removals each
 			// element kind accepts.
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C-1H-3");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C-1H-4");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C-1H-3(13)C-1");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.UPDATEABLEMPPE, "H-1");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.UPDATEABLEMPPE, "H-2");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.UPDATEABLEMPPE, "(2)H-1");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C-1H-3");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C-1H-4");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C-1H-3(13)C-1");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.A, "H-1");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.A, "H-2");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.A, "(2)H-1");
 			// The default enum value is checked alongside the named members.
 			TestModifiablePolyPeptideElement.testValidation(default(ModifiablePolyPeptideElement.EnumMPPEID), "H-1");
 			TestModifiablePolyPeptideElement.testValidation(default(ModifiablePolyPeptideElement.EnumMPPEID), "H-2");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.NH3_LOSS_FROM_N_TERMINAL_R, "H-1O-1");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.NH3_LOSS_FROM_N_TERMINAL_R, "H-1O-2");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.UPDATEABLEMPPE, "C-1H-1(13)C");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.UPDATEABLEMPPE, "C-2(13)C2");
-			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.UPDATEABLEMPPE, "C-2(13)C2O-1(18)O");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.R, "H-1O-1");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.R, "H-1O-2");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.A, "C-1H-1(13)C");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.A, "C-2(13)C2");
+			TestModifiablePolyPeptideElement.testValidation(ModifiablePolyPeptideElement.EnumMPPEID.A, "C-2(13)C2O-1(18)O");
 			Console.WriteLine("\n");
 			Console.WriteLine("\n");
 		}
@@ -115,24 +115,24 @@ namespace ProteomicsTools.TestClasses
 			Console.WriteLine("########################################################");
 			Console.WriteLine("");
 			Console.WriteLine("testing null constructor:");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, null);
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C6H12O6");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "C5(13)CH12O6");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "H3O+");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "D3O+");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "T3O+");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "OH-");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "SO4--");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Mg++");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na+Cl-");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "NaCl");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2CO3");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(17)CO3");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(18)CO3");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(19)CO3");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(20)CO3");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Na2(21)CO3");
-			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.ELEMENT, "Fe");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, null);
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C6H12O6");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "C5(13)CH12O6");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "H3O+");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "D3O+");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "T3O+");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "OH-");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "SO4--");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Mg++");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na+Cl-");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "NaCl");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2CO3");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(17)CO3");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(18)CO3");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(19)CO3");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(20)CO3");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Na2(21)CO3");
+			TestModifiablePolyPeptideElement.testConstructor(ModifiablePolyPeptideElement.EnumMPPEID.Nterm, "Fe");
 			Array values = Enum.GetValues(typeof(ModifiablePolyPeptideElement.EnumMPPEID));
 			for (int i = 0; i < values.Length; i++)
 			{

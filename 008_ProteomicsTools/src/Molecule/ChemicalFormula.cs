@@ -57,24 +57,20 @@ namespace ProteomicsTools.Molecule
         public ChemicalFormula(string formula)
         {
             IsotopeCountDic = new Dictionary<string, IsotopeCount>();
-            // Delta notation is split on '+' first and then on '-' in the last piece. For example,
-            // "+C2+H3-O" gives "C2" and "H3" as positive parts and "O" as a negative part. A
-            // leading '-' leaves an empty first positive part, which parsePosPart skips.
+            // Delta notation is split on '+' first and then each piece on '-'. For example,
+            // "-O+C2+H3-N" gives "C2" and "H3" as positive parts and "O" and "N" as negative parts.
+            // A leading sign leaves an empty first positive part, which parsePosPart skips.
             if (formula.StartsWith("+") || formula.StartsWith("-"))
             {
-                // Index 0 is always the text before the first '+', which is empty when the formula
-                // starts with '+'. The last piece is handled separately because it may still
-                // contain '-' parts.
                 string[] pos = formula.Split('+');
-                for (int i = 1; i < pos.Length - 1; i++)
+                for (int i = 0; i < pos.Length; i++)
                 {
-                    parsePosPart(pos[i]);
-                }
-                string[] neg = pos[pos.Length - 1].Split('-');
-                parsePosPart(neg[0]);
-                for (int i = 1; i < neg.Length; i++)
-                {
-                    parseNegPart(neg[i]);
+                    string[] neg = pos[i].Split('-');
+                    parsePosPart(neg[0]);
+                    for (int j = 1; j < neg.Length; j++)
+                    {
+                        parseNegPart(neg[j]);
+                    }
                 }
             }
             else
@@ -397,7 +393,7 @@ namespace ProteomicsTools.Molecule
             {
                 remove(chemicalFormula.IsotopeCountDic[key]);
             }
-            this.NetChargeCount += chemicalFormula.NetChargeCount;
+            this.NetChargeCount -= chemicalFormula.NetChargeCount;
         }
 
         /// <summary>

@@ -214,9 +214,14 @@ namespace ProteomicsTools.Molecule
                 }
                 else
                 {
-                    // N-terminal ions take the text before the split index, so the character at
-                    // that index is not included.
-                    return cmid.Substring(0, splitPosition);
+                    // N-terminal ions take the text up to and with the residue at the split index
+                    // and its modification. For "AB[+16]C" with b2, this gives "AB[+16]".
+                    int end = splitPosition + 1;
+                    if (end < cmid.Length && cmid[end] == '[')
+                    {
+                        end = cmid.IndexOf(']', end) + 1;
+                    }
+                    return cmid.Substring(0, end);
                 }
             }
             else
