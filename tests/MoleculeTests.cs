@@ -7,6 +7,7 @@ using ProteomicsTools.Molecule;
 using ProteomicsTools.TestClasses;
 using ProteomicsTools.Transformation.Protease;
 using Xunit;
+using Protein = ProteomicsTools.Molecule.Protein;
 
 namespace Tests
 {
