@@ -178,12 +178,22 @@ namespace EnvironmentVariables
         /// </summary>
         public static int jaggedBinarySearch(float[,] arr, double value, int row)
         {
+            return binarySearch(i => arr[row, i], arr.GetLength(1), value);
+        }
+
+        public static int jaggedBinarySearch(double[,] arr, double value, int row)
+        {
+            return binarySearch(i => arr[row, i], arr.GetLength(1), value);
+        }
+
+        private static int binarySearch(Func<int, double> valueAt, int count, double value)
+        {
             int lo = 0;
-            int hi = arr.GetLength(1) - 1;
+            int hi = count - 1;
             while (lo <= hi)
             {
                 int mid = lo + ((hi - lo) >> 1);
-                float v = arr[row, mid];
+                double v = valueAt(mid);
                 if (v == value)
                 {
                     return mid;
