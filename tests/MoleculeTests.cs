@@ -85,6 +85,8 @@ namespace Tests
             f.subtract("C2");
             Assert.Equal("", f.CLPPIDString);
             Assert.Equal("+C6+H6", new ChemicalFormula("+12C6+H6").CLPPIDString);
+            Assert.True(new ChemicalFormula("+13C6+15N2-C6-N2").isIsotopicLabel());
+            Assert.False(new ChemicalFormula("+13C6-C5").isIsotopicLabel());
         }
 
         [Fact]

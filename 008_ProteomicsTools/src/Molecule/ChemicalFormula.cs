@@ -578,15 +578,15 @@ namespace ProteomicsTools.Molecule
         /// <returns></returns>
         public bool isIsotopicLabel()
         {
-            Dictionary<string, int> isotoperanking = new Dictionary<string, int>();
+            // Every element's isotope counts must net to zero, as in "+13C6-C6".
+            Dictionary<string, int> elementCounts = new Dictionary<string, int>();
             foreach (KeyValuePair<string, IsotopeCount> kp in IsotopeCountDic)
             {
-                if (kp.Value.Count != 0)
-                {
-                    return false;
-                }
+                int count;
+                elementCounts.TryGetValue(kp.Value.PrimaryIsotopeAtomicSymbol, out count);
+                elementCounts[kp.Value.PrimaryIsotopeAtomicSymbol] = count + kp.Value.Count;
             }
-            return true;
+            return elementCounts.Values.All(x => x == 0);
         }
 
 
