@@ -8,8 +8,11 @@ using MassRecalibrationLibrary;
 using PropertiesManagerNS;
 using ProteomicsTools;
 using ProteomicsTools.MSAlgorithms;
+using ProteomicsTools.MSAlgorithms.Resolution;
 using ProteomicsTools.MSAlgorithms.Scoring;
 using ProteomicsTools.MSAlgorithms.XICConstruction;
+using ProteomicsTools.MSAlgorithms.XICConstruction.MassShiftCalculator;
+using ProteomicsTools.MSAlgorithms.XICPeakDetection;
 using ProteomicsTools.MSAlgorithms.XICConstruction.PeakSelectionStrategy;
 using ProteomicsTools.SpeclibCaching;
 using ProteomicsTools.ToleranceStrategies;
@@ -114,6 +117,22 @@ namespace Tests
         {
             double[] relative = FeatureDetectionUtil.getRelativeIntensities((mz - PROTON) * charge).Take(length).ToArray();
             return envelope(mz, charge, intensity / (float)relative.Max(), relative);
+        }
+
+        /// <summary>
+        /// Orbitrap-like resolving power: 60000 at m/z 200, falling with the square root of m/z.
+        /// </summary>
+        private static double orbitrap(double mz)
+        {
+            return 60000 * Math.Sqrt(200 / mz);
+        }
+
+        /// <summary>
+        /// (m/z, intensity) pairs of an envelope with the intensities predicted for its mass.
+        /// </summary>
+        private static double[] envelopePairs(double mz, int charge, double intensity, int length)
+        {
+            return predictedEnvelope(mz, charge, (float)intensity, length).SelectMany(p => new double[] { p.ApexMZ, p.Intensity }).ToArray();
         }
 
         private static IProperty property(object owner, string name)
@@ -246,6 +265,182 @@ namespace Tests
             builder = new SimpleLargeIonSetXICBuilder(scans, new float[] { 1f }, true);
             double whole = 1000 * 500.0 / 20000 / 2.3548 * Math.Sqrt(2 * Math.PI);
             Assert.InRange(pick(new FullIntegrationStrategy()), 0.904 * whole, 0.95 * whole);
+        }
+
+        // Job 1: profile peaks are picked at their apex, in float and double scans and within an
+        // m/z window; centroids are taken point by point above the cutoff.
+        [Fact]
+        public void ProfilePeaksArePickedAtTheirApex()
+        {
+            float[,] scan = profileScan(30000, 500.25, 1000, 750.40, 400, 900.1, 1.5);
+            List<MSPeak> peaks = new FloatMSPeakDetector(20).detect(scan);
+            Assert.Equal(new[] { 500.25, 750.40 }, peaks.Select(p => Math.Round(p.ApexMZ, 3)));
+            Assert.InRange(peaks[0].Intensity, 990, 1000);
+            Assert.True(peaks[0].StartMz < 500.245 && peaks[0].EndMz > 500.255);
+
+            peaks = new DoubleMSPeakDetector(20).detect(toDouble(scan), 600, 800);
+            Assert.Equal(750.40, Assert.Single(peaks).ApexMZ, 3);
+
+            // The weighted centroid sums the intensities of the whole peak.
+            MSPeak summed = new SimpleFloatMSPeakDetector(20).detect(scan, 400, 600).Single();
+            Assert.Equal(500.25, summed.ApexMZ, 3);
+            Assert.True(summed.Intensity > 10000);
+
+            float[,] centroids = centroidScan(400.1, 50, 500.2, 1, 600.3, 80);
+            Assert.Equal(new[] { 400.1f, 600.3f }, new FloatCentroidedMSPeakDetector(2).detect(centroids).Select(p => p.ApexMZ));
+            Assert.Equal(new[] { 600.3 }, new DoubleCentroidedMSPeakDetector(2).detect(toDouble(centroids), 450.0, 700.0).Select(p => Math.Round(p.ApexMZ, 1)));
+        }
+
+        // Job 3: the resolving power at an m/z is read from the fitted widths of the scan's peaks.
+        [Fact]
+        public void ResolutionIsEstimatedFromPeakWidths()
+        {
+            float[,] scan = profileScan(orbitrap, 300.1, 1000, 400.2, 800, 550.3, 900, 700.4, 600, 850.5, 700, 1000.6, 500, 1200.7, 300);
+            double resolution = new ResolutionCalculator().EstimateResolution(scan, 250f);
+            Assert.InRange(resolution, orbitrap(250) * 0.97, orbitrap(250) * 1.03);
+            Assert.Equal(0, resolution % 100);
+        }
+
+        // Jobs 4-6: the universal predictor learns a profile tolerance of half a peak width and a
+        // centroid tolerance from the smallest gap between centroids; the kind with more scans is
+        // preferred.
+        [Fact]
+        public void UniversalTolerancePredictorLearnsProfileAndCentroidTolerances()
+        {
+            var centroidPairs = new List<double>();
+            for (double mz = 300; mz < 1200; mz += 10)
+            {
+                centroidPairs.AddRange(new[] { mz + 1, 100, mz + 1 + mz * 8e-6, 100, mz + 5, 100 });
+            }
+            float[,] centroids = centroidScan(centroidPairs.ToArray());
+            float[,] profile = profileScan(orbitrap, 300.1, 1000, 400.2, 800, 550.3, 900, 700.4, 600, 850.5, 700, 1000.6, 500, 1200.7, 300);
+
+            UniversalTolerancePredictor predictor = new UniversalTolerancePredictor();
+            predictor.addScan(profile, false);
+            predictor.addScans(new[] { centroids, centroids }, true);
+            predictor.Train();
+
+            Assert.Equal(2, predictor.CentroidPredictor.TrainingCount);
+            Assert.InRange(predictor.getTolerancePredictor(true).getPPMTolerance(600), 7.5, 8.5);
+            Assert.Equal(600 * 8e-6, predictor.getPreferredToleranceRegression().predict(600), 4);
+            double halfWidthPPM = 1e6 / orbitrap(600) / 2;
+            Assert.InRange(predictor.getTolerancePredictor(false).getPPMTolerance(600), halfWidthPPM * 0.97, halfWidthPPM * 1.03);
+            Assert.Equal(600 / orbitrap(600) / 2, predictor.getToleranceRegression(false).predict(600), 3);
+        }
+
+        // Job 7a: the first charge, from high to low, whose envelope matches the prediction; a
+        // small peak one isotope below the monoisotope is shifted out of the feature.
+        [Fact]
+        public void FirstGenerationFeaturesFindTheMonoisotopeBehindALowerPeak()
+        {
+            var pairs = envelopePairs(600.30, 2, 1000, 5).Concat(envelopePairs(901.40, 3, 600, 5)).ToList();
+            pairs.AddRange(new[] { 600.30 - NEUTRON / 2, 400 });
+            List<MSFeature> features = new MSFeatureDetector(10).detectFeatures(profileScan(60000, pairs.ToArray()), 550f, 1000f);
+
+            Assert.Equal(new[] { "600.30/2", "901.40/3" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
+        }
+
+        // Job 7b: the best-scoring charge per peak.
+        [Fact]
+        public void SecondGenerationFeaturesTakeTheBestCharge()
+        {
+            var pairs = envelopePairs(600.30, 2, 1000, 5).Concat(envelopePairs(901.40, 3, 600, 5)).ToArray();
+            float[,] scan = profileScan(60000, pairs);
+            List<MSFeature> features = new MSFeatureDetector_MKII(10).detectFeatures(scan);
+            Assert.Equal(new[] { "600.30/2", "901.40/3" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
+        }
+
+        // Job 8: in a DDA precursor window only features whose monoisotope lies in the window.
+        [Fact]
+        public void DDAPrecursorWindowFeaturesLieInTheWindow()
+        {
+            var pairs = envelopePairs(600.30, 2, 1000, 5).Concat(envelopePairs(598.8, 1, 800, 4)).Concat(envelopePairs(901.40, 3, 600, 5)).ToArray();
+            float[,] scan = profileScan(60000, pairs);
+            List<MSFeature> features = new DDAMS1FeatureDetector(10).detectFeatures(scan, 599.5f, 601.5f, false, (double?)null);
+
+            MSFeature f = Assert.Single(features);
+            Assert.Equal(600.30, f.MZ, 2);
+            Assert.Equal(2, f.Charge);
+        }
+
+        // Job 9: fragment isotope groups of an MS2 scan, with no charge above the precursor's.
+        [Fact]
+        public void DDAFragmentIsotopeGroupsStayWithinThePrecursorCharge()
+        {
+            var pairs = envelopePairs(450.25, 1, 1000, 4).Concat(envelopePairs(700.36, 2, 700, 4)).Concat(envelopePairs(820.41, 3, 500, 4)).ToArray();
+            List<MSFeature> features = new DDAMS2FeatureDetector().detectFeatures(profileScan(60000, pairs), 2, 4);
+
+            Assert.Equal(new[] { "450.25/1", "700.36/2" }, features.Where(x => x.Isotopes.Count(p => p != null) >= 3).OrderBy(x => x.MZ).Select(x => x.MZ.ToString("F2") + "/" + x.Charge));
+            Assert.DoesNotContain(features, x => x.Charge > 2);
+        }
+
+        // Job 16: XICs of profile scans with the mass shift of each match, by each mass-shift
+        // calculator; a target without signal has no shift.
+        [Fact]
+        public void XICsRecordTheMassShiftOfEachMatch()
+        {
+            float[] elution = { 50, 400, 1000, 400, 50 };
+            float[][,] scans = elution.Select(i => profileScan(30000, 500.004, i, 650.2, 5)).ToArray();
+            float[] rts = { 2.0f, 2.1f, 2.2f, 2.3f, 2.4f };
+            AMassRecalibration cal = AMassRecalibration.getDefaultCalibrationObject(MassAnalyzerType.TOF, VendorType.ABSciex);
+            float window = (float)cal.getTolerance(500);
+
+            IXIC[] xics = new BasicXICBuilder(scans, rts).multiIontraceExtraction(new float[] { 500f, 700f }, 0, 4, cal, null, true);
+            Assert.Equal(rts, Enumerable.Range(0, 5).Select(i => xics[0].getRawTrace()[0, i]));
+            Assert.InRange(xics[0].getRawTrace()[1, 2], 990, 1000);
+            Assert.InRange(xics[0].getRawTrace()[1, 0], 49, 50);
+            float[,] shifts = xics[0].getMassShifts();
+            Assert.Equal(500.004, shifts[2, 2], 3);
+            Assert.Equal(0.004 / window, shifts[1, 2], 1);
+            Assert.True(float.IsNaN(xics[1].getMassShifts()[1, 2]));
+
+            xics = new BasicXICBuilder(scans, rts, massShiftCalculator: new XcorrelationShiftCalculator()).multiIontraceExtraction(new float[] { 500f, 700f }, 0, 4, cal, null, true);
+            Assert.Equal(1f, xics[1].getMassShifts()[1, 2]);
+            xics = new BasicXICBuilder(scans, rts, massShiftCalculator: new WeightedApexMassShiftCalculator()).multiIontraceExtraction(new float[] { 500f }, 0, 4, cal, null, true);
+            Assert.Equal(500.004, xics[0].getMassShifts()[2, 2], 3);
+            Assert.Equal(0.004 / window / 3, xics[0].getMassShifts()[1, 2], 1);
+        }
+
+        // Job 16: the isotope targets of a precursor under a calibration with no shift lie one
+        // neutron over the charge apart, the first at the precursor itself.
+        [Fact]
+        public void IsotopeTargetsStartAtThePrecursor()
+        {
+            AMassRecalibration cal = AMassRecalibration.getDefaultCalibrationObject(MassAnalyzerType.TOF, VendorType.ABSciex);
+            FragmentInfo[] isotopes = XICBuilderUtil.getIsotopicFragmentsUsingHeuristic(600.3f, 2, 7, 1, cal, true);
+
+            Assert.Equal(6, isotopes.Length);
+            Assert.Equal(600.3 - 1.008665 / 2, isotopes[0].RecalibratedMass, 3);
+            Assert.Equal(600.3, isotopes[1].RecalibratedMass, 3);
+            Assert.Equal(600.3 + NEUTRON / 2, isotopes[2].RecalibratedMass, 2);
+            Assert.All(isotopes, f => Assert.Equal(7, f.FragmentIndex));
+        }
+
+        // Job 18: the common elution peak of several XICs, with borders from the traces' widths
+        // at 20% height, widened by 15%.
+        [Fact]
+        public void XICPeaksAreFoundAtTheCommonApex()
+        {
+            int n = 80;
+            IXIC[] xics = new IXIC[3];
+            for (int x = 0; x < xics.Length; x++)
+            {
+                float[,] trace = new float[2, n];
+                for (int i = 0; i < n; i++)
+                {
+                    trace[0, i] = i * 0.05f;
+                    trace[1, i] = (float)(3 + (x + 1) * 1000 * Math.Exp(-0.5 * Math.Pow((trace[0, i] - 2.5) / 0.1, 2)) + 200 * Math.Exp(-0.5 * Math.Pow((trace[0, i] - 1.0) / 0.1, 2)) * (x == 0 ? 1 : 0));
+                }
+                xics[x] = new BasicXIC(trace, null);
+            }
+
+            List<BasicXICPeak> peaks = new DynamicWindowXICPeakDetector(0.5f).detect(xics);
+            BasicXICPeak best = peaks[0];
+            Assert.Equal(2.5f, best.ApexRT, 2);
+            double halfWidthAt20 = 0.1 * Math.Sqrt(2 * Math.Log(5));
+            Assert.Equal(2.5 - halfWidthAt20 * 1.15, best.StartRT, 1);
+            Assert.Equal(2.5 + halfWidthAt20 * 1.15, best.EndRT, 1);
+            Assert.True(best.StartIndex < 50 && best.EndIndex > 50);
         }
 
         // Job 7c: rounds of best non-clashing candidates find each envelope once, at its
