@@ -155,6 +155,16 @@ namespace Tests
         }
 
         [Fact]
+        public void FormulaViewRendersAChemicalFormula()
+        {
+            var view = Track(new ChemicalFormulaTextBox());
+            view.ChemicalFormula = new ProteomicsTools.Molecule.ChemicalFormula("+13C6+15N2-C6-N2");
+            Assert.Equal(" + <sup> 13</sup>C<sub>6</sub><sup> 15</sup>N<sub>2</sub> - C<sub>6</sub>N<sub>2</sub>", view.getComplexHTMLFormula());
+            view.ChemicalFormula = null;
+            Assert.Equal("", view.getComplexHTMLFormula());
+        }
+
+        [Fact]
         public void ModificationEditorBuildsALabelFromTilesAndThePeriodicTable()
         {
             var editor = new ModificationEditorPanel();
