@@ -388,7 +388,7 @@ namespace Tests
             Assert.Equal("C[+C2+H3+N+O]", masses.getMapping(cam));
             Assert.Equal(cam, masses.registerModificationAsOneLetterCode("C[+C2+H3+N+O]"));
             PeptideMasses peptideMasses = new PeptideMasses(masses);
-            Assert.Equal(57.0215, peptideMasses.getPepMass("AC" + cam + "K") - peptideMasses.getPepMass("ACCK"), 3);
+            Assert.Equal(57.02146, peptideMasses.getPepMass("AC" + cam + "K") - peptideMasses.getPepMass("ACCK"), 3);
         }
 
         // ---- Mended slips ----

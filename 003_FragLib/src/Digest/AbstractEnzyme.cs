@@ -56,7 +56,8 @@ namespace FragLib.Digest {
         }
 
         /// <summary>
-        /// Searches the executing, calling and entry assemblies for AbstractEnzyme subclasses and
+        /// Searches the executing, calling and entry assemblies (the executing one again in hosts
+        /// without an entry assembly, such as test runners) for AbstractEnzyme subclasses and
         /// returns the first whose name matches, ignoring case; null when none matches or the name
         /// is null.
         /// </summary>
@@ -65,7 +66,7 @@ namespace FragLib.Digest {
             List<Type> allTypes = new List<Type>();
             allTypes.AddRange(Assembly.GetExecutingAssembly().GetTypes()); 
             allTypes.AddRange(Assembly.GetCallingAssembly().GetTypes()); 
-            allTypes.AddRange(Assembly.GetEntryAssembly().GetTypes());
+            allTypes.AddRange((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetTypes());
             foreach (Type type in allTypes) {
                 if (type.IsSubclassOf(typeof(AbstractEnzyme))) {
                     // Each candidate type is created to read its name, so every subclass needs a
@@ -89,7 +90,7 @@ namespace FragLib.Digest {
             List<AbstractEnzyme> proteases = new List<AbstractEnzyme>();
             allTypes.AddRange(Assembly.GetExecutingAssembly().GetTypes());
             allTypes.AddRange(Assembly.GetCallingAssembly().GetTypes());
-            allTypes.AddRange(Assembly.GetEntryAssembly().GetTypes());
+            allTypes.AddRange((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetTypes());
 
             foreach (Type type in allTypes) {
                 if (type.IsSubclassOf(typeof(AbstractEnzyme))) {
