@@ -476,7 +476,7 @@ namespace ProteomicsTools.GUIElements
                     ls2.LinkClick += new EventHandler(LabelSpecification_RemoveLinkClick);
                     ls2.SaveDestination = path;
                     savedModsDrowDownList.Items.Add(ls2);
-                    savedModsDrowDownList.Items.OrderBy(x => x.Text);
+                    foreach (RadListDataItem item in savedModsDrowDownList.Items.OrderBy(x => x.Text).ToList()) { savedModsDrowDownList.Items.Remove(item); savedModsDrowDownList.Items.Add(item); }
                     savedModsDrowDownList.SelectedItem = ls2;
                 }
 
