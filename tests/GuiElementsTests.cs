@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using GuiTemplates;
 using ProteomicsTools.GUIElements;
+using ProteomicsTools.Molecule;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using Xunit;
@@ -115,6 +116,24 @@ namespace Tests
                 Assert.Equal("<sup> 34</sup>S<sub>2</sub>", copy.getHTMLFormula());
                 copy.Count = 1;
                 Assert.Equal("<sup> 34</sup>S", copy.getHTMLFormula());
+            }
+        }
+
+        [Fact]
+        public void ChemicalFormulaViewRendersTheFormulaGroupedBySign()
+        {
+            using (Form form = new Form())
+            {
+                ChemicalFormulaTextBox view = new ChemicalFormulaTextBox();
+                form.Controls.Add(view);
+                form.Show();
+                view.ChemicalFormula = new ChemicalFormula("+H2+13C6-C6-O");
+                Assert.Equal(" + <sup> 13</sup>C<sub>6</sub>H<sub>2</sub> - C<sub>6</sub>O", view.getComplexHTMLFormula());
+                view.ChemicalFormula = new ChemicalFormula("+N+C2-C2");
+                Assert.Equal(" + N", view.getComplexHTMLFormula());
+                view.ChemicalFormula = null;
+                Assert.Empty(view.ChemicalFormula.IsotopeCountDic);
+                Assert.Equal("", view.getComplexHTMLFormula());
             }
         }
 
