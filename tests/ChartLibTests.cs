@@ -37,6 +37,11 @@ namespace Tests
         /// </summary>
         public void Dispose()
         {
+            // every window is drawn once more with what the test left in it
+            foreach (Form form in created.OfType<Form>().Where(f => f.Visible))
+            {
+                form.Refresh();
+            }
             created.Reverse();
             created.ForEach(c => c.Dispose());
         }
@@ -109,6 +114,13 @@ namespace Tests
             return menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToList();
         }
 
+        /// <summary>Shows the control in a window and hands it back.</summary>
+        private T Shown<T>(T control) where T : Control
+        {
+            Host(control);
+            return control;
+        }
+
         /// <summary>Shows the control in a window, so that it is laid out as on screen.</summary>
         private Form Host(Control control)
         {
@@ -118,6 +130,18 @@ namespace Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control inner in All(c))
+                {
+                    yield return inner;
+                }
+            }
         }
 
         private static DataSet Line(string label, params double[] ys)
@@ -153,7 +177,7 @@ namespace Tests
         [Fact]
         public void GenericPanelOffersItsMenuExportsAndCleansUp()
         {
-            var panel = Track(new GenericTELVOTROChartPanel("generic"));
+            var panel = Shown(new GenericTELVOTROChartPanel("generic"));
             panel.setTitle("Generic");
             panel.GraphPane.AddCurve("first", new double[] { 1, 2, 3 }, new double[] { 2, 4, 3 }, Color.Red);
             panel.GraphPane.AddCurve("", new double[] { 1, 2 }, new double[] { 1, 1 }, Color.Blue);
@@ -245,7 +269,7 @@ namespace Tests
         [Fact]
         public void StepChartDrawsStairs()
         {
-            var panel = Track(new StepChartPanel());
+            var panel = Shown(new StepChartPanel());
             panel.addData(Line("steps", 2, 5, 3));
             IPointList points = panel.GraphPane.CurveList[0].Points;
             Assert.Equal(new[] { 0.0, 2, 2, 5, 5, 3, 0 }, Enumerable.Range(0, points.Count).Select(i => points[i].Y));
@@ -255,7 +279,7 @@ namespace Tests
         [Fact]
         public void RunBasedChartMarksRunsAndPlacesItsSelectionOnTheXScale()
         {
-            var panel = Track(new RunBasedLineChartPanel());
+            var panel = Shown(new RunBasedLineChartPanel());
             panel.addData(Line("runs", 3, 4, 2));
             LineItem curve = (LineItem)panel.GraphPane.CurveList[0];
             Assert.Equal(SymbolType.Diamond, curve.Symbol.Type);
@@ -275,7 +299,7 @@ namespace Tests
         public void RegressionPlotSamplesTheLineAndSelectsPoints()
         {
             var fitted = new TheilSenRegression(new double[] { 0, 1, 2, 3 }, new double[] { 1, 3, 5, 7 });
-            var plot = Track(new GenericRegressionLinePlot(fitted, 0, 10));
+            var plot = Shown(new GenericRegressionLinePlot(fitted, 0, 10));
             CurveItem line = plot.GraphPane.CurveList.Single(c => c.Label.Text == fitted.ToString());
             Assert.InRange(line.Points.Count, 100, 101);
             Assert.Equal(21, line.Points[line.Points.Count - 1].Y, 1);
@@ -284,7 +308,7 @@ namespace Tests
             Assert.Equal(SymbolType.Diamond, ((LineItem)source).Symbol.Type);
 
             // a regression without source points: selecting a point shows it and the line
-            var plain = Track(new GenericRegressionLinePlot(new LinearRegression(2, 1), 0, 10));
+            var plain = Shown(new GenericRegressionLinePlot(new LinearRegression(2, 1), 0, 10));
             plain.selectDataPoint(5, 11);
             Assert.Equal(2, plain.GraphPane.CurveList.Count);
             Assert.Contains(plain.GraphPane.CurveList, c => c.Points.Count == 1 && c.Points[0].Y == 11);
@@ -294,15 +318,16 @@ namespace Tests
         public void LineChartWindowAndTabPageHostTheChart()
         {
             LineChartFrame frame = Track(ChartController.getInstance().buildLineChartFrame());
+            frame.Show();
             frame.addData(Line("framed", 1, 2));
             frame.setTitle("Frame");
             LineChartPanel inFrame = frame.Controls.OfType<LineChartPanel>().Single();
             Assert.Equal(1, inFrame.Count);
             Assert.Equal("Frame", inFrame.getTitle());
 
-            var page = Track(new LineChartTabPage("Tab", "x", "y"));
+            var page = Shown(new LineChartTabPage("Tab", "x", "y"));
             Assert.Same(page, page.Chart.Parent);
-            var shared = Track(new LineChartTabPage(page.Chart));
+            var shared = Shown(new LineChartTabPage(page.Chart));
             shared.LinkSharedChart();
             Assert.Same(shared, page.Chart.Parent);
             Assert.Empty(page.Controls);
@@ -311,7 +336,7 @@ namespace Tests
         [Fact]
         public void BarChartTogglesRelativeAnnotatesAndExports()
         {
-            var panel = Track(new BarChartPanel(0.5));
+            var panel = Shown(new BarChartPanel(0.5));
             panel.setYLabel("Count");
             panel.addData(new DataSet(new double[] { 3, 5 }, new[] { "a", "b" }, "first", true));
             panel.addData(new DataSet(new double[] { 1, 2 }, new[] { "a", "b" }, "second", true));
@@ -336,7 +361,7 @@ namespace Tests
         [Fact]
         public void StackedBarChartMakesOneSeriesPerColumnWithItsOpacity()
         {
-            var panel = Track(new StackedBarChartPanel(0.4));
+            var panel = Shown(new StackedBarChartPanel(0.4));
             panel.addData(new DataSet(new double[,] { { 1, 2, 3 }, { 4, 5, 6 } }, "stack", false, true));
             BarItem[] bars = panel.GraphPane.CurveList.OfType<BarItem>().ToArray();
             Assert.Equal(3, bars.Length);
@@ -347,7 +372,7 @@ namespace Tests
         [Fact]
         public void HistogramBinsValuesAndExportsThem()
         {
-            var panel = Track(new HistogramPanel(false, false));
+            var panel = Shown(new HistogramPanel(false, false));
             panel.BinStrategy = new FixedBinStrategy(4);
             panel.addData(new DataSet1D(new double[] { 0, 1, 1, 2, 3, 4, 4, 4 }, "set", true, true));
             HistogramBuiltEventArgs built = null;
@@ -397,16 +422,22 @@ namespace Tests
         public void HistogramDashboardBuildsOneChartPerValueAndSavesAPdf()
         {
             var entries = Enumerable.Range(0, 40).Select(i => (object)new Measured(i % 7, i % 2 == 0 ? "even" : "odd")).ToList();
-            var master = Track(new HistogramMasterPanel(entries, EnvironmentVariables.SoftwareVersionType.PRO));
+            var master = Shown(new HistogramMasterPanel(entries, EnvironmentVariables.SoftwareVersionType.PRO));
             int processed = 0;
             master.EntryProcessed += (s, e) => processed++;
             master.initializeGUI();
             RadLabel idle = master.Controls[0].Controls.OfType<RadLabel>().Single();
             Assert.NotNull(idle.Image);
 
-            master.loadData();
-            Assert.Equal(40, processed);
+            // the entries load in the background; the charts are built on the window's thread
             List<HistogramPanel> charts = Field<List<HistogramPanel>>(master, "histograms");
+            for (int i = 0; i < 500 && charts.Count < 2; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.Equal(40, processed);
+            Assert.Contains(charts[0], All(master));
             Assert.Equal(new[] { "Doubled", "Score" }, charts.Select(c => c.getTitle()));
             Assert.Equal(2, charts[1].GraphPane.CurveList.Count);
 
@@ -467,7 +498,7 @@ namespace Tests
         [Fact]
         public void QcLineChartNormalisesVersionsFitsARegressionAndExports()
         {
-            var panel = Track(new SimpleLineChartPanel(OneDataPointBehavior.ShowPoint, null, true));
+            var panel = Shown(new SimpleLineChartPanel(OneDataPointBehavior.ShowPoint, null, true));
             var data = new SimpleDataSet(new double[] { 1, 2, 3, 4 }, new double[] { 2, 4, 10, 30 }, "qc", null, System.Drawing.Drawing2D.DashStyle.Solid);
             data.PipelineVersions = new[] { "1.0.1", "1.0.2", "2.1.0", "2.1.5" };
             panel.addData(data);
@@ -495,7 +526,7 @@ namespace Tests
         [Fact]
         public void QcBarChartFramesStacksAndSavesItsData()
         {
-            var panel = Track(new SimpleBarChartPanel());
+            var panel = Shown(new SimpleBarChartPanel());
             panel.setYLabel("Count");
             panel.addData(new SimpleDataSet(new double[] { 1, 2 }, new double[] { 3, 4 }, "a", null, System.Drawing.Drawing2D.DashStyle.Solid));
             panel.addData(new SimpleDataSet(new double[] { 1, 2 }, new double[] { 5, 1 }, "b", null, System.Drawing.Drawing2D.DashStyle.Solid));
@@ -514,7 +545,7 @@ namespace Tests
         [Fact]
         public void QcHistogramBinsItsSets()
         {
-            var panel = Track(new SimpleHistogramPanel(true, true));
+            var panel = Shown(new SimpleHistogramPanel(true, true));
             panel.BinStrategy = new FixedBinStrategy(2);
             panel.addData(new DataSet1D(new double[] { 0, 0, 1, 2 }, "a", true, true));
             panel.addData(new DataSet1D(new double[] { 1, 2, 2, 2 }, "b", true, true));
@@ -531,7 +562,7 @@ namespace Tests
         [Fact]
         public void QcBoxPlotDrawsWhiskersOutliersAndTooltips()
         {
-            var panel = Track(new SimpleBoxPlotPanel());
+            var panel = Shown(new SimpleBoxPlotPanel());
             panel.addChartData(new SimpleBoxPlotDataEntry(1, new float[] { 1, 2, 3, 4, 5, 6, 7, 8, 40 }, "first"));
             panel.addChartData(new SimpleBoxPlotDataEntry(2, new float[] { 2, 3, 4, 5, 6 }, "second"));
             panel.refreshChart();
@@ -615,7 +646,7 @@ namespace Tests
         public void PlottablesBuildTheirChartForTheSelectedNode()
         {
             var lines = new Lines();
-            RadPanel outer = Track(lines.getPanel(new RadTreeNode() { Text = "node" }));
+            RadPanel outer = Shown(lines.getPanel(new RadTreeNode() { Text = "node" }));
             LineChartPanel chart = outer.Controls.OfType<LineChartPanel>().Single();
             Assert.Equal("node", chart.GraphPane.CurveList[0].Label.Text);
             Assert.True(chart.ShowSelection);
@@ -623,7 +654,7 @@ namespace Tests
             Assert.Empty(lines.getPanel(null).Controls);
 
             var stacks = new Stacks();
-            Track(stacks.getPanel(new RadTreeNode() { Text = "stacked" }));
+            Shown(stacks.getPanel(new RadTreeNode() { Text = "stacked" }));
             Assert.Equal(BarType.Stack, stacks.Chart.BarSettings.Type);
             Assert.Single(ContextMenu(stacks.Chart), t => t == "Relative");
             stacks.Relative.PerformClick();

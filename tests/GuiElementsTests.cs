@@ -30,6 +30,11 @@ namespace Tests
         /// </summary>
         public void Dispose()
         {
+            // every window is drawn once more with what the test left in it
+            foreach (Form form in created.OfType<Form>().Where(f => f.Visible))
+            {
+                form.Refresh();
+            }
             created.Reverse();
             created.ForEach(c => c.Dispose());
         }
@@ -37,6 +42,16 @@ namespace Tests
         private T Track<T>(T control) where T : IDisposable
         {
             created.Add(control);
+            return control;
+        }
+
+        /// <summary>Shows the control in a window and hands it back.</summary>
+        private T Shown<T>(T control) where T : Control
+        {
+            Form form = Track(new Form() { Size = new Size(1100, 650) });
+            form.Controls.Add(control);
+            form.Show();
+            Application.DoEvents();
             return control;
         }
 
@@ -111,7 +126,7 @@ namespace Tests
         [Fact]
         public void PeriodicTableLaysOutAllElementsAndRaisesTheTilesIsotope()
         {
-            var table = Track(new PeriodicTablePanel());
+            var table = Shown(new PeriodicTablePanel());
             TableLayoutPanel grid = All<TableLayoutPanel>(table).Single();
             Assert.Equal(118, grid.Controls.Count);
             Assert.Equal(new TableLayoutPanelCellPosition(17, 0), grid.GetPositionFromControl(Tile(table, "He")));
@@ -135,7 +150,7 @@ namespace Tests
         [Fact]
         public void ElementTileShowsItsIsotopeAndTakesAPickedOneAsDefault()
         {
-            var tile = Track(new ChemicalElementSplitButton("N"));
+            var tile = Shown(new ChemicalElementSplitButton("N"));
             Assert.Equal("7", Field<RadLabelElement>(tile, "atomicNumberLine").Text);
             Assert.Equal("14", Field<RadLabelElement>(tile, "massNumberBox").Text);
             Assert.Equal("N", Field<RadLabelElement>(tile, "symbolTextBox").Text);
@@ -157,7 +172,7 @@ namespace Tests
         [Fact]
         public void FormulaViewRendersAChemicalFormula()
         {
-            var view = Track(new ChemicalFormulaTextBox());
+            var view = Shown(new ChemicalFormulaTextBox());
             view.ChemicalFormula = new ProteomicsTools.Molecule.ChemicalFormula("+13C6+15N2-C6-N2");
             Assert.Equal(" + <sup> 13</sup>C<sub>6</sub><sup> 15</sup>N<sub>2</sub> - C<sub>6</sub>N<sub>2</sub>", view.getComplexHTMLFormula());
             view.ChemicalFormula = null;
