@@ -7,43 +7,40 @@ using ProteomicsTools.GUIElements;
 namespace Examples
 {
     /// <summary>
-    /// Shows the modification editor: pick the amino acid and type, press the H, C, N, O and S
-    /// tiles (or "Periodic Table") to add atoms with the sign of the +/- button, and "Save label"
-    /// stores the label in the folder given as first argument (default: a temp folder) and shows
-    /// it applied to a peptide. A second argument, a formula such as +13C6-C6, is loaded at start.
+    /// 007 GUI elements: the modification / label editor in a window. Press the H, C, N, O, S
+    /// tiles (pick an isotope from a tile's arrow first, toggle the sign with the +/- button) or
+    /// the periodic-table link to add atoms; the generated label title follows. "Save" stores the
+    /// label in the folder given as the first argument (default: a temporary folder), where the
+    /// editor also lists the saved labels. The example starts from a heavy-lysine label.
     /// </summary>
     public static class ProteomicsTools007
     {
         public static void Run(string[] args)
         {
-            string storage = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "ModificationEditorExample");
+            string storage = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "label-specifications");
             Directory.CreateDirectory(storage);
 
-            Form form = new Form();
-            form.Text = "Modification editor";
-            form.BackColor = Color.White;
-            form.ClientSize = new Size(440, 350);
-
             ModificationEditorPanel editor = new ModificationEditorPanel();
-            editor.Dock = DockStyle.Top;
-            editor.Height = 260;
+            editor.Dock = DockStyle.Fill;
             editor.setStoragePath(storage);
-            if (args.Length > 1)
-            {
-                editor.ParseFormula(args[1]);
-            }
 
-            Label result = new Label { Location = new Point(10, 295), Size = new Size(420, 50), Text = "Labels are saved in " + storage };
-            Button save = new Button { Text = "Save label", Location = new Point(10, 262), Width = 100 };
-            save.Click += (s, e) =>
+            Label result = new Label() { Dock = DockStyle.Bottom, Height = 40, AutoSize = false };
+            Button save = new Button() { Text = "Save", Dock = DockStyle.Bottom };
+            save.Click += (sender, e) =>
             {
                 ModificationEditorPanel.LabelSpecification label = editor.getLabelSpecification();
-                result.Text = label.ID + Environment.NewLine + "_PEPTIDEK_ -> " + label.Apply("_PEPTIDEK_");
+                result.Text = label.ID + "\n_PEPTIDEK_ -> " + label.Apply("_PEPTIDEK_");
             };
 
+            Form form = new Form() { Text = "Modification Editor", ClientSize = new Size(480, 380) };
             form.Controls.Add(editor);
             form.Controls.Add(save);
             form.Controls.Add(result);
+            form.Shown += (sender, e) =>
+            {
+                editor.ParseFormula("+13C6-C6");
+                result.Text = "Formula (HTML): " + editor.getComplexHTMLFormula();
+            };
             Application.Run(form);
         }
     }

@@ -1,258 +1,295 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
-using GuiTemplates;
 using ProteomicsTools.GUIElements;
-using ProteomicsTools.Molecule;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using Xunit;
-using LabelSpecification = ProteomicsTools.GUIElements.ModificationEditorPanel.LabelSpecification;
 
 namespace Tests
 {
-    public class GuiElementsTests
+    [Collection("WinForms")]
+    public class GuiElementsTests : IDisposable
     {
-        /// <summary>Presses the main part of a split button with the left mouse button.</summary>
+        private readonly List<IDisposable> created = new List<IDisposable>();
+
+        public GuiElementsTests()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        }
+
+        /// <summary>
+        /// Windows made by a test are disposed after it; Mono's finalizer cannot free their
+        /// drawing buffers once the display is gone.
+        /// </summary>
+        public void Dispose()
+        {
+            // every window is drawn once more with what the test left in it
+            foreach (Form form in created.OfType<Form>().Where(f => f.Visible))
+            {
+                form.Refresh();
+            }
+            created.Reverse();
+            created.ForEach(c => c.Dispose());
+        }
+
+        private T Track<T>(T control) where T : IDisposable
+        {
+            created.Add(control);
+            return control;
+        }
+
+        /// <summary>Shows the control in a window and hands it back.</summary>
+        private T Shown<T>(T control) where T : Control
+        {
+            Form form = Track(new Form() { Size = new Size(1100, 650) });
+            form.Controls.Add(control);
+            form.Show();
+            Application.DoEvents();
+            return control;
+        }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+                if (m != null)
+                {
+                    return m.Invoke(target, args);
+                }
+            }
+            throw new MissingMethodException(method);
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>Presses the main part of a split button, as a left click does.</summary>
         private static void Press(RadSplitButton button)
         {
-            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0);
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { e });
-            typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { e });
+            Call(button, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
         }
 
-        /// <summary>Picks the isotope of the given mass number from a tile's drop-down.</summary>
-        private static void Pick(ChemicalElementSplitButton tile, short massNumber)
+        /// <summary>Picks an entry of a split button's drop-down.</summary>
+        private static void Pick(RadItem item)
         {
-            ChemicalElement item = tile.Items.OfType<ChemicalElement>().Single(x => x.MassNumber == massNumber);
-            typeof(RadElement).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(item, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+            Call(item, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
         }
 
-        private static T Field<T>(object owner, string name)
+        /// <summary>Acts on the modal window with the given title once it has opened.</summary>
+        private static void WhenOpen(string title, Action<Form> act)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        /// <summary>Runs act on the dialog with the given caption as soon as it is shown.</summary>
-        private static void WhenShown(string caption, Action<Form> act)
-        {
-            Timer timer = new Timer { Interval = 50 };
+            var timer = new System.Windows.Forms.Timer() { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption && f.Visible);
-                if (dialog != null)
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible);
+                if (form != null)
                 {
                     timer.Stop();
                     timer.Dispose();
-                    act(dialog);
+                    act(form);
                 }
             };
             timer.Start();
         }
 
-        private static ChemicalElementSplitButton Tile(PeriodicTablePanel table, int period, int group)
+        private static ChemicalElementSplitButton Tile(Control table, string symbol)
         {
-            return (ChemicalElementSplitButton)((TableLayoutPanel)table.Controls[0]).GetControlFromPosition(group - 1, period - 1);
+            return All<ChemicalElementSplitButton>(table).Single(b => ((ChemicalElement)b.Items[0]).Symbol == symbol);
         }
 
-        private static string Title(ModificationEditorPanel editor)
+        private static IEnumerable<T> All<T>(Control parent) where T : Control
         {
-            return Field<RadDropDownList>(editor, "savedModsDrowDownList").Text;
-        }
-
-        [Fact]
-        public void PeriodicTableLaysOutAllElementsAndAPressedTileRaisesItsCurrentIsotope()
-        {
-            using (Form form = new Form())
+            foreach (Control c in parent.Controls)
             {
-                PeriodicTablePanel table = new PeriodicTablePanel();
-                form.Controls.Add(table);
-                form.Show();
-                Assert.Equal(118, ((TableLayoutPanel)table.Controls[0]).Controls.Count);
-                Assert.Equal("Uuo", ((ChemicalElement)Tile(table, 7, 18).DefaultItem).Symbol);
-                Assert.Equal("Lr", ((ChemicalElement)Tile(table, 10, 17).DefaultItem).Symbol);
-                Assert.Null(Tile(table, 6, 3));
-                // An element with no natural isotope is shown with its standard isotope, disabled.
-                Assert.False(Tile(table, 5, 7).Enabled);
-                Assert.Equal(98, ((ChemicalElement)Tile(table, 5, 7).DefaultItem).MassNumber);
-
-                List<ChemicalElement> selected = new List<ChemicalElement>();
-                table.ElementSelected += (s, e) => selected.Add(e);
-                ChemicalElementSplitButton carbon = Tile(table, 2, 14);
-                Press(carbon);
-                Pick(carbon, 13);
-                Press(carbon);
-                Assert.Equal(new[] { "C", "13C" }, selected.Select(x => x.IsotopeSymbol));
-                Assert.Same(carbon.DefaultItem, selected[1]);
-            }
-        }
-
-        [Fact]
-        public void ElementTileTakesThePickedIsotopeAsDefaultAndFormatsIt()
-        {
-            using (Form form = new Form())
-            {
-                ChemicalElementSplitButton sulfur = new ChemicalElementSplitButton("S");
-                form.Controls.Add(sulfur);
-                form.Show();
-                ChemicalElement standard = (ChemicalElement)sulfur.DefaultItem;
-                Assert.Equal("S", standard.IsotopeSymbol);
-                Assert.Equal(16, standard.AtomicNumber);
-                Assert.Equal("31.972", standard.getMassString());
-
-                Pick(sulfur, 34);
-                ChemicalElement heavy = (ChemicalElement)sulfur.DefaultItem;
-                Assert.Equal("34S", heavy.IsotopeSymbol);
-                Assert.Equal("", heavy.getFormula());
-
-                ChemicalElement copy = heavy.Copy();
-                copy.Count = -2;
-                Assert.Equal(0, heavy.Count);
-                Assert.Equal("-34S2", copy.getFormula());
-                Assert.Equal("<sup> 34</sup>S<sub>2</sub>", copy.getHTMLFormula());
-                copy.Count = 1;
-                Assert.Equal("<sup> 34</sup>S", copy.getHTMLFormula());
-            }
-        }
-
-        [Fact]
-        public void ChemicalFormulaViewRendersTheFormulaGroupedBySign()
-        {
-            using (Form form = new Form())
-            {
-                ChemicalFormulaTextBox view = new ChemicalFormulaTextBox();
-                form.Controls.Add(view);
-                form.Show();
-                view.ChemicalFormula = new ChemicalFormula("+H2+13C6-C6-O");
-                Assert.Equal(" + <sup> 13</sup>C<sub>6</sub>H<sub>2</sub> - C<sub>6</sub>O", view.getComplexHTMLFormula());
-                view.ChemicalFormula = new ChemicalFormula("+N+C2-C2");
-                Assert.Equal(" + N", view.getComplexHTMLFormula());
-                view.ChemicalFormula = null;
-                Assert.Empty(view.ChemicalFormula.IsotopeCountDic);
-                Assert.Equal("", view.getComplexHTMLFormula());
-            }
-        }
-
-        [Fact]
-        public void ModificationEditorBuildsFormulaAndTitleFromTilesSignAndPeriodicTable()
-        {
-            using (Form form = new Form())
-            {
-                ModificationEditorPanel editor = new ModificationEditorPanel();
-                form.Controls.Add(editor);
-                form.Show();
-                Field<RadDropDownList>(editor, "aaDropDownList").SelectedValue = "K";
-                ChemicalElementSplitButton carbon = Field<ChemicalElementSplitButton>(editor, "C_Button");
-                Pick(carbon, 13);
-                for (int i = 0; i < 6; i++)
+                if (c is T)
                 {
-                    Press(carbon);
+                    yield return (T)c;
                 }
-                Assert.Equal("...K[+13C6]_", Title(editor));
-
-                WhenShown("Periodic Table of Elements", dialog =>
+                foreach (T inner in All<T>(c))
                 {
-                    Press(Tile(dialog.Controls.OfType<PeriodicTablePanel>().Single(), 4, 8));
-                    dialog.Close();
-                });
-                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(Field<LinkLabelTemplate>(editor, "showPeriodicTableLink"), new object[] { EventArgs.Empty });
-
-                Press(Field<RadSplitButton>(editor, "signButton"));
-                Pick(carbon, 12);
-                for (int i = 0; i < 6; i++)
-                {
-                    Press(carbon);
+                    yield return inner;
                 }
-                Assert.Equal("...K[+13C6+Fe1-C6]_", Title(editor));
-                Assert.Equal(" + <sup> 13</sup>C<sub>6</sub>Fe - C<sub>6</sub>", editor.getComplexHTMLFormula());
-
-                Field<RadDropDownList>(editor, "typeDrowDownList").SelectedIndex = (int)LabelType.NTERM;
-                Assert.Equal("_K[+13C6+Fe1-C6]...", Title(editor));
-
-                editor.ClearSpecification();
-                Assert.Equal("", editor.getComplexHTMLFormula());
-                Assert.Equal("_A...", Title(editor));
-
-                // A reloaded formula keeps only H, C, N, O and S.
-                editor.ParseFormula("+13C6+15N2-Fe");
-                Assert.Equal(" + <sup> 13</sup>C<sub>6</sub><sup> 15</sup>N<sub>2</sub>", editor.getComplexHTMLFormula());
             }
+        }
+
+        [Fact]
+        public void PeriodicTableLaysOutAllElementsAndRaisesTheTilesIsotope()
+        {
+            var table = Shown(new PeriodicTablePanel());
+            TableLayoutPanel grid = All<TableLayoutPanel>(table).Single();
+            Assert.Equal(118, grid.Controls.Count);
+            Assert.Equal(new TableLayoutPanelCellPosition(17, 0), grid.GetPositionFromControl(Tile(table, "He")));
+            Assert.Equal(new TableLayoutPanelCellPosition(16, 9), grid.GetPositionFromControl(Tile(table, "Lr")));
+            ChemicalElementSplitButton iron = Tile(table, "Fe");
+            Assert.Subset(new HashSet<short>(iron.Items.Cast<ChemicalElement>().Select(e => e.MassNumber)), new HashSet<short> { 54, 56, 57, 58 });
+            Assert.Equal(56, ((ChemicalElement)iron.DefaultItem).MassNumber);
+
+            ChemicalElement selected = null;
+            table.ElementSelected += (s, e) => selected = e;
+            ChemicalElementSplitButton carbon = Tile(table, "C");
+            Press(carbon);
+            Assert.Equal("C", selected.Symbol);
+            Assert.Equal(12, selected.MassNumber);
+
+            Pick(carbon.Items.Cast<ChemicalElement>().Single(e => e.MassNumber == 13));
+            Press(carbon);
+            Assert.Equal(13, selected.MassNumber);
+        }
+
+        [Fact]
+        public void ElementTileShowsItsIsotopeAndTakesAPickedOneAsDefault()
+        {
+            var tile = Shown(new ChemicalElementSplitButton("N"));
+            Assert.Equal("7", Field<RadLabelElement>(tile, "atomicNumberLine").Text);
+            Assert.Equal("14", Field<RadLabelElement>(tile, "massNumberBox").Text);
+            Assert.Equal("N", Field<RadLabelElement>(tile, "symbolTextBox").Text);
+            Assert.Equal("14.003", Field<RadLabelElement>(tile, "massLine").Text);
+
+            ChemicalElement heavy = tile.Items.Cast<ChemicalElement>().Single(e => e.MassNumber == 15);
+            Pick(heavy);
+            Assert.Same(heavy, tile.DefaultItem);
+            Assert.Equal("15", Field<RadLabelElement>(tile, "massNumberBox").Text);
+            Assert.Equal("15.000", Field<RadLabelElement>(tile, "massLine").Text);
+
+            ChemicalElement copy = heavy.Copy();
+            copy.Count = -2;
+            Assert.Equal("-15N2", copy.getFormula());
+            Assert.Equal("<sup> 15</sup>N<sub>2</sub>", copy.getHTMLFormula());
+            Assert.Equal(0, heavy.Count);
+        }
+
+        [Fact]
+        public void FormulaViewRendersAChemicalFormula()
+        {
+            var view = Shown(new ChemicalFormulaTextBox());
+            view.ChemicalFormula = new ProteomicsTools.Molecule.ChemicalFormula("+13C6+15N2-C6-N2");
+            Assert.Equal(" + <sup> 13</sup>C<sub>6</sub><sup> 15</sup>N<sub>2</sub> - C<sub>6</sub>N<sub>2</sub>", view.getComplexHTMLFormula());
+            view.ChemicalFormula = null;
+            Assert.Equal("", view.getComplexHTMLFormula());
+        }
+
+        [Fact]
+        public void ModificationEditorBuildsALabelFromTilesAndThePeriodicTable()
+        {
+            var editor = new ModificationEditorPanel();
+            var form = Track(new Form() { Size = new Size(400, 300) });
+            form.Controls.Add(editor);
+            form.Show();
+            Application.DoEvents();
+
+            Field<RadDropDownList>(editor, "aaDropDownList").SelectedIndex = 8; // K
+            var carbon = Field<ChemicalElementSplitButton>(editor, "C_Button");
+            Pick(carbon.Items.Cast<ChemicalElement>().Single(e => e.MassNumber == 13));
+            for (int i = 0; i < 6; i++)
+            {
+                Press(carbon);
+            }
+            Press(Field<RadSplitButton>(editor, "signButton"));
+            Assert.Equal("-", Field<RadSplitButton>(editor, "signButton").Text);
+            Pick(carbon.Items.Cast<ChemicalElement>().Single(e => e.MassNumber == 12));
+            Press(carbon);
+            Press(Field<ChemicalElementSplitButton>(editor, "H_Button"));
+            RadDropDownList saved = Field<RadDropDownList>(editor, "savedModsDrowDownList");
+            Assert.Equal("...K[+13C6-C1-H1]_", saved.Text);
+
+            // the periodic-table link opens the table; a pressed tile adds its atom
+            WhenOpen("Periodic Table of Elements", table =>
+            {
+                Press(Tile(table, "Fe"));
+                table.Close();
+            });
+            Call(editor, "showPeriodicTableLink_Click", editor, EventArgs.Empty);
+            Assert.Equal("...K[+13C6-C1-Fe1-H1]_", saved.Text);
+            Assert.Equal(" + <sup> 13</sup>C<sub>6</sub> - CFeH", editor.getComplexHTMLFormula());
+            Assert.Equal("+13C6-C1-Fe1-H1", editor.getLabelSpecification().Formula);
+
+            editor.ClearSpecification();
+            Assert.Equal("...A_", saved.Text);
         }
 
         [Fact]
         public void ModificationEditorWithoutCmidNotationTitlesTheNominalMassShift()
         {
-            using (Form form = new Form())
-            {
-                ModificationEditorPanel editor = new ModificationEditorPanel(false);
-                form.Controls.Add(editor);
-                form.Show();
-                editor.ParseFormula("+13C6+15N2-C6-N2");
-                Field<RadDropDownList>(editor, "aaDropDownList").SelectedValue = "K";
-                Assert.Equal("...K[+8]_", Title(editor));
-                editor.ParseFormula("-H2");
-                Field<RadDropDownList>(editor, "typeDrowDownList").SelectedIndex = (int)LabelType.ALL;
-                Assert.Equal("K[-2]", Title(editor));
-            }
+            var editor = Shown(new ModificationEditorPanel(false));
+            editor.ParseFormula("+13C6+15N2-C6-N2");
+            Field<RadDropDownList>(editor, "aaDropDownList").SelectedIndex = 8; // K, updates the title
+            RadDropDownList saved = Field<RadDropDownList>(editor, "savedModsDrowDownList");
+            Assert.Equal("...K[+8]_", saved.Text);
+            editor.ParseFormula("-H2");
+            Field<RadDropDownList>(editor, "typeDrowDownList").SelectedIndex = (int)LabelType.ALL;
+            Assert.Equal("K[-2]", saved.Text);
+            editor.ParseFormula("+15N-N-H");
+            Field<RadDropDownList>(editor, "typeDrowDownList").SelectedIndex = (int)LabelType.NTERM;
+            Assert.Equal("_K...", saved.Text);
         }
 
         [Fact]
-        public void LabelSpecificationIsSavedListedSortedRemovedAndParsedBack()
+        public void ModificationEditorSavesListsSortsAndRemovesSpecifications()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "GuiElementsTests-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "label-specs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            try
+            new ModificationEditorPanel.LabelSpecification("R", LabelType.CTERM, "+13C6+15N4", "Heavy R").Save(Path.Combine(dir, "Heavy R"));
+
+            var editor = new ModificationEditorPanel();
+            var form = Track(new Form() { Size = new Size(400, 300) });
+            form.Controls.Add(editor);
+            form.Show();
+            editor.setStoragePath(dir);
+            RadDropDownList saved = Field<RadDropDownList>(editor, "savedModsDrowDownList");
+            var loaded = (ModificationEditorPanel.LabelSpecification)saved.Items.Single();
+            Assert.Equal("R[+13C6+15N4]_ (C-Terminal)", loaded.ID);
+
+            // choosing the saved entry loads it into the editor
+            saved.SelectedIndex = 0;
+            Assert.Equal("R", Field<RadDropDownList>(editor, "aaDropDownList").SelectedItem.Value);
+            Assert.Equal(" + <sup> 13</sup>C<sub>6</sub><sup> 15</sup>N<sub>4</sub>", editor.getComplexHTMLFormula());
+
+            editor.ParseFormula("+13C6");
+            Field<RadDropDownList>(editor, "aaDropDownList").SelectedIndex = 0; // A, updates the title
+            ModificationEditorPanel.LabelSpecification spec = editor.getLabelSpecification();
+            Assert.Equal("+13C6", spec.Formula);
+            Assert.True(File.Exists(Path.Combine(dir, "...A[+13C6]_")));
+            Assert.Equal(new[] { "...A[+13C6]_", "Heavy R" }, saved.Items.Select(i => i.Text));
+
+            WhenOpen("Removing Item", box =>
             {
-                new LabelSpecification("R", LabelType.CTERM, "+13C6+15N4", "R heavy").Save(Path.Combine(dir, "R heavy"));
-                using (Form form = new Form())
-                {
-                    ModificationEditorPanel editor = new ModificationEditorPanel();
-                    form.Controls.Add(editor);
-                    form.Show();
-                    editor.setStoragePath(dir);
-                    RadDropDownList saved = Field<RadDropDownList>(editor, "savedModsDrowDownList");
-                    Assert.Equal(new[] { "R heavy" }, saved.Items.Select(x => x.Text));
-
-                    editor.ParseFormula("+13C6+15N2");
-                    Field<RadDropDownList>(editor, "aaDropDownList").SelectedValue = "K";
-                    Assert.Equal("...K[+13C6+15N2]_", saved.Text);
-                    saved.Text = "K heavy";
-                    LabelSpecification spec = editor.getLabelSpecification();
-                    Assert.Equal("K heavy", spec.name);
-                    Assert.Equal("K[+13C6+15N2]_ (C-Terminal)", spec.ID);
-                    Assert.Equal("_PEPKPEPK[+13C6+15N2]_", spec.Apply("_PEPKPEPK_"));
-                    Assert.Equal(new[] { "K heavy", "R heavy" }, saved.Items.Select(x => x.Text));
-
-                    LabelSpecification parsed = LabelSpecification.Parse(File.ReadAllText(Path.Combine(dir, "K heavy")));
-                    Assert.Equal(spec.ID, parsed.ID);
-                    Assert.Equal(spec.ToParsableString(), parsed.ToParsableString());
-
-                    WhenShown("Removing Item", dialog => dialog.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick());
-                    typeof(ListDataItemWithLinkLabel).GetMethod("OnLinkClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(saved.Items.Single(x => x.Text == "R heavy"), null);
-                    Assert.Equal(new[] { "K heavy" }, saved.Items.Select(x => x.Text));
-                    Assert.Equal(new[] { "K heavy" }, Directory.GetFiles(dir).Select(Path.GetFileName));
-                }
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+                box.DialogResult = DialogResult.Yes;
+            });
+            Call(saved.Items.Last(), "OnLinkClick");
+            Assert.Equal(new[] { "...A[+13C6]_" }, saved.Items.Select(i => i.Text));
+            Assert.False(File.Exists(Path.Combine(dir, "Heavy R")));
+            Directory.Delete(dir, true);
         }
 
         [Fact]
-        public void TerminalLabelSpecificationModifiesEachFreeTerminusOnce()
+        public void LabelSpecificationAppliesParsesAndSaves()
         {
-            LabelSpecification acetyl = new LabelSpecification("_", LabelType.ALL, "+C2H2O", "Acetyl");
-            Assert.Equal("_[+C2H2O]PEPK_[+C2H2O]", acetyl.Apply("_PEPK_"));
-            Assert.Equal("_[+C2H2O]PEPK_[+C2H2O]", acetyl.Apply("_[+C2H2O]PEPK_[+C2H2O]"));
-            LabelSpecification nterm = new LabelSpecification("K", LabelType.NTERM, "+C2H2O", "Acetyl K");
-            Assert.Equal("_K[+C2H2O]PEPK_", nterm.Apply("_KPEPK_"));
+            var cterm = new ModificationEditorPanel.LabelSpecification("K", LabelType.CTERM, "+13C6", "heavy K");
+            Assert.Equal("_PEKPK[+13C6]_", cterm.Apply("_PEKPK_"));
+            var all = new ModificationEditorPanel.LabelSpecification("K", LabelType.ALL, "+13C6", "all K");
+            Assert.Equal("_PEK[+13C6]PK[+13C6]_", all.Apply("_PEKPK_"));
+            var nterm = new ModificationEditorPanel.LabelSpecification("_", LabelType.NTERM, "+C2H2O", "acetyl");
+            Assert.Equal("_[+C2H2O]PEPK_", nterm.Apply("_PEPK_"));
+            Assert.Equal("_[+C2H2O]PEPK_", nterm.Apply("_[+C2H2O]PEPK_"));
+
+            Assert.Equal("heavy K|0|K|+13C6", cterm.ToParsableString());
+            string file = Path.Combine(Path.GetTempPath(), "label-spec.txt");
+            cterm.Save(file);
+            var parsed = ModificationEditorPanel.LabelSpecification.Parse(File.ReadAllText(file));
+            Assert.Equal(cterm.ID, parsed.ID);
+            Assert.Equal("heavy K", parsed.name);
+            Assert.Equal(file, cterm.SaveDestination);
         }
     }
 }

@@ -1,22 +1,24 @@
 using System.Windows.Forms;
 using Telerik.WinControls;
+using Telerik.WinControls.UI;
 
 namespace ProteomicsTools.GUIElements
 {
-    /// <summary>
-    /// The handler that the constructor wires to the H, C, N, O and S tiles.
-    /// </summary>
     public partial class ModificationEditorPanel
     {
         /// <summary>
-        /// A pressed tile adds one atom of its default isotope with the sign shown on signButton,
-        /// as a pick from the periodic table does; the action button's Tag holds the tile.
+        /// A press on the H, C, N, O or S tile adds one atom of the isotope the tile shows, with
+        /// the sign shown on signButton, as a pick from the periodic table does.
         /// </summary>
         void splitButton_MouseDown(object sender, MouseEventArgs e)
         {
-            addToFormula((ChemicalElement)((ChemicalElementSplitButton)((RadElement)sender).Tag).DefaultItem, signButton.Text);
-            updateFormular();
-            updateTitle();
+            RadSplitButton button = (RadSplitButton)((RadElement)sender).Tag;
+            if (button.DefaultItem is ChemicalElement)
+            {
+                addToFormula((ChemicalElement)button.DefaultItem, signButton.Text);
+                updateFormular();
+                updateTitle();
+            }
         }
     }
 }

@@ -3,20 +3,18 @@ using Telerik.WinControls;
 
 namespace ProteomicsTools.GUIElements
 {
-    /// <summary>
-    /// The handler that initElementButtion wires to each tile's action button.
-    /// </summary>
     public partial class PeriodicTablePanel
     {
         /// <summary>
-        /// A pressed tile raises ElementSelected with the tile's current default isotope; the
-        /// action button's Tag holds the tile.
+        /// A press on a tile's action part selects the isotope the tile currently shows: the
+        /// action button's Tag holds the tile, whose DefaultItem is that isotope.
         /// </summary>
         private void button_MouseDown(object sender, MouseEventArgs e)
         {
-            if (ElementSelected != null)
+            ChemicalElementSplitButton button = (ChemicalElementSplitButton)((RadElement)sender).Tag;
+            if (ElementSelected != null && button.DefaultItem is ChemicalElement)
             {
-                ElementSelected(this, (ChemicalElement)((ChemicalElementSplitButton)((RadElement)sender).Tag).DefaultItem);
+                ElementSelected(this, (ChemicalElement)button.DefaultItem);
             }
         }
     }
