@@ -79,6 +79,12 @@ namespace Tests
             Assert.Equal("Human", opened.Organism);
             Assert.Equal(3, opened.NrOfEntries);
             Assert.Equal("Accession", opened.ParsingRule.InferenceToken);
+            ManagedFASTAFile.ManagedFASTAProteinReader reader = opened.getProteinReader();
+            Assert.Equal("P02768", reader.Read().InferenceId);
+            Assert.NotNull(reader.Read());
+            Assert.NotNull(reader.Read());
+            Assert.Null(reader.Read());
+            reader.Close();
 
             List<Tuple<int, int>> progress = new List<Tuple<int, int>>();
             int finished = 0;
