@@ -228,6 +228,7 @@ namespace ProteomicsTools.Data
 			// names are lower case.
 			if (!Enum.TryParse(frg_type.ToLower(), out ionType))
 			{
+				ionType = IonTypes.UNKNOWN;
 				return "Invalid fragment ion type '" + frg_type + "'";
 			}
 			return null;
