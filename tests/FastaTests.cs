@@ -251,5 +251,39 @@ namespace Tests
             new FastaAnnotator(UniProtRule()).annotate(lists);
             Assert.Equal("P01308", second.InferenceId);
         }
+    
+        [Fact]
+        public void FastaDatabaseManagerIndexesAFolderAndKeepsRules()
+        {
+            string folder = Path.GetDirectoryName(WriteFile("first.fasta", UNIPROT_FASTA));
+            ManagedFASTAFile first = ManagedFASTAFile.fromTextFile(Path.Combine(folder, "first.fasta"));
+            first.ParsingRule = UniProtRule();
+            first.saveAs(Path.Combine(folder, "first"));
+            string ruleFile = Path.Combine(folder, "rules.bin");
+
+            FASTADBManager manager = FASTADBManager.buildInstance(folder, ruleFile);
+            Assert.Same(manager, FASTADBManager.getInstance());
+            Assert.Equal(3, manager.getFASTAByOriginalFileName(" FIRST.fasta").Single().NrOfEntries);
+            Assert.Null(manager.getFASTAByOriginalFileName("second.fasta"));
+            Assert.True(manager.isPremadeRule(FASTADBManager.WORMPEP));
+            Assert.Equal("Accession", manager.FASTAParsingRuleDB[FASTADBManager.UNIPROT].InferenceToken);
+            Assert.Equal("Q17665", manager.FASTAParsingRuleDB[FASTADBManager.WORMPEP].Parse(">BMAA0000002 trx-1 WBGene00020105 locus:trx-1 thioredoxin family member (trx-1) status:Live UniProt:Q17665 protein_id:CCD62369.1")["UniProtId"]);
+
+            FASTAParsingRule mine = new FASTAParsingRule(ParsingRule.generate(">$[Accession]$ $[Species]$", new HashSet<string> { "Accession", "Species" }, '$', "x", false), "Accession");
+            manager.AddRule("Mine", mine);
+            Assert.Contains("Species", manager.AllUsedKeywords);
+            Dictionary<string, byte[]> stored = (Dictionary<string, byte[]>)CachingFramework.BinaryConverter.readObject(File.ReadAllBytes(ruleFile), typeof(Dictionary<string, byte[]>));
+            Assert.Equal(mine, FASTAParsingRule.ParseBytes(stored["Mine"]));
+            manager.RemoveRule("Mine");
+            Assert.False(manager.ContainsRuleByName("Mine"));
+            Assert.DoesNotContain("Species", manager.AllUsedKeywords);
+
+            File.Copy(Path.Combine(folder, "first.bgsfasta"), Path.Combine(folder, "copy.bgsfasta"));
+            for (int i = 0; i < 50 && manager.getAllManagedFASTAFiles().Count < 2; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Equal(2, manager.getFASTAByOriginalFileName("first.fasta").Count);
+        }
     }
 }

@@ -53,7 +53,7 @@ namespace ProteomicsTools
                     // The output name is the source file name without its extension plus
                     // ".bgsfasta"; an existing file of that name in the destination is the save
                     // method's concern.
-                    input.saveAs(destination + "\\" + input.Name + ".bgsfasta");
+                    input.saveAs(Path.Combine(destination, input.Name + ".bgsfasta"));
                     // The carriage returns and spaces blank out the "Converting..." text so the
                     // line ends with only the file name and OK.
                     Console.WriteLine("\r                                                                            \r" + EnvironmentVariables.FileUtil.getFileName(sourcePathname, true) + " OK");
