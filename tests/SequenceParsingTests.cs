@@ -248,7 +248,8 @@ namespace Tests
             Assert.Equal(IonTypes.y, TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.t_fragmentIonSeries, "Y", out error));
             Assert.Null(TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.t_fragmentIonSeries, "q", out error));
             Assert.NotNull(error);
-            Assert.IsType<LossType>(TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.t_fragmentIonLossType, "H2O", out error));
+            Assert.Equal("H2O", ((LossType)TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.t_fragmentIonLossType, "H2O", out error)).Label);
+            Assert.True(((LossType)TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.t_fragmentIonLossType, "NotALoss", out error)).IsNoLoss);
             Assert.Equal("hi there", TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.eg_comment, " hi there ", out error));
         }
 
