@@ -122,9 +122,8 @@ namespace Tests
         {
             Assert.Equal("LysC/P", AbstractEnzyme.getProtease("lysc/p").name);
             Assert.Null(AbstractEnzyme.getProtease("Pepsin"));
-            Assert.Superset(new HashSet<string> { "Trypsin", "TrypsinP", "LysC", "LysC/P", "CNBr" },
+            Assert.Equal(new HashSet<string> { "Trypsin", "TrypsinP", "LysC", "LysC/P", "CNBr" },
                 new HashSet<string>(AbstractEnzyme.getProteases().Select(e => e.name)));
-            Assert.Equal(5, AbstractEnzyme.getProteases().Count);
         }
 
         [Fact]

@@ -25,7 +25,6 @@ namespace FragLib.Digest
         private HashSet<CleavedProtein> _proteins = new HashSet<CleavedProtein>();
 
         private object LOCK_OUTER_RESULTS = new object();
-        private object LOCK_RESULTS = new object();
 
         public ProteinDigest(DigestOptions options)
         {
