@@ -4,9 +4,12 @@ using System.IO;
 using System.Linq;
 using BGSMSEnums;
 using EnvironmentVariables;
+using FragLib.Fragments;
+using FragLib.TransferObjects;
 using MassRecalibrationLibrary;
 using PropertiesManagerNS;
 using ProteomicsTools;
+using ProteomicsTools.Molecule;
 using ProteomicsTools.MSAlgorithms;
 using ProteomicsTools.MSAlgorithms.Resolution;
 using ProteomicsTools.MSAlgorithms.Scoring;
@@ -441,6 +444,37 @@ namespace Tests
             Assert.Equal(2.5 - halfWidthAt20 * 1.15, best.StartRT, 1);
             Assert.Equal(2.5 + halfWidthAt20 * 1.15, best.EndRT, 1);
             Assert.True(best.StartIndex < 50 && best.EndIndex > 50);
+        }
+
+        /// <summary>
+        /// Ranked features, one two-isotope feature per (m/z, intensity) pair at charge 1.
+        /// </summary>
+        private static Dictionary<int, List<RankedMSFeature>> rankedSpectrum(IEnumerable<Tuple<double, float>> peaks)
+        {
+            var features = peaks.Select(p => new MSFeature(envelope(p.Item1, 1, p.Item2, 1, 0.3), 1)).ToList();
+            return new MSFeatureRanking().getRankedFeatures(new Dictionary<int, List<MSFeature>> { { 0, features } });
+        }
+
+        // Job 13: a spectrum that holds a peptide's b and y ions among noise scores far higher for
+        // it than for another peptide; an empty spectrum scores nothing.
+        [Fact]
+        public void BinomialScoreFavoursThePeptideWhoseIonsAreRankedHigh()
+        {
+            Fragmentation fragmentation = new Fragmentation();
+            FragmentationOptions options = new FragmentationOptions(new HashSet<IonTypes> { IonTypes.b, IonTypes.y }, new LossType[0]);
+            List<FragmentIon> ions = fragmentation.getFragments("PEPTIDEK", 2, options).Where(i => i.Charge == 1).ToList();
+            List<FragmentIon> other = fragmentation.getFragments("GLSAWNQR", 2, options).Where(i => i.Charge == 1).ToList();
+            Random random = new Random(7);
+            var peaks = ions.Select(i => Tuple.Create(i.Mz, 1000f + random.Next(1000)))
+                .Concat(Enumerable.Range(0, 40).Select(k => Tuple.Create(150 + random.NextDouble() * 800, (float)random.Next(10, 900)))).ToList();
+            var ranked = rankedSpectrum(peaks);
+
+            AndromedaScore score = new AndromedaScore(fragmentation);
+            double own = score.score(ranked, 10, "PEPTIDEK", ions);
+            double foreign = score.score(ranked, 10, "GLSAWNQR", other);
+            Assert.True(own > 40, "own " + own);
+            Assert.True(own > 3 * foreign, own + " vs " + foreign);
+            Assert.Equal(double.Epsilon, score.score(new Dictionary<int, List<RankedMSFeature>>(), 10, "PEPTIDEK", ions));
         }
 
         // Job 7c: rounds of best non-clashing candidates find each envelope once, at its
