@@ -332,7 +332,7 @@ namespace Tests
         }
 
         // Job 7a: the first charge, from high to low, whose envelope matches the prediction; a
-        // small peak one isotope below the monoisotope is shifted out of the feature.
+        // peak one isotope below the monoisotope, at 40% of its height, is shifted out of the feature.
         [Fact]
         public void FirstGenerationFeaturesFindTheMonoisotopeBehindALowerPeak()
         {
