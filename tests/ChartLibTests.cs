@@ -22,55 +22,13 @@ using ZedGraph;
 namespace Tests
 {
     [Collection("WinForms")]
-    public class ChartLibTests : IDisposable
+    public class ChartLibTests : WindowTests
     {
-        private readonly List<IDisposable> created = new List<IDisposable>();
-
-        public ChartLibTests()
-        {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-        }
-
-        /// <summary>
-        /// Windows made by a test are disposed after it; Mono's finalizer cannot free their
-        /// drawing buffers once the display is gone.
-        /// </summary>
-        public void Dispose()
-        {
-            // every window is drawn once more with what the test left in it
-            foreach (Form form in created.OfType<Form>().Where(f => f.Visible))
-            {
-                form.Refresh();
-            }
-            created.Reverse();
-            created.ForEach(c => c.Dispose());
-        }
-
-        private T Track<T>(T control) where T : IDisposable
-        {
-            created.Add(control);
-            return control;
-        }
-
         private static string TempFile(string name)
         {
             string dir = Path.Combine(Path.GetTempPath(), "chartlib-tests");
             Directory.CreateDirectory(dir);
             return Path.Combine(dir, name);
-        }
-
-        private static object Call(object target, string method, params object[] args)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-                if (m != null)
-                {
-                    return m.Invoke(target, args);
-                }
-            }
-            throw new MissingMethodException(method);
         }
 
         private static T Field<T>(object target, string name)

@@ -18,7 +18,7 @@ namespace Tests
     /// FragLib: digests, proteotypicity checks and fragment ions on small FASTA files and peptide
     /// lists that the tests write, with masses checked against monoisotopic values.
     /// </summary>
-    public class FragLibTests : IDisposable
+    public class FragLibTests : TempFolderTests
     {
         // Trypsin: PEPTIDEK | AGSWLRPQLLK (R before P stays) | MAGVNR
         private const string Seq = "PEPTIDEKAGSWLRPQLLKMAGVNR";
@@ -30,26 +30,6 @@ namespace Tests
             "PEPTIDEKWQHNVLLRGGGYDFSAK\n" +
             ">sp|RevP00001|ONE_HUMAN Decoy OS=Homo sapiens GN=ONE PE=1 SV=1\n" +
             "KLLQPRLWSGAKEDITPEP\n";
-
-        private readonly string dir;
-
-        public FragLibTests()
-        {
-            dir = Path.Combine(Path.GetTempPath(), "fraglibtests_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string Write(string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
 
         private static DigestOptions Options(AbstractEnzyme enzyme, int missed = 0, bool semi = false, params int[] charges)
         {

@@ -17,7 +17,7 @@ namespace Tests
     /// GO ontology, annotation files, enrichment and clustering on a toy ontology and GAF files
     /// that the tests write.
     /// </summary>
-    public class GeneOntologyTests : IDisposable
+    public class GeneOntologyTests : TempFolderTests
     {
         private const string Obo =
             "format-version: 1.2\ndate: 01:01:2020 10:00\n\n" +
@@ -32,26 +32,6 @@ namespace Tests
             "[Term]\nid: GO:0000010\nname: kinase activity\nnamespace: molecular_function\nis_a: GO:0003674\n\n" +
             "[Term]\nid: GO:0000020\nname: nucleus\nnamespace: cellular_component\nis_a: GO:0005575\nrelationship: part_of GO:0005575\n\n" +
             "[Typedef]\nid: part_of\nname: part of\n";
-
-        private readonly string dir;
-
-        public GeneOntologyTests()
-        {
-            dir = Path.Combine(Path.GetTempPath(), "gotests_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string Write(string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
 
         private static string GafLine(string accession, string goID, string aspect, string qualifier = "", string evidence = "IDA")
         {

@@ -15,36 +15,8 @@ using Xunit;
 namespace Tests
 {
     [Collection("WinForms")]
-    public class GuiElementsTests : IDisposable
+    public class GuiElementsTests : WindowTests
     {
-        private readonly List<IDisposable> created = new List<IDisposable>();
-
-        public GuiElementsTests()
-        {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-        }
-
-        /// <summary>
-        /// Windows made by a test are disposed after it; Mono's finalizer cannot free their
-        /// drawing buffers once the display is gone.
-        /// </summary>
-        public void Dispose()
-        {
-            // every window is drawn once more with what the test left in it
-            foreach (Form form in created.OfType<Form>().Where(f => f.Visible))
-            {
-                form.Refresh();
-            }
-            created.Reverse();
-            created.ForEach(c => c.Dispose());
-        }
-
-        private T Track<T>(T control) where T : IDisposable
-        {
-            created.Add(control);
-            return control;
-        }
-
         /// <summary>Shows the control in a window and hands it back.</summary>
         private T Shown<T>(T control) where T : Control
         {
@@ -53,20 +25,6 @@ namespace Tests
             form.Show();
             Application.DoEvents();
             return control;
-        }
-
-        private static object Call(object target, string method, params object[] args)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-                if (m != null)
-                {
-                    return m.Invoke(target, args);
-                }
-            }
-            throw new MissingMethodException(method);
         }
 
         private static T Field<T>(object target, string name)

@@ -16,20 +16,8 @@ using EnumMTFKeys = ProteomicsTools.Data.TransitionMeasurement.EnumMTFKeys;
 
 namespace Tests
 {
-    public class KitTests : IDisposable
+    public class KitTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "kittests_" + Guid.NewGuid().ToString("N"));
-
-        public KitTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dir, true); } catch { }
-        }
-
         private string file(string name)
         {
             return Path.Combine(dir, name);
