@@ -411,12 +411,13 @@ namespace Tests
         public void BinStrategiesFollowTheirRules()
         {
             double[] hundred = Enumerable.Range(0, 100).Select(i => (double)i).ToArray();
-            Assert.Equal(24, new SturgesBinStrategy().getAppropriateBinNr(hundred));
+            // 1 + log2(100) = 7.64; the even spread has no skew for Doane's term
+            Assert.Equal(8, new SturgesBinStrategy().getAppropriateBinNr(hundred));
             Assert.Equal(5, new FixedBinStrategy(5).getAppropriateBinNr(hundred));
             // IQR 49.5, range 99: 99 / (2 * 49.5 * 100^(-1/3)) = 4.64
             Assert.Equal(5, new FreedmanDiaconisBinStrategy().getAppropriateBinNr(hundred));
             Assert.Equal(10, new OMBQuantileHistogramBinStrategy().getAppropriateBinNr(hundred));
-            Assert.Equal(23, new DoanesBinStrategy().getAppropriateBinNr(hundred));
+            Assert.Equal(8, new DoanesBinStrategy().getAppropriateBinNr(hundred));
             Assert.Equal("Sturges' Rule", new SturgesBinStrategy().ToString());
         }
 
@@ -491,6 +492,8 @@ namespace Tests
             panel.refreshChart();
             Assert.Equal(2, panel.GraphPane.CurveList.Count);
             Assert.Equal(8, panel.DefaultZoomLevel.MaxY.Value, 0);
+            // bars rise from 0, so b's bar of 1 stays in view
+            Assert.True(panel.DefaultZoomLevel.MinY <= 0);
 
             panel.setUsePercentage(true);
             Assert.Equal("Relative Count", panel.GraphPane.YAxis.Title.Text);

@@ -428,6 +428,10 @@ namespace Tests
             peptides = new Trypsin().digest("ACMK", options);
             Assert.Equal(new HashSet<string> { "AC[+C2+H3+N+O]MK", "AC[+C2+H3+N+O]M[+O]K" }, Sequences(peptides));
             Assert.Equal(525.2160, peptides.Single(p => p.Sequence == "AC[+C2+H3+N+O]M[+O]K").Mass, 3);
+
+            // Each options object keeps its own masses when another registers other modifications.
+            Options(new Trypsin()).AminoAcidModifications = new List<AminoAcidModification> { (AminoAcidModification)ModificationFactory.getModification(ModificationFactory.CommonModification.OXYDIZEDMETHIONINE_MET) };
+            Assert.Equal(525.2160, new Trypsin().digest("ACMK", options).Single(p => p.Sequence == "AC[+C2+H3+N+O]M[+O]K").Mass, 3);
         }
 
         [Fact]

@@ -146,6 +146,23 @@ namespace Tests
         }
 
         [Fact]
+        public void TiedPValuesGetTheSameBenjaminiHochbergValue()
+        {
+            // Fatty acid and signaling: 2 of 5 annotated background proteins and 1 of 2
+            // candidates each, p = 1 - 0.6^2 = 0.64; lipid 0 of 2, p = 0.36.
+            MockInputDataPreparer mock = new MockInputDataPreparer();
+            HashSet<string> background = mock.CreateInputData_BackgroundProteins(Write("background.txt", "P00001;P00002;P00003;P00004;P00005\n"));
+            Dictionary<string, HashSet<string>> candidates = mock.CreateInputData_CandidateProteinsFromSeveralComparisons(Write("candidates.txt", "A/B,P00001;P00003\n"));
+            string gaf = Write("tied.gaf", "!gaf-version: 2.2\n" + GafLine("P00001", "GO:0000003", "P") + GafLine("P00002", "GO:0000003", "P")
+                + GafLine("P00003", "GO:0000004", "P") + GafLine("P00004", "GO:0000004", "P") + GafLine("P00005", "GO:0000002", "P"));
+            List<GOReportEntry> rows = new GOTermOverrepresentationAnalyzer(candidates, background, mock.GetManagedGeneAnnotationFileFromGAFfiles(new[] { gaf }),
+                LoadOntology(), AnalysisMode.AnalyzeAllBackgroundGOTerms).AnalyzeGOTermOverrepresentation();
+            GOReportEntry[] tied = rows.Where(r => r.GOID == "GO:0000003" || r.GOID == "GO:0000004").ToArray();
+            Assert.Equal(new[] { 0.64, 0.64 }, tied.Select(r => Math.Round(r.Pvalue, 9)));
+            Assert.Equal(new[] { 0.64, 0.64 }, tied.Select(r => Math.Round(r.Pvalue_BenjaminiHochberg, 9)));
+        }
+
+        [Fact]
         public void EnrichmentWithoutAnnotatedBackgroundGivesNoRows()
         {
             ManagedGeneAnnotationFile[] files = { ManagedGeneAnnotationFile.CreateFromGAF(WriteEnrichmentGaf()) };

@@ -259,6 +259,10 @@ namespace Tests
             KitFileManager older = reopened.loadVersion(reopened.getKitVersions()[0]);
             Assert.True(older.hasProteinInferenceInformation());
             Assert.Equal("data", older.getExtensiveMetaData()["big"]);
+            Assert.Equal(1, older.getUsedFASTAFiles().Item2[0].NrOfEntries);
+            reopened.export(file("saved.tsv"));
+            older.export(file("loaded.tsv"));
+            Assert.Equal(File.ReadLines(file("saved.tsv")).First(), File.ReadLines(file("loaded.tsv")).First());
         }
 
         [Fact]

@@ -237,6 +237,8 @@ namespace Tests
             string scrambled = CMIDUtil.Scramble("_PEPTIDEK_", new Random(3));
             Assert.NotEqual("_PEPTIDEK_", scrambled);
             Assert.Equal("_DEEIPPTK_", "_" + new string(scrambled.Substring(1, 7).OrderBy(c => c).ToArray()) + "K_");
+            // without a Random of its own
+            Assert.Contains("M[+O]", CMIDUtil.Scramble("_PEPM[+O]TIDEK_"));
         }
 
         [Fact]

@@ -446,6 +446,23 @@ namespace Tests
             Assert.True(best.StartIndex < 50 && best.EndIndex > 50);
         }
 
+        // XIC alignment: the same elution recorded 0.3 min later is 0.3 off the reference, with
+        // the sign of the starting offset (negative where b's values lie above a's).
+        [Fact]
+        public void XICGroupsAreAlignedByTheirElution()
+        {
+            float[,] a = new float[2, 60], b = new float[2, 60];
+            for (int i = 0; i < 60; i++)
+            {
+                a[0, i] = i * 0.1f;
+                b[0, i] = a[0, i] + 0.3f;
+                a[1, i] = b[1, i] = (float)(1000 * Math.Exp(-0.5 * Math.Pow((a[0, i] - 2.5) / 0.4, 2)));
+            }
+            float[] alignment = new ProteomicsTools.MSAlgorithms.XICAlignment.BasicAlignmentAlgorithm().AlignXICs(new[] {
+                new ProteomicsTools.MSAlgorithms.XICAlignment.XICGroup(new[] { a }), new ProteomicsTools.MSAlgorithms.XICAlignment.XICGroup(new[] { b }) });
+            Assert.Equal(new[] { 0f, -0.3f }, alignment.Select(o => (float)Math.Round(o, 4)));
+        }
+
         /// <summary>
         /// Ranked features, one two-isotope feature per (m/z, intensity) pair at charge 1.
         /// </summary>

@@ -53,6 +53,7 @@ namespace EnvironmentVariables
 
         public static void Shuffle<T>(this IList<T> list, Random random)
         {
+            random = random ?? RANDOM.Value;
             for (int i = list.Count - 1; i > 0; i--)
             {
                 int j = random.Next(i + 1);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using TELVOTROStatistics.Stats;
 
 namespace ProteomicsTools
 {
@@ -98,10 +99,21 @@ namespace ProteomicsTools
                 // calculate the offset
 
                 var aCenter = getXStartingOffset(a, b);
+                float[,] aXIC = a.XICs[0], bXIC = b.XICs[0];
+                var bStart = bXIC.GetLength(1) / 2 + aCenter;
+                var shift = (int)calculateXOffset(aXIC, bXIC, bStart);
 
-                return float.NaN;
+                // Row 0 of b steps evenly, so the value where b meets a's middle column follows
+                // from the starting column; the offset is a's value less b's there.
+                var step = (bXIC[0, bXIC.GetLength(1) - 1] - bXIC[0, 0]) / (bXIC.GetLength(1) - 1);
+                return aXIC[0, aXIC.GetLength(1) / 2] - (bXIC[0, bStart] + (aXIC.GetLength(1) / 2 + shift - bStart) * step);
             }
 
+            /// <summary>
+            /// The shift x of b against a (a's column j meets b's column j + x) whose row 1 has the
+            /// highest correlation with a's. Shifts are tried outward from the one that puts b's
+            /// column startoffset at a's middle, so of equal correlations the nearest wins.
+            /// </summary>
             private float calculateXOffset(float[,] a, float[,] b, int startoffset)
             {
 
@@ -110,13 +122,24 @@ namespace ProteomicsTools
 
 
                 var x = startoffset - aWidth / 2;
+                var bestShift = x;
+                var bestCorrelation = double.NegativeInfinity;
+                var aValues = Enumerable.Range(0, aWidth).Select(j => a[1, j]).ToArray();
 
                 for (var i = 0; i < bWidth; i++)
                 {
-
+                    var shift = x + (i % 2 == 0 ? i / 2 : -(i + 1) / 2);
+                    // columns of b beyond its ends count as 0
+                    var bValues = Enumerable.Range(shift, aWidth).Select(k => k >= 0 && k < bWidth ? b[1, k] : 0).ToArray();
+                    var correlation = Stats.pearsonCorrelation(aValues, bValues);
+                    if (correlation > bestCorrelation)
+                    {
+                        bestCorrelation = correlation;
+                        bestShift = shift;
+                    }
                 }
 
-                return float.NaN;
+                return bestShift;
             }
 
             private int getXStartingOffset(XICGroup a, XICGroup b)
@@ -137,6 +160,7 @@ namespace ProteomicsTools
                 while (bStart > 0 && bStart < b.XICs[0].GetLength(1) - 1)
                 {
                     xCounter += initialDir;
+                    bStart += initialDir;
                     bStartValue = b.XICs[0][0, bStart];
 
                     if (!(Math.Abs(aStartValue - bStartValue) < distance))
@@ -145,6 +169,7 @@ namespace ProteomicsTools
                         break;
                     }
 
+                    distance = Math.Abs(aStartValue - bStartValue);
                     offset = xCounter;
 
                 }

@@ -107,7 +107,8 @@ namespace ChartLib.Elements {
             var colors = colorGenerator.getColors(chartData.Count, 255);
             double? minTickX = double.MaxValue;
             double? maxTickX = double.MinValue;
-            double minTickY = double.MaxValue;
+            // Bars rise from 0, so the y frame always holds 0.
+            double minTickY = 0;
             double maxTickY = double.MinValue;
             // runs[j] sums the y values at index j across all datasets, with NaN counted as 0.
             // These sums are the stacked heights that set the y frame. The run count comes from

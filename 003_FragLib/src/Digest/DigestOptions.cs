@@ -126,9 +126,9 @@ namespace FragLib.Digest
         }
 
         /// <summary>
-        /// Static, so the amino acid masses registered by any instance apply to every instance.
+        /// Each instance keeps the amino acid masses of its own modifications.
         /// </summary>
-        private static readonly PeptideMasses _masses = new PeptideMasses(null);
+        private readonly PeptideMasses _masses = new PeptideMasses(null);
 
         
 

@@ -405,6 +405,7 @@ namespace KitFilePackageManagement.FileFormatVersions
                 result._tableHistoryCommands = this.tableHistoryCommands;
                 result._metaHistoryCommands = this.metaHistoryCommands;
                 result.activeVersion = version;
+                result.header = this.header;
                 result._tableData = tData;
                 result.iconImage = this.iconImage;
                 result.compressedFasta = this.getAttachedFASTABytes();

@@ -14,7 +14,7 @@ namespace ChartLib.Elements.Histograms
             double sg1 = getSG1(n);
 
             // Sturges-style base term plus a skewness correction, rounded to the nearest integer.
-            var k1 = 3.322 * Math.Log(n, 2) + 1;
+            var k1 = 3.322 * Math.Log10(n) + 1;
             var tmp = 1 + Math.Abs(skew) / sg1;
             var k2 = Math.Log(tmp, 2);
             var nBin = k1 + k2;

@@ -7,9 +7,9 @@ namespace ChartLib.Elements.Histograms
         public override int getAppropriateBinNr(double[] allData)
         {
             double n = (double)allData.Length;
-            // For example, n=100 gives ceil(22.07)+1=24. Empty input gives log of 0, which is
-            // negative infinity.
-            double bins = Math.Ceiling(3.322 * Math.Log(n, 2) ) + 1;
+            // 3.322 * log10(n) is log2(n): n=100 gives ceil(6.64)+1=8. Empty input gives log of 0,
+            // which is negative infinity.
+            double bins = Math.Ceiling(3.322 * Math.Log10(n) ) + 1;
 
             return (int)bins;
         }

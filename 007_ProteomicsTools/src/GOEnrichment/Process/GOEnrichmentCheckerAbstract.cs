@@ -403,9 +403,10 @@ namespace ProteomicsTools.GOEnrichment.Process
 
 
             double currentMinimalPval_BenjHoch = double.MaxValue;
-            // Walking from the largest p downward and keeping the running minimum makes the
-            // adjusted values monotone. Results are not capped at 1.
-            pvalues.Sort((x, y) => -(x.Pvalue.CompareTo(y.Pvalue)));
+            // Walking the ranked order from its end (largest p first) and keeping the running
+            // minimum makes the adjusted values monotone; tied p-values keep their ranks. Results
+            // are not capped at 1.
+            pvalues.Reverse();
             foreach (GOTermResults goTermResult in pvalues)
             {
                 if (goTermResult.Pvalue_BenjaminiHochberg > currentMinimalPval_BenjHoch)
