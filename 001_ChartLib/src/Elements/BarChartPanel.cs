@@ -176,6 +176,7 @@ namespace ChartLib.Elements
                 return;
             }
             graphPane.CurveList.Clear();
+            graphPane.GraphObjList.RemoveAll(o => o is BarLabel);
             int i = 0;
             // Generated colours are used only for data sets that have no userColor of their own.
             Color[] colors = colorGenerator.getColors(this.chartData.Count, 255);
@@ -204,12 +205,13 @@ namespace ChartLib.Elements
             string[] barLabels = d.pointLabels;
             if (AutoTrimXLabel)
             {
+                l = (string[])l.Clone();
                 for (int i = 0; i < l.Length; i++)
                 {
                     if (l[i].Length > this.maxXLabelLength)
                     {
                         // Keeps the end of long labels, e.g. with length 8 "chromosome_12" becomes
-                        // "...osome_12"; the data set's own array is changed.
+                        // "...osome_12"; only a copy of the data set's array is changed.
                         l[i] = "..." + l[i].Substring(l[i].Length - this.maxXLabelLength);
                     }
                 }
@@ -225,7 +227,7 @@ namespace ChartLib.Elements
                     for (int i = 0; i < y.Length; i++)
                     {
                         double offset = this.getGraphPane().YAxis.Scale.MinorStep / 3.0;
-                        TextObj text = new TextObj(barLabels[i], bi.Points[i].X, bi.Points[i].Y + offset);
+                        TextObj text = new BarLabel(barLabels[i], bi.Points[i].X, bi.Points[i].Y + offset);
                         text.FontSpec.Border.IsVisible = false;
                         this.getGraphPane().GraphObjList.Add(text);
                     }
@@ -274,7 +276,7 @@ namespace ChartLib.Elements
 
         private void createBarLabels()
         {
-            // Only earlier value annotations are removed; bar labels from processDataSet stay.
+            // Only earlier value annotations are removed here; refreshChart removes the bar labels.
             this.graphPane.GraphObjList.RemoveAll(o => o is BarAnnotation);
             if (annotateData.Checked)
             {
@@ -438,6 +440,12 @@ namespace ChartLib.Elements
                 this.graphPane.GraphObjList.Clear();
             }
             this.Refresh();
+        }
+        internal class BarLabel : TextObj
+        {
+            public BarLabel(string text, double x, double y) : base(text, x, y)
+            {
+            }
         }
         private class BarAnnotation : TextObj
         {
