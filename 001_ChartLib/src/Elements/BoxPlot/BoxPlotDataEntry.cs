@@ -70,6 +70,8 @@ namespace ChartLib.Elements.BoxPlot
             this.Label = label;
             this.min = min;
             this.max = max;
+            this.lowerWhiskers = min;
+            this.upperWhiskers = max;
         }
 
         /// <summary>
@@ -165,18 +167,18 @@ namespace ChartLib.Elements.BoxPlot
         }
 
         /// <summary>
-        /// The whiskers move outward to the most extreme value strictly between the quartile and
-        /// the fence. The sort order of the data does not matter here, because Min and Max are
+        /// The whiskers move outward to the most extreme value between the quartile and the
+        /// fence, fence included. The sort order of the data does not matter here, because Min and Max are
         /// used.
         /// </summary>
         private void initWhiskers(double[] data, double lowerBound, double upperBound, double q1, double q3) {
             // set the whiskers to the minimum and maximum non-outlier values.
             for (int i = 0; i < data.Length; i++) {
-                if (data[i] > lowerBound && data[i] < q1) {
+                if (data[i] >= lowerBound && data[i] < q1) {
                     lowerWhiskers = Math.Min(data[i], lowerWhiskers);
                 }
 
-                if (data[i] < upperBound && data[i] > q3) {
+                if (data[i] <= upperBound && data[i] > q3) {
                     upperWhiskers = Math.Max(data[i], upperWhiskers);
                 }
             }
