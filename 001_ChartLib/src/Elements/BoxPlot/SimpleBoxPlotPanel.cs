@@ -173,7 +173,7 @@ namespace ChartLib.Elements.BoxPlot
 
             // The band polygon and median line need entries ordered by x, while plotObjects and
             // the means keep insertion order so tooltip indices match chartData.
-            var sortedList = chartData.OrderBy(x => x.x).ToList();
+            var sortedList = chartData.Where(x => x.IsValid).OrderBy(x => x.x).ToList();
             int cnt = sortedList.Count();
             var xValues = sortedList.Select(x => x.x).ToList();
             // Despite the name this is the full x span; whisker caps use 1% of it, e.g. x from 0
