@@ -32,6 +32,7 @@ namespace ChartLib.Elements
         public void setRegression(TELVOTROStatistics.Stats.ARegression reg, double xStart, double xEnd, double? step = null, bool showRegressionData = true)
         {
             clear();
+            pointsPlotData = null;
             List<double> x = new List<double>();
             List<double> y = new List<double>();
             // With no step given the range is cut into 100 intervals, e.g. xStart 0 and xEnd 50
@@ -40,6 +41,7 @@ namespace ChartLib.Elements
             // Starts at 0, so the default y range always includes zero even when every prediction
             // is negative.
             double yMax = 0.0;
+            double yMin = 0.0;
             // Floating point accumulation can make the last sample fall just short of or just past
             // xEnd.
             for (double xx = xStart; xx <= xEnd; xx += step.Value)
@@ -48,6 +50,9 @@ namespace ChartLib.Elements
                 double yy = reg.predict(xx);
                 y.Add(yy);
                 yMax = Math.Max(yy, yMax);
+                yMin = Math.Min(yy, yMin);
+                if (step.Value == 0.0)
+                    break;
             }
             // Source points are drawn first so the regression line lands on top of them.
             if(showRegressionData && reg.getXValues() != null && reg.getYValues() != null)
@@ -61,12 +66,13 @@ namespace ChartLib.Elements
             regressionLinePlotData = new DataSet(x.ToArray(), y.ToArray(), reg.ToString(), lineVisible: true, fillArea: false, userColor: Color.Black, style: DashStyle.Solid, lineWidth: null, symbolSize: 7.2f, symbolType: SymbolType.None);
             addData(new DataSet[1] { regressionLinePlotData });
             // Pads the x range by 10% of its width on each side, e.g. 0..50 becomes -5..55, and
-            // the y range runs 0 to 110% of the highest prediction.
+            // the y range runs from 110% of the lowest prediction (at most 0) to 110% of the
+            // highest prediction (at least 0).
             double moveMargin = xEnd - xStart;
             DefaultZoomLevel = new ZoomSetting(
                 (xStart - moveMargin * 0.1), 
                 (xEnd + moveMargin * 0.1), 
-                0.0, 
+                yMin * 1.1, 
                 yMax * 1.1);
             resetAxis(false);
         }
