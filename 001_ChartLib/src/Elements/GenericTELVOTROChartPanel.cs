@@ -172,9 +172,8 @@ namespace ChartLib.Elements {
                 if (_graphControl != null) {
                     Controls.Remove(_graphControl);
                     showPointValuesItem.Click -= showPointValuesItem_Click;
-                    // The pane's AxisChangeEvent is unhooked here and is not rehooked by
-                    // RebuildFromCache. After a flush and rebuild, only setZoom raises
-                    // AxisChanged.
+                    // The pane's AxisChangeEvent is unhooked here and rehooked by
+                    // RebuildFromCache, like the menu item's click.
                     graphPane.AxisChangeEvent -= graphPane_AxisChangeEvent;
 
                     flushGraphControl((ZedGraphControl)_graphControl);
@@ -205,6 +204,10 @@ namespace ChartLib.Elements {
             } else {
                 try {
                     if (_graphControl == null) {
+                        showPointValuesItem.Click -= showPointValuesItem_Click;
+                        showPointValuesItem.Click += showPointValuesItem_Click;
+                        graphPane.AxisChangeEvent -= graphPane_AxisChangeEvent;
+                        graphPane.AxisChangeEvent += graphPane_AxisChangeEvent;
 
                         // The 500x500 size is only an initial size, because Dock Fill resizes the
                         // control right away.
