@@ -373,8 +373,8 @@ namespace ChartLib.Elements {
             currxValue = minXValue;
           }
           // Compute the points:
+          double limit = minXValue + i1 * databucketWidth;
           for (int x = 0; x < data.dataPoints.Length; x++) {
-            double limit = minXValue + i1 * databucketWidth;
             // Empty bins are emitted with count zero while the value has passed their upper limit.
             while (data.dataPoints[x] > limit) {
               // Min
@@ -384,9 +384,9 @@ namespace ChartLib.Elements {
               lastBinCount = 0;
               i1++;
               limit = minXValue + i1 * databucketWidth;
-              // From the second-to-last index on, the limit is pushed past the maximum so the
+              // Once the last index is reached, the limit is pushed past the maximum so the
               // remaining values all fall into this bin and i1 cannot run beyond the array.
-              if (i1 == points.GetLength(1) - 1) {
+              if (i1 == points.GetLength(1)) {
                 // Force the last bin to have the correct width, even if the adjustment from double to integer conversions,
                 // that might have occurred when calculating the number of bins, for example.
                 limit = maxXValue + 1;
