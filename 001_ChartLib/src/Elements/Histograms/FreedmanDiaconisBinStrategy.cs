@@ -21,9 +21,12 @@ namespace ChartLib.Elements.Histograms
 
             double iq2 = q3 - q1;
 
-            // Width is 2*IQR*n^(-1/3). When IQR is zero the division gives infinity or NaN, so the
-            // int cast is undefined.
+            // Width is 2*IQR*n^(-1/3). When IQR is zero the width is zero, so a single bin is
+            // returned instead of dividing.
             var binWidth = 2 * iq2 * Math.Pow(sortedData.Count, -1.0 / 3);
+
+            if (!(binWidth > 0))
+                return 1;
 
             var bins = Math.Ceiling(range / binWidth);
 
