@@ -176,7 +176,7 @@ namespace ChartLib.Elements.Histograms
       if (IsHandleCreated) {
         // Loading runs off the UI thread while the idle animation is shown; buildCharts marshals
         // back to the UI thread when done.
-        Task.Factory.StartNew(reportWorker_DoWork, TaskCreationOptions.AttachedToParent);
+        startLoading();
       } else {
         HandleCreated -= HistogramMasterPanel_HandleCreated;
         HandleCreated += HistogramMasterPanel_HandleCreated;
@@ -216,7 +216,27 @@ namespace ChartLib.Elements.Histograms
     }
 
     private void HistogramMasterPanel_HandleCreated(object sender, EventArgs e) {
-      Task.Factory.StartNew(reportWorker_DoWork, TaskCreationOptions.AttachedToParent);
+      startLoading();
+    }
+
+    private void startLoading() {
+      Task.Factory.StartNew(reportWorker_DoWork, TaskCreationOptions.AttachedToParent)
+        .ContinueWith(t => showLoadError(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
+    }
+
+    private void showLoadError(Exception error) {
+      if (InvokeRequired) {
+        BeginInvoke(new Action<Exception>(showLoadError), error);
+        return;
+      }
+      Controls.Clear();
+      blankPanelLabel.Text = "Histograms could not be loaded: " + error.Message;
+      blankPanelLabel.Dock = DockStyle.Fill;
+      blankPanelLabel.TextAlign = ContentAlignment.MiddleCenter;
+      blankPanel.Dock = DockStyle.Fill;
+      blankPanel.Controls.Clear();
+      blankPanel.Controls.Add(blankPanelLabel);
+      Controls.Add(blankPanel);
     }
 
     protected void OnEntryProcessed(object sender, HistogramEntryProcessedEventArgs data) {
