@@ -40,6 +40,10 @@ namespace ChartLib.Elements.Histograms
             var binWidth = iqr * Math.Pow((double) sortedData.Count, -1.0 / 3.0);
 
 
+            // Coinciding quartiles leave no spread inside the fences, so everything fits one bin.
+            if (binWidth <= 0)
+                return 1;
+
             var bins = Math.Ceiling( range / binWidth);
 
             return (int) bins;
