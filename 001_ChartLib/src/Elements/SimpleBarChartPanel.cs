@@ -103,6 +103,7 @@ namespace ChartLib.Elements {
                 return;
             }
             graphPane.CurveList.Clear();
+            graphPane.GraphObjList.RemoveAll(o => o is BarChartPanel.BarLabel);
             int i = 0;
             var colors = colorGenerator.getColors(chartData.Count, 255);
             double? minTickX = double.MaxValue;
@@ -112,9 +113,11 @@ namespace ChartLib.Elements {
             double maxTickY = double.MinValue;
             // runs[j] sums the y values at index j across all datasets, with NaN counted as 0.
             // These sums are the stacked heights that set the y frame. The run count comes from
-            // the first dataset, so a longer later dataset overflows the array. An empty chartData
-            // throws here.
-            var runs = new double[chartData[0].XDataPoints.Count()];
+            // the longest dataset. An empty chartData leaves the chart cleared.
+            if (chartData.Count == 0) {
+                return;
+            }
+            var runs = new double[chartData.Max(d => d.XDataPoints.Count())];
 
             if (chartData[0].XDataPoints.Count() > 1) {
 
@@ -184,7 +187,7 @@ namespace ChartLib.Elements {
                 if (pointLabels != null && pointLabels.Length == yVal.Length) {
                     for (var i = 0; i < yVal.Length; i++) {
                         double line_offset = (getGraphPane().YAxis.Scale.MinorStep) / 3d;
-                        TextObj yvalText = new TextObj(pointLabels[i], lineItem.Points[i].X, lineItem.Points[i].Y + line_offset);
+                        TextObj yvalText = new BarChartPanel.BarLabel(pointLabels[i], lineItem.Points[i].X, lineItem.Points[i].Y + line_offset);
                         yvalText.FontSpec.Border.IsVisible = false;
                         getGraphPane().GraphObjList.Add(yvalText);
                     }
