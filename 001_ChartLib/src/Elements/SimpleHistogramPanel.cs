@@ -374,11 +374,11 @@ namespace ChartLib.Elements
                 // Buckets only ever move forward, so a point below the current bucket's top is
                 // counted in the current bucket. Points must come in ascending order for the
                 // counts to land in the right bins.
+                //shift to next bucket
+                double currentBucketTop = min + ((currentBucket) * bin_width);
                 for (int i3 = 0; i3 < set.dataPoints.Length; i3++)
                 {
                     var point = set.dataPoints[i3];
-                    //shift to next bucket
-                    double currentBucketTop = min + ((currentBucket) * bin_width);
                     // Empty bins in between are written out with a zero count, so every bin up to
                     // the point's bin gets an x position.
                     while (point > currentBucketTop)
@@ -390,7 +390,7 @@ namespace ChartLib.Elements
                         currentBucketTop = min + ((currentBucket) * bin_width);
                         // Once this bucket is reached, its top is raised above max so that no
                         // later point moves the walk further forward.
-                        if (currentBucket == buckets.GetLength(1) - 1)
+                        if (currentBucket == buckets.GetLength(1))
                         {
                             ///Bug Prevention - when for eg. 100000 is slightly more than 100000.009999....
                             //Thus shifting to last count bucket (without this it stays one before last!!)
