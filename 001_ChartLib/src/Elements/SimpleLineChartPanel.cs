@@ -183,7 +183,7 @@ namespace ChartLib.Elements {
         public void addData(SimpleDataSet dataSet) {
             chartData.Add(dataSet);
             if (RegressionEnabled) {
-                regressedXs.Add(UseLogScale ? Math.Log10(dataSet.XDataPoints[0]) : dataSet.XDataPoints[0]);
+                regressedXs.Add(dataSet.XDataPoints[0]);
                 regressedYs.Add(UseLogScale ? Math.Log10(dataSet.YDataPoints[0]) : dataSet.YDataPoints[0]);
             }
         }
@@ -211,7 +211,7 @@ namespace ChartLib.Elements {
                 var colorablePoints = 0;
                 foreach (var s in chartData) {
                     var x_ticks = s.XDataPoints.Where(x => !double.IsNaN(x)).ToArray();
-                    var y_ticks = s.YDataPoints.Where(y => !double.IsNaN(y)).ToArray();
+                    var y_ticks = s.YDataPoints.Select((y, i) => UseVersionNormalization ? s.VersionNormalizedYDataPoints[i] : y).Select(y => UseLogScale ? Math.Log10(y) : y).Where(y => !double.IsNaN(y) && !double.IsInfinity(y)).ToArray();
                     // Only datasets with no user color take a generated color, so the palette is
                     // sized for those alone. For example, 3 datasets with 1 user color need 2
                     // generated colors.
@@ -231,8 +231,8 @@ namespace ChartLib.Elements {
                     CurveItem lineItem = processDataSet(d, color, dashStyle, symbolType);
                     graphPane.CurveList.Add(lineItem);
                 }
-                // The frame is taken from the raw, untransformed data, even when log scale or
-                // normalization is on.
+                // The frame is taken from the plotted values, with log scale or normalization
+                // applied when on.
                 framePlot(maxTickX, minTickX, maxTickY, minTickY);
                 Visible = true;
             }
