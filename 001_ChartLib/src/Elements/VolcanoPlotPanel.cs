@@ -68,8 +68,9 @@ namespace ChartLib.Elements
         private void AnnotateCandidates_Click(object sender, EventArgs e)
         {
             annotateCandidates.Checked = !annotateCandidates.Checked;
-            // Rebuilds the plot from the last data; this needs setData to have been called before.
-            setData(log2Ratios, pValues, labels);
+            // Rebuilds the plot from the last data, if setData has been called before.
+            if (log2Ratios != null && pValues != null)
+                setData(log2Ratios, pValues, labels);
         }
 
         public void clear()
@@ -296,7 +297,8 @@ namespace ChartLib.Elements
 
             FilterChanged.Call(this);
 
-            setData(log2Ratios, pValues, labels);
+            if (log2Ratios != null && pValues != null)
+                setData(log2Ratios, pValues, labels);
         }
 
         public double FoldChangeFilter { get { return (log2RatioThreshold); } }
@@ -311,7 +313,8 @@ namespace ChartLib.Elements
 
             saveThresholds();
 
-            setData(log2Ratios, pValues, labels);
+            if (log2Ratios != null && pValues != null)
+                setData(log2Ratios, pValues, labels);
         }
 
 
