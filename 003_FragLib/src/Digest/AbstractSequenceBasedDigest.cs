@@ -120,7 +120,7 @@ namespace FragLib.Digest {
 
             _fastaFilesDigested.Add(fastaFilePath);
 
-            UInt32 protSeqId = 0;
+            UInt32 protSeqId = (UInt32)_protSeqIds.Count;
 
             foreach (string str in _sequences.Keys) {
                 _protSeqIds.Add(System.String.Intern(str), ++protSeqId);
@@ -146,7 +146,7 @@ namespace FragLib.Digest {
             _fastaFilesDigested = fastaFilePaths;
 
             _sequences = new Dictionary<string, Dictionary<string, HashSet<string>>>();
-            UInt32 protSeqId = 0;
+            UInt32 protSeqId = (UInt32)_protSeqIds.Count;
             for (int i = 0; i < fastaFilePaths.Count; i++) {
                 string curr = fastaFilePaths[i];
                 string fileName = System.IO.Path.GetFileName(curr);
