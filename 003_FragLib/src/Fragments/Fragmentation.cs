@@ -420,6 +420,17 @@ namespace FragLib.Fragments
                         // peptide, where only precursor ions are made.
                         bool isLastFragment = (i_N == n);
 
+                        // On the last fragment the C-side sum also takes an N-terminal modification
+                        // that sits before the first residue.
+                        if (isLastFragment && j > 0 && peptide[j - 1] == ']')
+                        {
+                            int k = j - 1;
+                            modBuf = "";
+                            while (peptide[--k] != '[')
+                                modBuf = peptide[k].ToString() + modBuf;
+                            mnC += this.pMs.getModificationMass(modBuf);
+                        }
+
                         doGetFragments(frgms, options, modificationOptions, peptideCharge, mnN, mnC, i_N, isLastFragment, useGivenFragmentListInsteadOfOptions, strippedSequence);
                     }
                 }
@@ -567,14 +578,16 @@ namespace FragLib.Fragments
                     double mz = getMz(species_mass, IonTypes.precursor, (ushort)peptideCharge);
 
                     // The plain precursor is added without checking the m/z range. The noloss
-                    // entry in ntermCustomMods adds it again to the custom list whenever it lies
-                    // in range.
+                    // entry in ntermCustomMods is skipped below, so it is not added twice.
                     FragmentIon f = new FragmentIon(IonTypes.precursor, fragmentNr, mz, (ushort)peptideCharge, noloss);
 
                     common_ct_frags.Add(f);
 
                     foreach (LossType modType in ntermCustomMods)
                     {
+                        if (modType == noloss)
+                            continue;
+
                         species_mass = Fragmentation.getMassAfterLoss(baseMassC, modType);
                         mz = getMz(species_mass, IonTypes.precursor, (ushort)peptideCharge);
 
@@ -677,8 +690,8 @@ namespace FragLib.Fragments
             CommonLossTypePositionInfo cTermLossInfo;
 
             // With noCheck set, the position scan always runs. Otherwise it runs only when NH3 or
-            // H2O is in the set. With neither, the unset info makes AnySet false, so no lossy ions
-            // are made at all.
+            // H2O is in the set. With neither, the unset info makes AnySet false, and only the
+            // other losses in the set are made.
             if (noCheck)
             {
                 CommonLossTypePositionInfo.BuildLossInfo(strippedSequence, out nTermLossInfo, out cTermLossInfo);
@@ -701,15 +714,17 @@ namespace FragLib.Fragments
 
             List<FragmentIon> lossyFragments = new List<FragmentIon>(fragmentIonsToEnrich.Count * nonModificationSpecificLosses.Count);
 
+            bool hasResidueIndependentLoss = nonModificationSpecificLosses.Any(l => l != null && l.CommonLossType != CommonLossTypes.NH3 && l.CommonLossType != CommonLossTypes.H2O);
+
             foreach (FragmentIon baseFragment in fragmentIonsToEnrich)
             {
                 // C-terminal ions count their position from the C end, so they have to use the
                 // position info built from the reversed walk.
                 CommonLossTypePositionInfo currentPositionInfo = (baseFragment.IsAnyCTermIon() ? cTermLossInfo : nTermLossInfo);
 
-                // If neither loss-producing residue occurs at all, no lossy ions are made for this
-                // fragment, even for other kinds of loss in the set.
-                if (currentPositionInfo.AnySet)
+                // If neither loss-producing residue occurs at all and the set holds no other kind
+                // of loss, no lossy ions are made for this fragment.
+                if (currentPositionInfo.AnySet || hasResidueIndependentLoss)
                 {
                     // generate all possible lossyIons
                     foreach (LossType extraCommonLoss in nonModificationSpecificLosses)
