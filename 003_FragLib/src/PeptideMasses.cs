@@ -83,7 +83,7 @@ namespace FragLib
         private object CHANGELOCK = new object();
 
         private AminoAcidMasses aminoAcidMasses = null;
-        private Dictionary<string, double> _modificationMasses = new Dictionary<string, double>();
+        private ConcurrentDictionary<string, double> _modificationMasses = new ConcurrentDictionary<string, double>();
         private object MODMASS_LOCK = new object();
 
         /// <summary>
@@ -142,12 +142,15 @@ namespace FragLib
             this.maxBuildingBlockSize = maxBuildingBlockSize;
             if (clearBuildingBlocksBefore)
             {
-                // Fails with a NullReferenceException if the cache has not yet been created
-                // through getBuildingBlockMasses.
-                buildingBlockMasses.Clear();
+                // Nothing to clear if the cache has not yet been created.
+                buildingBlockMasses?.Clear();
             }
             if (!lazyInit)
             {
+                if (buildingBlockMasses == null)
+                {
+                    buildingBlockMasses = new ConcurrentDictionary<string, double>();
+                }
                 // A cache that is already filled is kept, even if maxBuildingBlockSize has just
                 // been changed.
                 if (buildingBlockMasses.Count == 0)
@@ -352,9 +355,9 @@ namespace FragLib
             }
             catch (Exception e)
             {
-                // Errors are only printed; the caller gets whatever was built before the failure,
-                // which may be empty.
+                // Errors are printed and then passed on to the caller.
                 System.Console.WriteLine(e);
+                throw;
             }
             return result;
         }
