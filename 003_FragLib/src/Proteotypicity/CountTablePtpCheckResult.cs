@@ -37,9 +37,9 @@ namespace FragLib.Proteotypicity
         {
             List<int> counts = new List<int>();
 
-            // With the sequence filter off, proteotypic starts false and stays false, so no row is
-            // ever added.
-            bool proteotypic = _ptpFilterProteinSequence ? protSequences.Count == 1 : false;
+            // With the sequence filter off, proteotypic starts true and only the annotation filters
+            // decide.
+            bool proteotypic = _ptpFilterProteinSequence ? protSequences.Count == 1 : true;
 
             if (!_ptpFilterProteinSequence || proteotypic)
             {
@@ -69,16 +69,19 @@ namespace FragLib.Proteotypicity
                     counts.Add(protSequences.Count);
                 }
 
-                // _ptpTable is assigned only in writeHeader, and nothing here calls it, so this
-                // line throws NullReferenceException.
+                // _ptpTable is assigned only in writeHeader, which is called here on first use.
+                if (_ptpTable == null)
+                {
+                    writeHeader(linePrefix);
+                }
                 _ptpTable.AddRow(qryPepSeq, counts);
             }
         }
 
         private void writeHeader(string linePrefix = "")
         {
+            // The peptides are the table's own Peptides list, so only the count columns are named.
             List<string> columns = new List<string>();
-            columns.Add(COLUMN_PEP_SEQUENCE);
             columns.AddRange(_annotationsToKeep);
             if (_keepProteinSequences)
             {
