@@ -101,11 +101,15 @@ namespace FragLib.Proteotypicity
                 for (int i = 0; i < annotations.Count; i++)
                 {
                     List<string> values = null;
-                    // Annotations missing from the set add no cell, so the row shifts left under
-                    // the header.
+                    // Annotations missing from the set add an empty cell, so the row stays aligned
+                    // with the header.
                     if (annotationSet.TryGetValue(annotations[i], out values))
                     {
                         headerCopy.Add(values[p]);
+                    }
+                    else
+                    {
+                        headerCopy.Add(string.Empty);
                     }
                 }
                 if (_keepProteinSequences)
