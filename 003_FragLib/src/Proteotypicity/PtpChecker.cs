@@ -592,10 +592,11 @@ namespace FragLib.Proteotypicity {
             set { 
                 if(value != null  && value.Count>0) {
                     _header = value;
-                    // Columns are rebuilt only when the count differs, but they are appended
-                    // rather than replaced. Going from 2 to 3 headers leaves 2 old columns plus 3
-                    // new ones.
+                    // Columns are rebuilt only when the count differs, and then the old rows
+                    // and columns are replaced by new empty ones.
                     if(_header.Count!=_columns.Count) {
+                        _peptides = new List<string>();
+                        _columns = new List<List<T>>();
                         initEmptyColumns();
                     }
                 }
