@@ -331,10 +331,11 @@ namespace KitFilePackageManagement.FileFormatVersions
         internal static Dictionary<string, string> getDictionary(string destination)
         {
             Dictionary<string, string> meta = new Dictionary<string, string>();
+            Stream destination_file = null;
             try
             {
                 MemoryStream meta_stream = new MemoryStream();
-                Stream destination_file = File.Open(destination, FileMode.Open);
+                destination_file = File.Open(destination, FileMode.Open);
 
                 long data_size = readLong(read(destination_file, 8));
                 destination_file.Seek(data_size, SeekOrigin.Current);
@@ -361,6 +362,7 @@ namespace KitFilePackageManagement.FileFormatVersions
             }
             catch (Exception)
             {
+                if (destination_file != null) { destination_file.Close(); }
                 meta = new Dictionary<string, string>();
                 meta.Add(KitFileManager.STATUS, "DEPRECATED");
             }
