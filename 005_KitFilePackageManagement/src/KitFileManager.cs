@@ -641,6 +641,7 @@ namespace KitFilePackageManagement
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
             finally
             {
@@ -717,6 +718,7 @@ namespace KitFilePackageManagement
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
             finally
             {
