@@ -142,7 +142,7 @@ namespace KitFilePackageManagement {
             // The column count is fixed by the first line. Extra fields in later rows are dropped,
             // and rows with fewer fields leave null cells. An empty file makes line null and
             // throws here.
-            int colCount = line.Split(separator).Length;
+            int colCount = line.ContextSplit(separator).Length;
 
             temp.Add(line);
             // maxRows counts the header too, so 60 gives the header plus 59 data rows.
@@ -299,7 +299,7 @@ namespace KitFilePackageManagement {
             while ((line = reader.ReadLine()) != null) {
                 // Every data row needs at least as many fields as the highest mapped column index;
                 // a shorter row throws.
-                var row = line.Split(separator);
+                var row = line.ContextSplit(separator);
                 var newLine = "";
                 delimiter = "";
 
