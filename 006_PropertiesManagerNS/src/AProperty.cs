@@ -185,7 +185,7 @@ namespace PropertiesManagerNS
 
         public override string ToString()
         {
-            return value.ToString();
+            return getValueString();
         }
 
 
