@@ -108,11 +108,11 @@ namespace ProteomicsTools.Data
 							float[] times = new float[tokens.Length];
 							for (int i = 0; i < tokens.Length; i++)
 							{
-								// Uses the current culture, unlike the double path above, which
-								// goes through TrySafeParse.
-								if (!float.TryParse(tokens[i], out float v))
-									v = float.NaN;
-								times[i] = v;
+								// Goes through TrySafeParse like the double path above, so dot and
+								// comma decimals parse the same on every machine.
+								if (!EnvironmentVariables.Util.TrySafeParse(tokens[i], false, out double v))
+									v = double.NaN;
+								times[i] = (float)v;
 							}
 							ret = times;
 							break;
