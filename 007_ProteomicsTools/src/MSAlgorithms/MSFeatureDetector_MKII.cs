@@ -74,8 +74,10 @@ namespace ProteomicsTools.MSAlgorithms
         public List<MSFeature> detectFeatures(List<MSPeak> msPeaks, float? startMZ = null, float? endMZ = null)
         {
             // Peaks are sorted by apex m/z so the outer loop walks from low to high mass. An empty
-            // list throws on the next line, because the last index is -1.
+            // list gives an empty feature list.
             msPeaks = msPeaks.OrderBy(x => x.ApexMZ).ToList(); //order them first.
+            if (msPeaks.Count == 0)
+                return new List<MSFeature>();
             // This result is never read afterwards.
             var mzHashMap = FeatureDetectionUtil.MassToHash(msPeaks[msPeaks.Count - 1].ApexMZ);
             var hashBuckets = FeatureDetectionUtil.BuildHashBuckets(msPeaks);
