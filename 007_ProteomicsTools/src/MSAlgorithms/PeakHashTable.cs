@@ -64,9 +64,8 @@ namespace ProteomicsTools.MSAlgorithms
 
         public int Count
         {
-            // Returns the allocated slot count, including empty slots, not the number of filled
-            // keys.
-            get { return table.Length; }
+            // Returns the number of filled keys, not counting empty slots.
+            get { return Keys.Count; }
         }
 
         public bool IsReadOnly
