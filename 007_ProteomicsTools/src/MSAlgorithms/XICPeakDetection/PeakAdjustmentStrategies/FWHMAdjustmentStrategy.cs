@@ -96,9 +96,9 @@ namespace ProteomicsTools.MSAlgorithms.XICPeakDetection.PeakAdjustmentStrategies
                 peak.EndRT = width.apexRT + (oldDetectorEndRT - width.apexRT) * this.widthCorrectionFactor;
             }
 
-            // Falls back to the first trace's RT at the detector apex when no trace yielded an
-            // apex.
-            var apexRT = traces[0].getRawTrace()[0, peak.ApexIndex];
+            // Falls back to the first trace's RT at the detector apex (or the peak's current apex
+            // RT when the detector apex is unset) when no trace yielded an apex.
+            var apexRT = peak.ApexIndex >= 0 ? traces[0].getRawTrace()[0, peak.ApexIndex] : (float)peak.ApexRT;
             if (apexList.Count > 0) {
                 apexRT = Stats.median(apexList);
             }
