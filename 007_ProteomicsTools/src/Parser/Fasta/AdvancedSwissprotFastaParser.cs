@@ -121,9 +121,8 @@ namespace ProteomicsTools.Parser.Fasta
         }
 
         /// <summary>
-        /// Header tokens are the dictionary keys, and the values hold their kinds. Most inserts use
-        /// Add, so the same token from two patterns (for example the gene name equal to the ID)
-        /// throws ArgumentException.
+        /// Header tokens are the dictionary keys, and the values hold their kinds. A FASTA ID or gene
+        /// name already present as a key gets its kind added to that key's set; other inserts use Add.
         /// </summary>
         protected void parseProteinIds(ref string headerLine, ref Dictionary<string, HashSet<string>> kvps)
         {
@@ -148,7 +147,10 @@ namespace ProteomicsTools.Parser.Fasta
                 var hs = new HashSet<string>();
                 hs.Add(KEY_FASTA_ID);
                 string proteinId = fastaHeaderMatch.Groups[REGEX_PROTEIN_UNQ_ID].Value;
-                kvps.Add(proteinId, hs);
+                if (kvps.ContainsKey(proteinId))
+                    kvps[proteinId].Add(KEY_FASTA_ID);
+                else
+                    kvps.Add(proteinId, hs);
                 _fastaId2Desc[proteinId] = fastaHeaderMatch.Groups[REGEX_PROTEIN_DESC].Value;
             }
             Match geneMatch = geneNameRegex.Match(headerLine);
@@ -156,7 +158,11 @@ namespace ProteomicsTools.Parser.Fasta
             {
                 var hs = new HashSet<string>();
                 hs.Add(KEY_GENENAME);
-                kvps.Add(geneMatch.Groups[REGEX_GENENAME].Value, hs);
+                string geneName = geneMatch.Groups[REGEX_GENENAME].Value;
+                if (kvps.ContainsKey(geneName))
+                    kvps[geneName].Add(KEY_GENENAME);
+                else
+                    kvps.Add(geneName, hs);
             }
 
             // The uniprot and backup patterns run only when no earlier pattern found anything, so
