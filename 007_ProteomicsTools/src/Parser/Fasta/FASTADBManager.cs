@@ -25,6 +25,7 @@ namespace ProteomicsTools.Parser.Fasta
         private String parsingRuleDBFile = "";
         private String fastaDBFolder = "";
         private Dictionary<String, List<ManagedFASTAFile>> fastaFilesByOriginalName = new Dictionary<string, List<ManagedFASTAFile>>();
+        private readonly object fastaFilesLock = new object();
 
         private Dictionary<String, FASTAParsingRule> ruleDB = new Dictionary<string, FASTAParsingRule>();
 
@@ -141,40 +142,46 @@ namespace ProteomicsTools.Parser.Fasta
 
         private void populateFASTADB()
         {
-
-            // Every create or delete rebuilds the whole index from a rescan, so no incremental
-            // bookkeeping is needed.
-            fastaFilesByOriginalName.Clear();
-            foreach (String file in Directory.EnumerateFiles(fastaDBFolder, "*.bgsfasta", SearchOption.AllDirectories))
+            lock (fastaFilesLock)
             {
-                // A file that fails to load is skipped without notice, so one bad file never stops
-                // the rescan.
-                try
+
+                // Every create or delete rebuilds the whole index from a rescan, so no incremental
+                // bookkeeping is needed.
+                fastaFilesByOriginalName.Clear();
+                foreach (String file in Directory.EnumerateFiles(fastaDBFolder, "*.bgsfasta", SearchOption.AllDirectories))
                 {
-                    ManagedFASTAFile fFile = new ManagedFASTAFile(file, true);
-                    // The key is lower-cased and trimmed; getFASTAByOriginalFileName applies the
-                    // same normalisation, so the two must stay in step.
-                    String lower = fFile.OriginalFileName.ToLower().Trim();
+                    // A file that fails to load is skipped without notice, so one bad file never stops
+                    // the rescan.
+                    try
+                    {
+                        ManagedFASTAFile fFile = new ManagedFASTAFile(file, true);
+                        // The key is lower-cased and trimmed; getFASTAByOriginalFileName applies the
+                        // same normalisation, so the two must stay in step.
+                        String lower = fFile.OriginalFileName.ToLower().Trim();
 
-                    if (!fastaFilesByOriginalName.ContainsKey(lower)){
-                        fastaFilesByOriginalName[lower] = new List<ManagedFASTAFile>();
+                        if (!fastaFilesByOriginalName.ContainsKey(lower)){
+                            fastaFilesByOriginalName[lower] = new List<ManagedFASTAFile>();
+                        }
+
+                        // Several files may share an original name, so each key holds a list.
+                        fastaFilesByOriginalName[lower].Add(fFile);
+
                     }
+                    catch { }
 
-                    // Several files may share an original name, so each key holds a list.
-                    fastaFilesByOriginalName[lower].Add(fFile);
 
                 }
-                catch { }
-
-
             }
         }
         public List<ManagedFASTAFile> getAllManagedFASTAFiles()
         {
             List<ManagedFASTAFile> res = new List<ManagedFASTAFile>();
-            foreach (var kvp in fastaFilesByOriginalName)
+            lock (fastaFilesLock)
             {
-                res.AddRange(kvp.Value);
+                foreach (var kvp in fastaFilesByOriginalName)
+                {
+                    res.AddRange(kvp.Value);
+                }
             }
             return res;
         }
@@ -258,9 +265,12 @@ namespace ProteomicsTools.Parser.Fasta
         public List<ManagedFASTAFile> getFASTAByOriginalFileName(String filename)
         {
             String parsedLower = filename.ToLower().Trim();
-            if (fastaFilesByOriginalName.ContainsKey(parsedLower))
+            lock (fastaFilesLock)
             {
-                return fastaFilesByOriginalName[parsedLower];
+                if (fastaFilesByOriginalName.ContainsKey(parsedLower))
+                {
+                    return fastaFilesByOriginalName[parsedLower];
+                }
             }
 
             // Null, not an empty list, when no file has that name.
