@@ -33,6 +33,11 @@ namespace ProteomicsTools.TestApplication
             {
                 tabel.Add(line.Split(seperator).ToList());
             }
+            reader.Close();
+            if (tabel.Count == 0)
+            {
+                return;
+            }
             List<string> query = new List<string>() {"LPPID", "canonicalMoleculeId" };
             int index = getColumnIndex(tabel[0], query);
             Console.WriteLine("index for " + string.Concat(query) + ": " + index);
@@ -134,8 +139,8 @@ namespace ProteomicsTools.TestApplication
         }
         public char getSeperator(System.IO.StreamReader reader, string file)
         {
-            string l1 = reader.ReadLine();
-            string l2 = reader.ReadLine();
+            string l1 = reader.ReadLine() ?? "";
+            string l2 = reader.ReadLine() ?? l1;
             string[] keys = new string[] { ",", ";", "\t"};
             string curSep = "";
             int minLength = 0;
