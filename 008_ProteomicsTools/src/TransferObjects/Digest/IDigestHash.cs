@@ -172,8 +172,8 @@ namespace ProteomicsTools.TransferObjects.Digest
 
         public RollingHash(int rollingLength)
         {
-            this.rollingMask = getRollingMask(rollingLength);
             this.shiftwidth = getShiftWidth(rollingLength);
+            this.rollingMask = getRollingMask(rollingLength * this.shiftwidth);
         }
 
 
@@ -200,8 +200,8 @@ namespace ProteomicsTools.TransferObjects.Digest
         public long computeHash(string proteinSequence, int offset, int length)
         {
             long hash = 0;
-            long iRollingMask = getRollingMask(length);
             int iShiftwidth = getShiftWidth(length);
+            long iRollingMask = getRollingMask(length * iShiftwidth);
             for (int i = offset; i < offset + length; i++)
             {
                 hash = doRollingHash(hash, proteinSequence[i], iRollingMask, iShiftwidth);
