@@ -56,7 +56,7 @@ namespace ProteomicsTools.TransferObjects {
         public void ReplaceIsolycineWithLycine() {
             // Only upper-case 'I' is replaced, which covers every sequence because both
             // constructors upper-case it.
-            _proteinsequence = _proteinsequence.Replace("I", "L");
+            _proteinsequence = Sequence.Replace("I", "L");
         }
 
         private void initMeta() {
@@ -101,7 +101,9 @@ namespace ProteomicsTools.TransferObjects {
             _proteinsequence = stream.readString(length);
             // Meta is rebuilt from the reloaded header because ClearCachableObjects drops it as
             // well.
+            string keptInferenceId = inferenceId;
             initMeta();
+            inferenceId = keptInferenceId ?? inferenceId;
         }
 
         /// <summary>
@@ -225,12 +227,12 @@ namespace ProteomicsTools.TransferObjects {
         /// <returns></returns>
         public FASTAFileProteinEntry createDecoy(DecoyGenerator decoyGenerator, int index) {
             try {
-                // This reads the field, not Sequence, so a cleared entry is not reloaded here.
-                string newProteinSeq = decoyGenerator.GenerateDecoyProtein(_proteinsequence);
+                // This reads Sequence, so a cleared entry is reloaded here.
+                string newProteinSeq = decoyGenerator.GenerateDecoyProtein(Sequence);
                 // The decoy stays in the same inference group as its source protein; the
                 // constructor's initMeta may overwrite the id, so the initializer reapplies it
                 // afterwards.
-                FASTAFileProteinEntry decoyEntry = new FASTAFileProteinEntry("INV_" + _header, newProteinSeq, index, FASTA, true) { InferenceId = InferenceId };
+                FASTAFileProteinEntry decoyEntry = new FASTAFileProteinEntry("INV_" + FastaDescription, newProteinSeq, index, FASTA, true) { InferenceId = InferenceId };
                 return decoyEntry;
             } catch(Exception e) {
                 Console.WriteLine(e);
@@ -245,7 +247,7 @@ namespace ProteomicsTools.TransferObjects {
         public IProtein copy() {
             // The copy does not keep the cache offset, IsIRT or an explicitly set InferenceId; its
             // InferenceId is rebuilt from the header through the parsing rule.
-            return new FASTAFileProteinEntry(_header, _proteinsequence, parentFastaIndex, parent, IsDecoy);
+            return new FASTAFileProteinEntry(FastaDescription, Sequence, parentFastaIndex, parent, IsDecoy);
         }
 
     }
