@@ -217,9 +217,8 @@ namespace ProteomicsTools.TransferObjects.GOManager
                                     }
                                     String[] refArray = refs.Split(',');
                                     Dictionary<String, List<String>> reference = new Dictionary<String, List<String>>();
-                                    // Only a single reference is stored; with two or more the
-                                    // dictionary stays empty.
-                                    if (refArray.Length < 2)
+                                    // Every reference is stored, grouped by its prefix.
+                                    if (refArray.Length > 0)
                                     {
                                         foreach (String pair in refArray)
                                         {
