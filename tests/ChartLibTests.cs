@@ -270,6 +270,10 @@ namespace Tests
             plain.selectDataPoint(5, 11);
             Assert.Equal(2, plain.GraphPane.CurveList.Count);
             Assert.Contains(plain.GraphPane.CurveList, c => c.Points.Count == 1 && c.Points[0].Y == 11);
+
+            // a line below zero is framed down to its lowest prediction
+            var falling = Shown(new GenericRegressionLinePlot(new LinearRegression(-2, -1), 0, 10));
+            Assert.Equal(-23.1, falling.DefaultZoomLevel.MinY.Value, 1);
         }
 
         [Fact]
@@ -314,6 +318,16 @@ namespace Tests
             string file = TempFile("bars.xls");
             panel.exportChartData(file);
             Assert.Equal(new[] { "XLabel\tfirst\tsecond", "a\t3\t1", "b\t5\t2" }, File.ReadAllLines(file));
+
+            // a long label is trimmed on the axis only, and a bar label is drawn once however often the chart refreshes
+            panel.clear();
+            panel.showBarLabels = true;
+            panel.addData(new DataSet(new double[] { 3 }, new[] { "chromosome_12" }, "long", true, barLabels: new[] { "three" }));
+            panel.refreshMe();
+            Assert.Equal("...osome_12", panel.GraphPane.XAxis.Scale.TextLabels[0]);
+            Assert.Single(panel.GraphPane.GraphObjList.OfType<TextObj>(), t => t.Text == "three");
+            panel.exportChartData(file);
+            Assert.Equal("chromosome_12\t3", File.ReadAllLines(file)[1]);
         }
 
         [Fact]
@@ -349,6 +363,14 @@ namespace Tests
             string[] lines = File.ReadAllLines(file);
             Assert.Equal(new[] { "Class\tValue", "set\t0", "set\t1" }, lines.Take(3));
             Assert.Equal(9, lines.Length);
+
+            // values past an empty second-to-last bin fill the last bin, all of them
+            var skipping = Shown(new HistogramPanel(false, false));
+            skipping.BinStrategy = new FixedBinStrategy(3);
+            skipping.addData(new DataSet1D(new double[] { 0.2, 0.9, 0.9 }, "set", true, true));
+            skipping.refreshChart();
+            points = skipping.GraphPane.CurveList[0].Points;
+            Assert.Equal(new[] { 1.0, 0, 2 }, Enumerable.Range(0, 3).Select(i => points[i * 4 + 1].Y));
         }
 
         private class Measured
@@ -426,6 +448,9 @@ namespace Tests
         {
             var panel = Track(new VolcanoPlotPanel(1, 0.05));
             Form form = Host(panel);
+            // the annotation item toggles before there is any data
+            Call(panel, "AnnotateCandidates_Click", null, EventArgs.Empty);
+            Call(panel, "AnnotateCandidates_Click", null, EventArgs.Empty);
             panel.setData(new double[] { -2, -0.5, 0.2, 1.5, 3 }, new[] { 0.01, 0.001, 0.5, 0.2, 0.001 }, new[] { "A", "B", "C", "D", "E" });
             LineItem candidates = (LineItem)panel.GraphPane.CurveList.Single(c => c.Label.Text == "Candidates");
             Assert.Equal(new[] { -2.0, 3 }, Enumerable.Range(0, candidates.Points.Count).Select(i => candidates.Points[i].X));
@@ -501,6 +526,15 @@ namespace Tests
             string file = TempFile("qcbars.xls");
             panel.exportChartData(file);
             Assert.Equal(new[] { "XLabel\ta\tb", "1\t3\t5", "2\t4\t1" }, File.ReadAllLines(file));
+
+            // a later set longer than the first is stacked too, and an emptied chart refreshes to no bars
+            panel.addData(new SimpleDataSet(new double[] { 1, 2, 3 }, new double[] { 1, 1, 9 }, "c", null, System.Drawing.Drawing2D.DashStyle.Solid));
+            panel.refreshChart();
+            Assert.Equal(3, panel.GraphPane.CurveList.Count);
+            Assert.Equal(9, panel.DefaultZoomLevel.MaxY.Value, 0);
+            panel.clear();
+            panel.refreshChart();
+            Assert.Empty(panel.GraphPane.CurveList);
         }
 
         [Fact]
@@ -518,6 +552,14 @@ namespace Tests
                 double area = Enumerable.Range(0, curve.Points.Count / 4).Sum(i => curve.Points[i * 4 + 1].Y * (curve.Points[i * 4 + 2].X - curve.Points[i * 4 + 1].X));
                 Assert.Equal(0.5, area, 6);
             }
+
+            // values past an empty second-to-last bin fill the last bin, all of them
+            var skipping = Shown(new SimpleHistogramPanel(false, false));
+            skipping.BinStrategy = new FixedBinStrategy(3);
+            skipping.addData(new DataSet1D(new double[] { 0.2, 0.9, 0.9 }, "set", true, true));
+            skipping.refreshChart();
+            IPointList points = skipping.GraphPane.CurveList[0].Points;
+            Assert.Equal(new[] { 1.0, 0, 2 }, Enumerable.Range(0, 3).Select(i => points[i * 4 + 1].Y));
         }
 
         [Fact]
@@ -541,6 +583,14 @@ namespace Tests
             Assert.True(entry.Q1() < entry.Median() && entry.Median() < entry.Q3());
             Assert.Equal(new[] { 40.0 }, entry.getMaxValues());
             Assert.Equal(8, entry.getUpperWhiskers());
+
+            // a value right on the upper fence is the whisker's end, not an outlier
+            var fenced = new BoxPlotDataEntry(new double[] { 1, 2, 2, 3, 3, 4, 4, 7 }, "fenced");
+            Assert.Empty(fenced.getMaxValues());
+            Assert.Equal(7, fenced.getUpperWhiskers());
+            // an entry given by hand has its whiskers at min and max
+            var manual = new BoxPlotDataEntry(5, 3, 7, "manual", 1, 9);
+            Assert.Equal(new[] { 1.0, 9 }, new[] { manual.getLowerWhiskers(), manual.getUpperWhiskers() });
         }
 
         private class RedToBlue : EnvironmentVariables.Drawing.AColorGradientGenerator

@@ -43,6 +43,9 @@ namespace Tests
             Assert.Contains("PROTEIN_ID", albumin["P02768"]);
             Assert.Contains("ENTRY_NAME_SPROT", albumin["ALBU_HUMAN"]);
             Assert.Contains("GENENAME", albumin["ALB"]);
+            // a gene name equal to the header's id gives that token both kinds
+            var custom = parser.getAnnotatedSequences(WriteFile("custom.fasta", ">ALB Serum albumin GN=ALB\nMKWVTF\n"));
+            Assert.Equal(new HashSet<string> { "FASTA_ID", "GENENAME" }, custom["MKWVTF"]["ALB"]);
             Dictionary<string, HashSet<string>> kvp = new KvpAnnotatedFastaParser().getProteinAnnotation(">PROT1 GENE=abc ORG=human");
             Assert.Contains("GENE", kvp["abc"]);
             Assert.Contains("ORG", kvp["human"]);
@@ -217,6 +220,9 @@ namespace Tests
                 Assert.Equal(hash.computeHash("TIDEK"), hash.computeHash("PEPTIDEKR", 3, 5));
                 Assert.NotEqual(hash.computeHash("TIDEK"), hash.computeHash("TIDEL"));
             }
+            // the rolling hash of a ten residue peptide depends on its first residue too
+            RollingHash rolling = new RollingHash(10);
+            Assert.NotEqual(rolling.computeHash("PEPTIDEKAR"), rolling.computeHash("AEPTIDEKAR"));
         }
 
         [Fact]

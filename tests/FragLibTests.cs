@@ -185,6 +185,10 @@ namespace Tests
             Assert.Equal(new[] { "TWO" }, genes);
             Assert.Equal(new[] { "TWO_HUMAN" }, entries);
             Assert.Equal(new List<string> { fasta }, digest.getFastaFileForProteinSequence("PEPTIDEKWQHNVLLRGGGYDFSAK"));
+
+            // a second file digested by the same object gives its protein an id of its own
+            digest.Digest(Write("two.fasta", ">sp|P00009|NINE_HUMAN Ninth protein OS=Homo sapiens GN=NINE PE=1 SV=1\nMAGVNRACDEFK\n"));
+            Assert.Equal(4, digest.ProteinSequenceIDs.Values.Distinct().Count());
         }
 
         [Fact]
@@ -254,6 +258,11 @@ namespace Tests
             new PtpChecker(digest, edgeResult).GetFilteredPtpSummary(query, new List<string>(), false, new List<string> { "PROTEIN_ID" }, true);
             edgeResult.writeSummary(Path.Combine(dir, "edges.txt"));
             Assert.Equal(new[] { "PeptideSequence\tPROTEIN_ID", "PEPTIDEK\tP00001", "PEPTIDEK\tP00002", "WQHNVLLR\tP00002", "AGSWLRPQLLK\tP00001" }, File.ReadAllLines(edges));
+            // an annotation no protein has leaves its cell empty, so the others stay under their headers
+            string gaps = Path.Combine(dir, "gaps.tsv");
+            PeptideEdgesFileCheckResult gapResult = new PeptideEdgesFileCheckResult(gaps, false, new List<string>(), false, total.FilterSummary);
+            new PtpChecker(digest, gapResult).GetFilteredPtpSummary(new List<string> { "WQHNVLLR" }, new List<string>(), false, new List<string> { "ORGANISM", "PROTEIN_ID" }, false);
+            Assert.Equal(new[] { "PeptideSequence\tORGANISM\tPROTEIN_ID", "WQHNVLLR\t\tP00002" }, File.ReadAllLines(gaps));
             Assert.Contains("Peptide Sequence: 3 of 3", File.ReadAllText(Path.Combine(dir, "edges.txt")));
         }
 
@@ -291,6 +300,17 @@ namespace Tests
             Assert.Equal(685.2804, Ion(phospho, IonTypes.y, 5, 1).Mz, 3);
             Assert.All(phospho, f => Assert.InRange(f.Position, 2, 6));
             Assert.All(phospho, f => Assert.InRange(f.Mz, 200, 1000));
+
+            // an N-terminal acetyl adds 42.0106 / 2 to the doubly charged precursor
+            List<FragmentIon> acetylated = Fragmentation.DefaultInstance.getFragments("_[+C2+H2+O]PEPTIDEK_", 2, options);
+            Assert.Equal(485.7400, Ion(acetylated, IonTypes.precursor, 8, 2).Mz, 3);
+            // without the precursor loss combinations the plain precursor comes once
+            FragmentationOptions plainPrecursor = new FragmentationOptions(new HashSet<IonTypes> { IonTypes.precursor }, null, 0, double.MaxValue, int.MaxValue, 0, false);
+            Assert.Single(Fragmentation.DefaultInstance.getFragments("PEPTIDEK", 2, plainPrecursor), f => f.Type == IonTypes.precursor);
+            // a loss that needs no particular residue reaches every y ion
+            LossType phosphate = CommonFragmentLossTypesFactory.getInstance().getNewLossType("+H3+P+O4");
+            List<FragmentIon> lossy = Fragmentation.DefaultInstance.getFragments("PEPTIDEK", 1, new FragmentationOptions(new HashSet<IonTypes> { IonTypes.y }, new[] { phosphate }));
+            Assert.Equal(7, lossy.Count(f => f.LossType == phosphate));
         }
 
         [Fact]
@@ -352,6 +372,11 @@ namespace Tests
             Assert.Throws<InvalidAminoAcidException>(() => masses.getPepMass("PEPTJDEK"));
             Assert.Throws<InvalidCmidParseException>(() => masses.getPepMass("_PEPT[+H+O3+PIDEK_"));
             Assert.Equal(1000 + 2 * 1.00728, PeptideMasses.applyCharge(1000, 2), 4);
+
+            // the building block cache can be filled eagerly before it was ever read
+            PeptideMasses eager = new PeptideMasses();
+            eager.initializeBuildingBlockMasses(1, false, true);
+            Assert.Equal(20, eager.getBuildingBlockMasses().Count);
         }
 
         [Fact]

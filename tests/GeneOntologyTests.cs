@@ -26,7 +26,7 @@ namespace Tests
             "[Term]\nid: GO:0005575\nname: cellular_component\nnamespace: cellular_component\n\n" +
             "[Term]\nid: GO:0000001\nname: metabolic process\nnamespace: biological_process\nis_a: GO:0008150 ! biological_process\n\n" +
             "[Term]\nid: GO:0000002\nname: lipid metabolic process\nnamespace: biological_process\nis_a: GO:0000001 ! metabolic process\n\n" +
-            "[Term]\nid: GO:0000003\nname: fatty acid metabolic process\nnamespace: biological_process\ndef: \"Reactions of fatty acids.\" [GOC:go]\nis_a: GO:0000002\n\n" +
+            "[Term]\nid: GO:0000003\nname: fatty acid metabolic process\nnamespace: biological_process\ndef: \"Reactions of fatty acids.\" [GOC:go, PMID:123]\nis_a: GO:0000002\n\n" +
             "[Term]\nid: GO:0000004\nname: signaling\nnamespace: biological_process\nis_a: GO:0008150\n\n" +
             "[Term]\nid: GO:0000005\nname: obsolete old process\nnamespace: biological_process\nis_obsolete: true\n\n" +
             "[Term]\nid: GO:0000010\nname: kinase activity\nnamespace: molecular_function\nis_a: GO:0003674\n\n" +
@@ -206,6 +206,8 @@ namespace Tests
             GOTerm fattyAcid = go.getTermById("GO:0000003");
             Assert.Equal(GONamespace.biological_process, fattyAcid.NameSpace);
             Assert.Equal("Reactions of fatty acids.", fattyAcid.Def.Description);
+            Assert.Equal(new[] { "go" }, fattyAcid.Def.References["GOC"]);
+            Assert.Equal(new[] { "123" }, fattyAcid.Def.References["PMID"]);
             Assert.Equal("GO:0000002", fattyAcid.getParents_IsA().Single().getTerm().Id);
             Assert.Equal("GO:0000003", go.getTermById("GO:0000002").getChildren_IsA().Single().getTerm().Id);
             Assert.Equal("GO:0000020", go.CelCompRoot.getChildren_PartOf().Single().getTerm().Id);

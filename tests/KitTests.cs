@@ -285,6 +285,9 @@ namespace Tests
             Assert.Equal(3, distinct.Length);
             Assert.Contains("StrippedPeptide", distinct[0].Split('\t'));
             Assert.Equal(2, finished);
+            // a destination that cannot be written is reported to the caller
+            Assert.ThrowsAny<Exception>(() => kit.export(dir));
+            Assert.ThrowsAny<Exception>(() => kit.exportPrecursors(dir));
 
             KitFileManager older = KitFileManager.build(transitions("AAAK"), meta("O"), file("old.kit"));
             older.update(transitions("CCCK"), null);

@@ -351,6 +351,7 @@ namespace Tests
             float[,] scan = profileScan(60000, pairs);
             List<MSFeature> features = new MSFeatureDetector_MKII(10).detectFeatures(scan);
             Assert.Equal(new[] { "600.30/2", "901.40/3" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
+            Assert.Empty(new MSFeatureDetector_MKII(10).detectFeatures(new List<MSPeak>()));
         }
 
         // Job 8: in a DDA precursor window only features whose monoisotope lies in the window.
@@ -579,6 +580,8 @@ namespace Tests
             Assert.True(table.TryGetValue(500, out found));
             Assert.Same(peak, found[0]);
             Assert.Equal(new[] { 500 }, table.Keys);
+            // a copied array, sized by Count, holds the filled keys only
+            Assert.Single(table.ToArray());
             Assert.False(table.ContainsKey(2000));
             Assert.Throws<IndexOutOfRangeException>(() => table.Add(2000, new List<MSPeak>()));
         }

@@ -234,6 +234,17 @@ namespace Tests
             Assert.Null(error);
             float[] times = (float[])TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.eg_SourceSpecificiRT, "1.5||3", out error);
             Assert.Equal(new[] { 1.5f, float.NaN, 3f }, times);
+            // dot decimals read the same under a culture that writes decimal commas
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(new[] { 1.5f, 3f }, TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.eg_SourceSpecificiRT, "1.5|3", out error));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Null(TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.t_fragmentIonNumber, "x", out error));
             Assert.NotNull(error);
             Assert.Equal((byte)2, TransitionMeasurement.GenericParseMightyEnum(EnumMTFKeys.tg_precursorCharge, "2", out error));
