@@ -245,7 +245,7 @@ namespace ChartLib.Elements
                     for (int j = gradientBoundaries.Length - 1; j >= 0; j--)
                         if (y[i] < gradientBoundaries[j])
                         {
-                            bi[i].ColorValue = (float)j / (float)gradientBoundaries.Length;
+                            bi[i].ColorValue = j / (float)gradientBoundaries.Length;
                         }
 
                     gradientIndex[i] = bi[i].ColorValue;

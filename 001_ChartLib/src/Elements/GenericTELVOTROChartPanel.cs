@@ -176,7 +176,7 @@ namespace ChartLib.Elements {
                     // RebuildFromCache, like the menu item's click.
                     graphPane.AxisChangeEvent -= graphPane_AxisChangeEvent;
 
-                    flushGraphControl((ZedGraphControl)_graphControl);
+                    flushGraphControl(_graphControl);
 
 
                     _graphControl.RecursiveDispose();

@@ -344,9 +344,9 @@ namespace ChartLib.Elements {
       }
       int nrOfBuckets = Math.Max(minBinNumber, maxBucketNr);
       // Compute the width of each bucket:
-      double databucketWidth = (maxXValue - minXValue) / (double)(nrOfBuckets);
+      double databucketWidth = (maxXValue - minXValue) / nrOfBuckets;
       // Divides by the count of all sets, visible or not, so hidden sets still reserve a slot.
-      double bucketWidth = shifted ? databucketWidth / (double)this.chartData.Count : databucketWidth;
+      double bucketWidth = shifted ? databucketWidth / this.chartData.Count : databucketWidth;
       this.graphPane.GraphObjList.Clear();
       if (SHOW_NR_OF_BUCKETS_IN_PLOT) {
         this.addTextItem("Nr of Buckets: " + nrOfBuckets.ToString(), 0.025, 0.075, CoordType.ChartFraction, Color.Gray, 11f, true, AlignH.Left, AlignV.Center);

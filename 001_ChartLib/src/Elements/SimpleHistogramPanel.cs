@@ -104,8 +104,8 @@ namespace ChartLib.Elements
             double maxX = 0;
             double helperY = 0;
             //Use reverse mapping to convert pixel coordinates to data coordinates
-            graphPane.ReverseTransform(new PointF((float)r.X, (float)r.Y), out minX, out helperY);
-            graphPane.ReverseTransform(new PointF((float)(r.X + r.Width), (float)r.Y), out maxX, out helperY);
+            graphPane.ReverseTransform(new PointF(r.X, r.Y), out minX, out helperY);
+            graphPane.ReverseTransform(new PointF(r.X + r.Width, r.Y), out maxX, out helperY);
             setSelection((float)minX, (float)(maxX - minX));
             OnSelectionChanged(new ChartSelectionChangedEventArgs(minX, maxX));
             refreshChart();
@@ -447,7 +447,7 @@ namespace ChartLib.Elements
                     selection.dataPoints[0, 2] - selection.dataPoints[0, 0],
                     1,
                     TemplateColors.TELVOTRO_GREEN,
-                    Color.FromArgb((int)(13), TemplateColors.TELVOTRO_GREEN));
+                    Color.FromArgb(13, TemplateColors.TELVOTRO_GREEN));
 
                 selectionBox.Border.Style = DashStyle.Dash;
                 selectionBox.Location.CoordinateFrame = CoordType.XScaleYChartFraction;

@@ -148,8 +148,8 @@ namespace ChartLib.Elements.BoxPlot
 
                 // The whiskers start at the quartiles. If no data lies between a quartile and its
                 // fence, the whisker collapses onto the box edge.
-                lowerWhiskers = (double)q1;
-                upperWhiskers = (double)q3;
+                lowerWhiskers = q1;
+                upperWhiskers = q3;
 
                 for (int i = 0; i < valuesC.Length; i++) {
                     if (valuesC[i] > upperBound) {
@@ -159,7 +159,7 @@ namespace ChartLib.Elements.BoxPlot
                     }
                 }
 
-                initWhiskers(valuesC, lowerBound, upperBound, (double)q1, (double)q3);
+                initWhiskers(valuesC, lowerBound, upperBound, q1, q3);
 
                 maxValues = maxValuesL.ToArray();
                 minValues = minValuesL.ToArray();

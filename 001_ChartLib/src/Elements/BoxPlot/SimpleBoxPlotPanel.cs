@@ -164,7 +164,7 @@ namespace ChartLib.Elements.BoxPlot
 
             int i = 0;
             ColorGenerator colorGenerator = new ColorGenerator();
-            var colors = colorGenerator.getColors(chartData.Count, (int)(255));
+            var colors = colorGenerator.getColors(chartData.Count, 255);
 
             plotObjects = new BoxPlotItem[chartData.Count];
             double[] means_x = new double[chartData.Count];

@@ -10,7 +10,7 @@ namespace ChartLib.Elements.Histograms
         {
             ExtendedNormalDistribution dist = new ExtendedNormalDistribution(allData.ToArray());
             double skew = dist.getSkewness();
-            double n = (double)allData.Length;
+            double n = allData.Length;
             double sg1 = getSG1(n);
 
             // Sturges-style base term plus a skewness correction, rounded to the nearest integer.

@@ -37,7 +37,7 @@ namespace ChartLib.Elements.Histograms
             var range = maximum - minimum;
             // Half the Freedman-Diaconis width: IQR times n^(-1/3). For example, IQR 4 with n 64
             // gives width 1.
-            var binWidth = iqr * Math.Pow((double) sortedData.Count, -1.0 / 3.0);
+            var binWidth = iqr * Math.Pow(sortedData.Count, -1.0 / 3.0);
 
 
             // Coinciding quartiles leave no spread inside the fences, so everything fits one bin.

@@ -6,7 +6,7 @@ namespace ChartLib.Elements.Histograms
     {
         public override int getAppropriateBinNr(double[] allData)
         {
-            double n = (double)allData.Length;
+            double n = allData.Length;
             // 3.322 * log10(n) is log2(n): n=100 gives ceil(6.64)+1=8. Empty input gives log of 0,
             // which is negative infinity.
             double bins = Math.Ceiling(3.322 * Math.Log10(n) ) + 1;
