@@ -53,7 +53,7 @@ namespace FragLib
                     throw new InvalidAminoAcidException($"No mass for amino acid '{aminoAcid}' available.", ex);
                 }
             }
-            return (double)0;
+            return 0;
         }
 
         public void setAminoAcidMass(char aminoAcid, double mass)

@@ -28,7 +28,7 @@ namespace FragLib
             FragmentationOptions options = new FragmentationOptions(commonIonTypes, lossTypes, 0.0, double.MaxValue, int.MaxValue, 0, true);
 
 
-            List<FragmentIon> list = fragmentation.getFragments(cmid, (ushort)2, options, (ModificationOptions)null);
+            List<FragmentIon> list = fragmentation.getFragments(cmid, 2, options, null);
 
             List<FragmentIon> filteredList = new List<FragmentIon>();
             string clearSequence = CMIDUtil.ToStrippedSequence(cmid);

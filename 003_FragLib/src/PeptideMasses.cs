@@ -183,7 +183,7 @@ namespace FragLib
                 {
                     // Cached masses are stored uncharged, and the charge is added when the mass is
                     // read.
-                    buildingBlockMasses[seq] = getPepMass(seq, (ushort)0);
+                    buildingBlockMasses[seq] = getPepMass(seq, 0);
                 }
                 for (int i = 0; i < ProteinogenicAminoAcids.proteinogenicAminoAcids.Count; i++)
                 {
@@ -367,7 +367,7 @@ namespace FragLib
             iAtClosingBracket = peptide.IndexOf(']', iAfterOpeningBracket);
             if (iAtClosingBracket == -1)
             {
-                return (double)0;
+                return 0;
             }
             return getModificationMass(peptide.Substring(iAfterOpeningBracket, iAtClosingBracket - iAfterOpeningBracket));
         }

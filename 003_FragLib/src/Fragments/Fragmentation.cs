@@ -759,7 +759,7 @@ namespace FragLib.Fragments
                                 //we changed the LossType and need to recalculate the mz for our current peak
                                 double lossyMz = baseFragment.Mz  - extraCommonLoss.DeltaMass / (double) baseFragment.Charge;
 
-                                FragmentIon lossyBaseFragment = new FragmentIon(baseFragment.Type, (int)baseFragment.Position, lossyMz, baseFragment.Charge, newLType);
+                                FragmentIon lossyBaseFragment = new FragmentIon(baseFragment.Type, baseFragment.Position, lossyMz, baseFragment.Charge, newLType);
 
                                 lossyFragments.Add(lossyBaseFragment);
                             }
