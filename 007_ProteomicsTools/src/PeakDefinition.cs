@@ -55,7 +55,7 @@ namespace ProteomicsTools
 
                 var prec = sIntxMZSq / sInt * 0.5;
 
-                return (double.IsInfinity(prec) || double.IsNaN(prec)) ? (Single)scan[0, apex] : (Single)prec;
+                return (double.IsInfinity(prec) || double.IsNaN(prec)) ? scan[0, apex] : (Single)prec;
             }
 
             protected APeakDefinition()
@@ -109,7 +109,7 @@ namespace ProteomicsTools
 
                 if (preCompare < 0 || postCompare < 0)
                 {
-                    point = new MSPeak((Single)scan[0, start], (Single)scan[0, end], (Single)scan[1, apex],
+                    point = new MSPeak(scan[0, start], scan[0, end], scan[1, apex],
                                        apex, getMZForPeak(scan, apex));
                 }
 
@@ -164,7 +164,7 @@ namespace ProteomicsTools
 
                     if (preCompare < 0 && postCompare < 0)
                     {
-                        point = new MSPeak((Single)scan[0, start], (Single)scan[0, end], (Single)scan[1, apex],
+                        point = new MSPeak(scan[0, start], scan[0, end], scan[1, apex],
                                            apex, getMZForPeak(scan, apex));
                     }
                 }

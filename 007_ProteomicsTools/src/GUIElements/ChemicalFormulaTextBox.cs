@@ -83,7 +83,7 @@ namespace ProteomicsTools.GUIElements
             StringBuilder sb = new StringBuilder();
             // Entries are grouped by SignCompare in descending order, then sorted by symbol and
             // mass number, so atoms that share a sign are listed together.
-            List<IsotopeCount> counts = ((IEnumerable<IsotopeCount>)formula.IsotopeCountDic.Values)
+            List<IsotopeCount> counts = formula.IsotopeCountDic.Values
                    .OrderByDescending(x => x.SignCompare())
                    .ThenBy(x => x.PrimaryIsotopeAtomicSymbol)
                    .ThenBy(x => x.MassNumber).ToList<IsotopeCount>();

@@ -300,7 +300,7 @@ namespace ProteomicsTools.GUIElements
         void savedModsDrowDownList_CreatingVisualListItem(object sender, Telerik.WinControls.UI.CreatingVisualListItemEventArgs args)
         {
             // Gives each row the link label used for "Remove".
-            args.VisualItem = new ListVisualItemWithLinkLabelRight() as Telerik.WinControls.UI.RadListVisualItem;
+            args.VisualItem = new ListVisualItemWithLinkLabelRight();
         }
 
         void showPeriodicTableLink_Click(object sender, EventArgs e)

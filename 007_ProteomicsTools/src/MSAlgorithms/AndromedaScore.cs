@@ -190,8 +190,7 @@ namespace ProteomicsTools.MSAlgorithms
                         }
                                                 
                         double mzNew = frg_calc.getLosstypeMzFromIon(p.Mass, p.Type, p.Charge, newLoss);
-                        // Position is truncated to int for the FragmentIon constructor.
-                        FragmentIon n = new FragmentIon(p.Type, (int)p.Position, mzNew, p.Charge, newLoss);
+                        FragmentIon n = new FragmentIon(p.Type, p.Position, mzNew, p.Charge, newLoss);
                         secondPassFragmentIons.Add(n);
                     }
                 }

@@ -58,7 +58,7 @@ namespace ProteomicsTools.MSAlgorithms
         public List<MSFeature> detectFeatures(double[,] scan, double startMZ, double endMZ, bool isCentroid, double? peakDetectionPPM = null, double cutoff = 2d)
         {
             IRegression peakToleranceRegression = peakDetectionPPM == null ? featureToleranceRegression : new TELVOTROStatistics.Stats.LinearRegression(peakDetectionPPM.Value / 1e6, 0);
-            DoubleMSPeakDetector detector = isCentroid ? new DoubleCentroidedMSPeakDetector(cutoff) : (DoubleMSPeakDetector)new DoubleMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
+            DoubleMSPeakDetector detector = isCentroid ? new DoubleCentroidedMSPeakDetector(cutoff) : new DoubleMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
             // endMZ + 2 leaves room for isotopes past the window. The extra 1 below startMZ allows
             // for peaks near the start.
             double? fendMZ = endMZ + 2;
@@ -70,7 +70,7 @@ namespace ProteomicsTools.MSAlgorithms
         public List<MSFeature> detectFeatures(double[,] scan, double startMZ, double endMZ, bool isCentroid, IRegression peakToleranceRegression = null, double cutoff = 2d)
         {
             peakToleranceRegression = peakToleranceRegression != null ? peakToleranceRegression : featureToleranceRegression;
-            DoubleMSPeakDetector detector = isCentroid ? new DoubleCentroidedMSPeakDetector(cutoff) : (DoubleMSPeakDetector)new DoubleMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
+            DoubleMSPeakDetector detector = isCentroid ? new DoubleCentroidedMSPeakDetector(cutoff) : new DoubleMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
             double? fendMZ = endMZ + 2;
             double? fstartMZ = startMZ - 1;
             List<MSFeature> mf = detectFeatures(detector.detect(scan, fstartMZ, fendMZ), (float)startMZ, (float)endMZ);
@@ -80,7 +80,7 @@ namespace ProteomicsTools.MSAlgorithms
         public List<MSFeature> detectFeatures(float[,] scan, float startMZ, float endMZ, bool isCentroid, double? peakDetectionPPM = null, float cutoff = 2f)
         {
             IRegression peakToleranceRegression = peakDetectionPPM == null ? featureToleranceRegression : new TELVOTROStatistics.Stats.LinearRegression(peakDetectionPPM.Value / 1e6, 0);
-            FloatMSPeakDetector detector = isCentroid ? new FloatCentroidedMSPeakDetector(cutoff) : (FloatMSPeakDetector)new FloatMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
+            FloatMSPeakDetector detector = isCentroid ? new FloatCentroidedMSPeakDetector(cutoff) : new FloatMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
             float? fendMZ = endMZ + 2;
             float? fstartMZ = startMZ - 1;
             var x = detector.detect(scan, fstartMZ, fendMZ);
@@ -90,7 +90,7 @@ namespace ProteomicsTools.MSAlgorithms
         public List<MSFeature> detectFeatures(float[,] scan, float startMZ, float endMZ, bool isCentroid, IRegression peakToleranceRegression = null, float cutoff = 2f)
         {
             peakToleranceRegression = peakToleranceRegression != null ? peakToleranceRegression : featureToleranceRegression;
-            FloatMSPeakDetector detector = isCentroid ? new FloatCentroidedMSPeakDetector(cutoff) : (FloatMSPeakDetector)new FloatMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
+            FloatMSPeakDetector detector = isCentroid ? new FloatCentroidedMSPeakDetector(cutoff) : new FloatMSPeakDetector(peakToleranceRegression, cutoff, peakDefinition);
             float? fendMZ = endMZ + 2;
             float? fstartMZ = startMZ - 1;
             var x = detector.detect(scan, fstartMZ, fendMZ);

@@ -10,7 +10,7 @@ namespace ProteomicsTools.MSAlgorithms
         /// peak shape.
         /// </summary>
         public FloatCentroidedMSPeakDetector(double cutoffThreshold = 2)
-             : base(40, cutoffThreshold, (APeakDefinition)null)
+             : base(40, cutoffThreshold, null)
         {  
         }
 

@@ -61,7 +61,7 @@ namespace ProteomicsTools.TestClasses
             DateTime start = DateTime.Now;
             string symbol;
             string symbol2;
-            for(int i = (int)'A'; i <= (int)'Z'; i++)
+            for(int i = 'A'; i <= 'Z'; i++)
             {
                 symbol = ((char)i).ToString();
                 // Letters that are not element symbols throw; the empty catch skips them so only
@@ -74,9 +74,9 @@ namespace ProteomicsTools.TestClasses
                 {
                 }
             }
-            for (int i = (int)'A'; i <= (int)'Z'; i++)
+            for (int i = 'A'; i <= 'Z'; i++)
             {
-                for (int j = (int)'a'; j <= (int)'z'; j++)
+                for (int j = 'a'; j <= 'z'; j++)
                 {
                     symbol = (char)i + "";
                     symbol2 = (char)j + "";
@@ -105,7 +105,7 @@ namespace ProteomicsTools.TestClasses
             Console.WriteLine("rungetMassNumberOfNaturallyMostAbundantIsotopeByAtomicSymbol()");
             DateTime start = DateTime.Now;
             string symbol;
-            for (int i = (int)'A'; i <= (int)'Z'; i++)
+            for (int i = 'A'; i <= 'Z'; i++)
             {
                 symbol = ((char)i).ToString();
                 try
@@ -130,7 +130,7 @@ namespace ProteomicsTools.TestClasses
             Console.WriteLine("rungetNaturalIsotopeRankByMassNumberAndPrimaryIsotopeAtomicSymbol()");
             DateTime start = DateTime.Now;
             string symbol;
-            for (int i = (int)'A'; i <= (int)'Z'; i++)
+            for (int i = 'A'; i <= 'Z'; i++)
             {
                 symbol = ((char)i).ToString();
                 // A byte counter must stop below 255, since j <= byte.MaxValue would wrap to 0 and
@@ -160,7 +160,7 @@ namespace ProteomicsTools.TestClasses
             Console.WriteLine("rungetPrimaryIsotopeAtomicSymbolByAtomicSymbol()");
             DateTime start = DateTime.Now;
             string symbol;
-            for (int i = (int)'A'; i <= (int)'Z'; i++)
+            for (int i = 'A'; i <= 'Z'; i++)
             {
                 symbol = ((char)i).ToString();
                 try
@@ -185,7 +185,7 @@ namespace ProteomicsTools.TestClasses
             Console.WriteLine("getAtomicNumbersByPrimaryIsotopeAtomicSymbol and getNaturalIsotopeRankByMassNumberAndPrimaryIsotopeAtomicSymbol");
             DateTime start = DateTime.Now;
             string symbol;
-            for (int i = (int)'A'; i <= (int)'Z'; i++)
+            for (int i = 'A'; i <= 'Z'; i++)
             {
                 symbol = ((char)i).ToString();
                 // One failing mass number aborts the rest of that symbol, because the try wraps

@@ -64,7 +64,7 @@ namespace ProteomicsTools.GOEnrichment.Process
                 int numberOfProteinsAssociatedWithThisGOTerm = bgEntry.Value.Count;
                 // Share of unique background proteins annotated with this term, e.g. 50 of 2000
                 // gives 0.025. TotalNoOfBackgroundProteins must be counted first.
-                double P = (double)numberOfProteinsAssociatedWithThisGOTerm / (double)TotalNoOfBackgroundProteins;
+                double P = numberOfProteinsAssociatedWithThisGOTerm / (double)TotalNoOfBackgroundProteins;
                 EnrichmentResults[GOID].ProbabilityInBGProteome = P;
             }
         }

@@ -48,7 +48,7 @@ namespace ProteomicsTools.GOEnrichment.Process
 
                 // Share of background proteins carrying the term, e.g. 50 of 2000 gives 0.025; a
                 // candidate term missing from the background throws here.
-                double probForGOTerm = (double)Background[goTermID].Count / (double)TotalNoOfBackgroundProteins;
+                double probForGOTerm = Background[goTermID].Count / (double)TotalNoOfBackgroundProteins;
 
                 EnrichmentResults[goTermID].ProbabilityInBGProteome = probForGOTerm;
             }

@@ -84,7 +84,7 @@ namespace ProteomicsTools.MSAlgorithms.XICConstruction {
             float startRT = trace[0, 0], endRT = trace[0, trace.GetLength(1) - 1];
             // For RT 0 to 10 over 11 points the unit is 10/11, slightly less than the true spacing
             // of 1; the walk corrects the guess.
-            float rtUnit = ((endRT - startRT) / (float)trace.GetLength(1));
+            float rtUnit = ((endRT - startRT) / trace.GetLength(1));
             int score = (int)((rt - startRT) / rtUnit);
             score = Math.Min(Math.Max(0, score), trace.GetLength(1) - 1);
             while (score > 0 && trace[0, score] > rt) {

@@ -57,7 +57,7 @@ namespace ProteomicsTools.MSAlgorithms.XICConstruction {
             // Cutoff correction is skipped when data are background subtracted or the strategy
             // corrects cutoffs itself.
             var noiseStrategy = isBackgroundSubtracted || selectionStrategy.performsCutoffCorrection() ?
-                 (IntensityCorrection)new NoIntensityCorrection(r, 1f, allowNoiseImpute) :
+                 new NoIntensityCorrection(r, 1f, allowNoiseImpute) :
                  (IntensityCorrection)new CutoffIntensityCorrection(r, cutoffThreasholdFloat, allowNoiseImpute);
             for (int i = 0; i < result.Length; i++) {
                 // normal recalibration can only be done without knowing rt
@@ -152,7 +152,7 @@ namespace ProteomicsTools.MSAlgorithms.XICConstruction {
                                 else {
                                     MSDataPoint vec = selectionStrategy.getDataPoint(scan,
                                         scanPosition,
-                                        (float)fragments[i].RecalibratedMass,
+                                        fragments[i].RecalibratedMass,
                                         fragmentSearch.SearchMass,
                                         fragmentSearch.UpperBound,
                                         this.cutoffThreasholdFloat,

@@ -126,9 +126,9 @@ namespace ProteomicsTools.MSAlgorithms.XICConstruction
                 if (monitorMassShifts) {
                     // When mass shifts are monitored, the shift array has four rows: retention
                     // time, relative shift, measured m/z and intensity.
-                    XICs[i] = (IXIC) this.xicFactory.getXIC(new float[2, scanEnd], new float[4, scanEnd]);
+                    XICs[i] = this.xicFactory.getXIC(new float[2, scanEnd], new float[4, scanEnd]);
                 } else {
-                    XICs[i] = (IXIC) this.xicFactory.getXIC(new float[2, scanEnd], null);
+                    XICs[i] = this.xicFactory.getXIC(new float[2, scanEnd], null);
                 }
             }
 

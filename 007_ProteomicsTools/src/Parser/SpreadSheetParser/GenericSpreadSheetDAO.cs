@@ -234,7 +234,7 @@ namespace ProteomicsTools.Parser.SpreadSheetParser
             }
             reader.Reset();
             // Progress is reported about 200 times: with 10,000 lines it fires every 50 rows.
-            int num2 = (int)Math.Max(1.0, (double)num / 200.0);
+            int num2 = (int)Math.Max(1.0, num / 200.0);
             validationChecker = new LibraryImportValidityChecker(selectedColumns);
             int num3 = 1;
             text = reader.ReadLine();
@@ -267,7 +267,7 @@ namespace ProteomicsTools.Parser.SpreadSheetParser
                     num3++;
                     if (num3 % num2 == 0)
                     {
-                        notifyAll(new ProcessMessage(dictionary, "Processed " + num3 + " of " + num, this, (double)num3 / (double)num * 100.0));
+                        notifyAll(new ProcessMessage(dictionary, "Processed " + num3 + " of " + num, this, num3 / (double)num * 100.0));
                     }
                 }
                 catch (Exception ex)

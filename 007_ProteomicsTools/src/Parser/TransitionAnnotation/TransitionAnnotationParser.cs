@@ -112,23 +112,23 @@ namespace ProteomicsTools.Parser.TransitionAnnotation
             Match match = Regex.Match(transitionAnnotation, this.detectBGSmProphetGSFormatRegex);
             if (match.Success)
             {
-                dictionary[EnumMTFKeys.eg_proteinId] = (object)match.Groups["PROT"].ToString();
+                dictionary[EnumMTFKeys.eg_proteinId] = match.Groups["PROT"].ToString();
                 string text = match.Groups["PEP"].ToString();
                 // For a modified sequence both modified keys keep the text as given, and
                 // eg_aminoAcidSequence gets the stripped residues.
                 if (AminoAcidSequenceWithASCIIMod.isAminoAcidSequenceWithAsciiMod(text))
                 {
                     string value = text;
-                    dictionary[EnumMTFKeys.tg_aminoAcidSequenceWithASCIIMod] = (object)value;
-                    dictionary[EnumMTFKeys.tg_userModifiedSequence] = (object)value;
+                    dictionary[EnumMTFKeys.tg_aminoAcidSequenceWithASCIIMod] = value;
+                    dictionary[EnumMTFKeys.tg_userModifiedSequence] = value;
                     text = AminoAcidSequenceWithASCIIMod.getStrippedAminoAcidSequence(value);
                 }
-                dictionary[EnumMTFKeys.eg_aminoAcidSequence] = (object)text;
-                dictionary[EnumMTFKeys.tg_precursorCharge] = (object)int.Parse(match.Groups["PREC_Z"].ToString());
-                dictionary[EnumMTFKeys.t_fragmentIonSeries] = (object)match.Groups["FRG_TYPE"].ToString();
-                dictionary[EnumMTFKeys.t_fragmentIonNumber] = (object)int.Parse(match.Groups["FRG_NUM"].ToString());
-                dictionary[EnumMTFKeys.t_fragmentIonCharge] = (object)int.Parse(match.Groups["FRG_Z"].ToString());
-                dictionary[EnumMTFKeys.tg_syntheticIsotopeGroupLabel] = (object)match.Groups["LABEL"].ToString();
+                dictionary[EnumMTFKeys.eg_aminoAcidSequence] = text;
+                dictionary[EnumMTFKeys.tg_precursorCharge] = int.Parse(match.Groups["PREC_Z"].ToString());
+                dictionary[EnumMTFKeys.t_fragmentIonSeries] = match.Groups["FRG_TYPE"].ToString();
+                dictionary[EnumMTFKeys.t_fragmentIonNumber] = int.Parse(match.Groups["FRG_NUM"].ToString());
+                dictionary[EnumMTFKeys.t_fragmentIonCharge] = int.Parse(match.Groups["FRG_Z"].ToString());
+                dictionary[EnumMTFKeys.tg_syntheticIsotopeGroupLabel] = match.Groups["LABEL"].ToString();
             }
             return dictionary;
         }
@@ -150,34 +150,34 @@ namespace ProteomicsTools.Parser.TransitionAnnotation
             Match match3 = Regex.Match(transitionAnnotation, this.BGSFormatRegexMaximal);
             if (match1.Success)
             {
-                dictionary[EnumMTFKeys.eg_proteinId] = (object)match1.Groups["PROT"].ToString();
+                dictionary[EnumMTFKeys.eg_proteinId] = match1.Groups["PROT"].ToString();
                 string text = match1.Groups["PEP"].ToString();
                 if (AminoAcidSequenceWithASCIIMod.isAminoAcidSequenceWithAsciiMod(text))
                 {
                     string value = text;
-                    dictionary[EnumMTFKeys.tg_aminoAcidSequenceWithASCIIMod] = (object)value;
-                    dictionary[EnumMTFKeys.tg_userModifiedSequence] = (object)value;
+                    dictionary[EnumMTFKeys.tg_aminoAcidSequenceWithASCIIMod] = value;
+                    dictionary[EnumMTFKeys.tg_userModifiedSequence] = value;
                     text = AminoAcidSequenceWithASCIIMod.getStrippedAminoAcidSequence(value);
                 }
-                dictionary[EnumMTFKeys.eg_aminoAcidSequence] = (object)text;
-                dictionary[EnumMTFKeys.tg_precursorCharge] = (object)int.Parse(match1.Groups["PREC_Z"].ToString());
-                dictionary[EnumMTFKeys.t_fragmentIonSeries] = (object)match1.Groups["FRG_TYPE"].ToString();
-                dictionary[EnumMTFKeys.t_fragmentIonNumber] = (object)int.Parse(match1.Groups["FRG_NUM"].ToString());
-                dictionary[EnumMTFKeys.t_fragmentIonCharge] = (object)int.Parse(match1.Groups["FRG_Z"].ToString());
-                dictionary[EnumMTFKeys.tg_syntheticIsotopeGroupLabel] = (object)match1.Groups["ISOTYPE"].ToString();
+                dictionary[EnumMTFKeys.eg_aminoAcidSequence] = text;
+                dictionary[EnumMTFKeys.tg_precursorCharge] = int.Parse(match1.Groups["PREC_Z"].ToString());
+                dictionary[EnumMTFKeys.t_fragmentIonSeries] = match1.Groups["FRG_TYPE"].ToString();
+                dictionary[EnumMTFKeys.t_fragmentIonNumber] = int.Parse(match1.Groups["FRG_NUM"].ToString());
+                dictionary[EnumMTFKeys.t_fragmentIonCharge] = int.Parse(match1.Groups["FRG_Z"].ToString());
+                dictionary[EnumMTFKeys.tg_syntheticIsotopeGroupLabel] = match1.Groups["ISOTYPE"].ToString();
                 // REL_INT holds digits only, so this Replace has no effect here; it matters for
                 // the iRT value below, which may end in a dot.
                 string s = TransitionAnnotationParser.finalPointCurrentFormat.Replace(match1.Groups["REL_INT"].ToString(), "");
-                dictionary[EnumMTFKeys.t_relativeFragmentIonIntensity] = (object)EnvironmentVariables.Util.SafeParse(s);
+                dictionary[EnumMTFKeys.t_relativeFragmentIonIntensity] = EnvironmentVariables.Util.SafeParse(s);
             }
             if (match3.Success)
             {
-                dictionary[EnumMTFKeys.t_transitionId] = (object)match3.Groups["TRS_ID"].ToString();
+                dictionary[EnumMTFKeys.t_transitionId] = match3.Groups["TRS_ID"].ToString();
                 string s = TransitionAnnotationParser.finalPointCurrentFormat.Replace(match3.Groups["IRT"].ToString(), "");
-                dictionary[EnumMTFKeys.eg_iRT] = (object)EnvironmentVariables.Util.SafeParse(s);
+                dictionary[EnumMTFKeys.eg_iRT] = EnvironmentVariables.Util.SafeParse(s);
             }
             else if (match2.Success)
-                dictionary[EnumMTFKeys.t_transitionId] = (object)match2.Groups["TRS_ID"].ToString();
+                dictionary[EnumMTFKeys.t_transitionId] = match2.Groups["TRS_ID"].ToString();
             else if (!match1.Success)
                 throw new Exception("transition annotation does not match the fensatix format");
             return dictionary;
@@ -200,7 +200,7 @@ namespace ProteomicsTools.Parser.TransitionAnnotation
                 transitionAnnotation = transitionAnnotation.Substring(0, transitionAnnotation.Length - 1);
                 flag = false;
             }
-            List<string> list = ((IEnumerable<string>)transitionAnnotation.Split(new char[1] { separator })).ToList<string>();
+            List<string> list = transitionAnnotation.Split(new char[1] { separator }).ToList<string>();
             // Also runs on an empty string, where Split returns one empty element and this leaves
             // no fields.
             if (flag && list.Count > 0)
@@ -209,24 +209,24 @@ namespace ProteomicsTools.Parser.TransitionAnnotation
             {
                 if (index < enumMtfKeysArray.Length)
                 {
-                    if (enumMtfKeysArray[index].Equals((object)EnumMTFKeys.eg_aminoAcidSequence))
+                    if (enumMtfKeysArray[index].Equals(EnumMTFKeys.eg_aminoAcidSequence))
                     {
                         string str = list[index];
                         if (AminoAcidSequenceWithASCIIMod.isAminoAcidSequenceWithAsciiMod(str))
                         {
                             string value = str;
-                            dictionary[EnumMTFKeys.tg_aminoAcidSequenceWithASCIIMod] = (object)value;
-                            dictionary[EnumMTFKeys.tg_userModifiedSequence] = (object)value;
+                            dictionary[EnumMTFKeys.tg_aminoAcidSequenceWithASCIIMod] = value;
+                            dictionary[EnumMTFKeys.tg_userModifiedSequence] = value;
                             str = AminoAcidSequenceWithASCIIMod.getStrippedAminoAcidSequence(value);
                         }
-                        dictionary[EnumMTFKeys.eg_aminoAcidSequence] = (object)str;
+                        dictionary[EnumMTFKeys.eg_aminoAcidSequence] = str;
                     }
-                    else if (enumMtfKeysArray[index].Equals((object)EnumMTFKeys.tg_precursorCharge) || enumMtfKeysArray[index].Equals((object)EnumMTFKeys.t_fragmentIonNumber) || enumMtfKeysArray[index].Equals((object)EnumMTFKeys.t_fragmentIonCharge))
-                        dictionary[enumMtfKeysArray[index]] = (object)int.Parse(list[index]);
-                    else if (enumMtfKeysArray[index].Equals((object)EnumMTFKeys.eg_iRT) || enumMtfKeysArray[index].Equals((object)EnumMTFKeys.t_relativeFragmentIonIntensity))
-                        dictionary[enumMtfKeysArray[index]] = (object)EnvironmentVariables.Util.SafeParse(list[index]);
-                    else if (!enumMtfKeysArray[index].Equals((object)EnumMTFKeys.eg_elutionGroupId))
-                        dictionary[enumMtfKeysArray[index]] = (object)list[index];
+                    else if (enumMtfKeysArray[index].Equals(EnumMTFKeys.tg_precursorCharge) || enumMtfKeysArray[index].Equals(EnumMTFKeys.t_fragmentIonNumber) || enumMtfKeysArray[index].Equals(EnumMTFKeys.t_fragmentIonCharge))
+                        dictionary[enumMtfKeysArray[index]] = int.Parse(list[index]);
+                    else if (enumMtfKeysArray[index].Equals(EnumMTFKeys.eg_iRT) || enumMtfKeysArray[index].Equals(EnumMTFKeys.t_relativeFragmentIonIntensity))
+                        dictionary[enumMtfKeysArray[index]] = EnvironmentVariables.Util.SafeParse(list[index]);
+                    else if (!enumMtfKeysArray[index].Equals(EnumMTFKeys.eg_elutionGroupId))
+                        dictionary[enumMtfKeysArray[index]] = list[index];
                 }
                 else
                     throw new Exception("transition annotation does not match the elution group format");

@@ -22,7 +22,7 @@ namespace ProteomicsTools.MSAlgorithms.XICConstruction.PeakSelectionStrategy
                 {
                     if (curScan >= 0)
                     {
-                        float correctIntensity = (float)values[1, curScan];
+                        float correctIntensity = values[1, curScan];
                         sum += correctIntensity;
                         sum_x += values[0, curScan]*correctIntensity;
                         ++n;
