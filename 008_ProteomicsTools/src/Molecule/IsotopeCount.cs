@@ -253,7 +253,7 @@ namespace ProteomicsTools.Molecule
         /// </summary>
         public double? getMonoisotopicMass()
         {
-            double count = (double)this.Count;
+            double count = this.Count;
             double? isotopicmass = Isotopes.getInstance().getIsotopicMassByMassNumberAndPrimaryIsotopeAtomicSymbol((short)this.MassNumber, this.PrimaryIsotopeAtomicSymbol);
 
             if (isotopicmass.HasValue)
