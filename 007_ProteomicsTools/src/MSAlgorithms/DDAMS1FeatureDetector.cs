@@ -292,7 +292,7 @@ namespace ProteomicsTools.MSAlgorithms
                 double mzTolerance = lowerTolerance ? featureToleranceRegression.predict(p.ApexMZ) + 0.0109135 : featureToleranceRegression.predict(p.ApexMZ);
                 double[] measured;
                 var isotopes = FeatureDetectionUtil.grabPossibleIsotopes(p, charge, hashBuckets, out measured, mzTolerance, minMatchLength: tolerance);
-                isotopes = FeatureDetectionUtil.scoreFeature(isotopes, charge, measured, out double bestScore, out double correlation, out int isoCount);
+                isotopes = FeatureDetectionUtil.scoreFeature(isotopes, charge, measured, out double bestScore, out double weightedIntensity, out int isoCount);
                 //here we check any matches of length >2 (so not just peak p and one more).
                 if (isotopes != null && isotopes.Count > 2)
                 {
