@@ -78,8 +78,6 @@ namespace ProteomicsTools.MSAlgorithms
             msPeaks = msPeaks.OrderBy(x => x.ApexMZ).ToList(); //order them first.
             if (msPeaks.Count == 0)
                 return new List<MSFeature>();
-            // This result is never read afterwards.
-            var mzHashMap = FeatureDetectionUtil.MassToHash(msPeaks[msPeaks.Count - 1].ApexMZ);
             var hashBuckets = FeatureDetectionUtil.BuildHashBuckets(msPeaks);
             List<MSFeature> foundFeatures = new List<MSFeature>(msPeaks.Count);
             int maxCharge = getMaxCharge();
