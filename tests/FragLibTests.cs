@@ -55,7 +55,7 @@ namespace Tests
             public void OnCompleted() { Completed = true; }
         }
 
-        // ---- J1-J4: digests, protease lookup, cleavage analysis, modifications ----
+        // ---- Digests, protease lookup, cleavage analysis, modifications ----
 
         [Fact]
         public void TrypsinDigestGivesPeptidesWithTheirMasses()
@@ -140,7 +140,7 @@ namespace Tests
             Assert.Equal(new HashSet<string> { "AGSVNR", "MPEPTIDEK" }, Sequences(new Trypsin().digest("MAGSVNRMPEPTIDEK", options)));
         }
 
-        // ---- J5-J9: FASTA digests and proteotypicity ----
+        // ---- FASTA digests and proteotypicity ----
 
         [Fact]
         public void ProteinDigestOfAFastaFile()
@@ -266,7 +266,7 @@ namespace Tests
             Assert.Contains("Peptide Sequence: 3 of 3", File.ReadAllText(Path.Combine(dir, "edges.txt")));
         }
 
-        // ---- J10-J15: fragments and masses ----
+        // ---- Fragments and masses ----
 
         private static LossType Loss(CommonLossTypes type)
         {
@@ -395,12 +395,12 @@ namespace Tests
             Assert.Equal(57.02146, peptideMasses.getPepMass("AC" + cam + "K") - peptideMasses.getPepMass("ACCK"), 3);
         }
 
-        // ---- Mended slips ----
+        // ---- Rules the digests and fragments rest on ----
 
         [Fact]
         public void DigestOptionsChargesAndBoundsAreApplied()
         {
-            // C1: each charge gets its own mass, the high one too.
+            // Each charge gets its own mass, the high one too.
             DigestOptions options = Options(new Trypsin(), 0, false, 1, 2, 3);
             options.MinMz = 100;
             HashSet<Peptide> peptides = new Trypsin().digest("PEPTIDEK", options);
@@ -408,7 +408,7 @@ namespace Tests
             Assert.Equal(464.7347, peptides.Single(p => p.Charge == 2).Mz, 3);
             Assert.Equal(928.4622, peptides.Single(p => p.Charge == 1).Mass, 3);
 
-            // C2: one charge with a bound set, and a charge list changed afterwards.
+            // One charge with a bound set, and a charge list changed afterwards.
             options = new DigestOptions();
             options.Enzymes = new HashSet<AbstractEnzyme> { new Trypsin() };
             options.MaxMz = 1000;
@@ -417,7 +417,7 @@ namespace Tests
             options.Charges = new List<ushort> { 1, 2 };
             Assert.Equal(2, new Trypsin().digest("PEPTIDEK", options).Count);
 
-            // C3: the mass bounds (neutral mass) are applied.
+            // The mass bounds (neutral mass) are applied.
             options = Options(new Trypsin(), 0, false, 1, 2);
             options.MinMass = 5000;
             options.MaxMass = 6000;
@@ -431,7 +431,7 @@ namespace Tests
         [Fact]
         public void VariableAndFixedModificationsCombine()
         {
-            // C4: a variable modification replaces the residue.
+            // A variable modification replaces the residue.
             List<string> variants = new AminoAcidModification('M', "[+O]", 'x', true, 2).getModifiedSequences("AMM");
             Assert.Equal(new HashSet<string> { "AMM", "AxM", "AMx", "Axx" }, new HashSet<string>(variants));
             Assert.Equal(4, variants.Count);
@@ -442,7 +442,7 @@ namespace Tests
             Assert.Equal(new HashSet<string> { "AMMK", "AM[+O]MK", "AMM[+O]K" }, Sequences(peptides));
             Assert.Equal(496.2258, peptides.Single(p => p.Sequence == "AM[+O]MK").Mass, 3);
 
-            // C5: the fixed modification holds in every variable combination.
+            // The fixed modification holds in every variable combination.
             options = Options(new Trypsin());
             options.MinPeptideLength = 4;
             options.AminoAcidModifications = new List<AminoAcidModification>
@@ -462,7 +462,7 @@ namespace Tests
         [Fact]
         public void ProteinDigestOfSeveralFastaFiles()
         {
-            // C7: parallel files no longer modify the result while it is merged.
+            // Parallel files no longer modify the result while it is merged.
             List<string> files = new List<string>();
             for (int i = 0; i < 6; i++)
             {
@@ -484,7 +484,7 @@ namespace Tests
             LossType phosphate = CommonFragmentLossTypesFactory.getInstance().getNewLossType("H3PO4");
             FragmentationOptions options = new FragmentationOptions(new HashSet<IonTypes> { IonTypes.b, IonTypes.y }, null);
 
-            // C8: a loss on the C-terminal pad reaches y1 and every later y ion, as the N-terminal
+            // A loss on the C-terminal pad reaches y1 and every later y ion, as the N-terminal
             // pad's loss reaches b1.
             List<LossType>[] losses = new List<LossType>[10];
             losses[9] = new List<LossType> { phosphate };
@@ -493,7 +493,7 @@ namespace Tests
             Assert.NotNull(Ion(ions, IonTypes.y, 7, 1, phosphate));
             Assert.Null(Ion(ions, IonTypes.b, 7, 1, phosphate));
 
-            // C9: a loss on a residue below the minimum fragment number still reaches the later ions.
+            // A loss on a residue below the minimum fragment number still reaches the later ions.
             losses = new List<LossType>[10];
             losses[1] = new List<LossType> { phosphate };
             options.MinFragmentNumber = 3;
@@ -509,12 +509,12 @@ namespace Tests
             PtpCheckDigest digest = new PtpCheckDigest(Options(new Trypsin(), 0, true, 1, 2));
             digest.Digest(Write("one.fasta", Fasta));
 
-            // C13: a peptide of one protein stays unique though the digest lists its id per charge.
+            // A peptide of one protein stays unique though the digest lists its id per charge.
             FilterSummaryCheckResult unique = new FilterSummaryCheckResult(false);
             new PtpChecker(digest, unique).GetFilteredPtpSummary(new List<string> { "WQHNVLLR", "PEPTIDEK" }, new List<string>(), true, new List<string> { "PROTEIN_ID" }, false);
             Assert.Equal(1, unique.FilterSummary.UniquePeptides);
 
-            // C12: a bare output file name is written to the current folder.
+            // A bare output file name is written to the current folder.
             string current = Environment.CurrentDirectory;
             try
             {

@@ -145,7 +145,7 @@ namespace Tests
             return collection.First(p => p.getName() == name);
         }
 
-        // Job 2: the width of a Gaussian at half height is 2.3548 sigma, in double and float traces.
+        // The width of a Gaussian at half height is 2.3548 sigma, in double and float traces.
         [Fact]
         public void FWHMOfAGaussianTraceIsItsHalfHeightWidth()
         {
@@ -171,7 +171,7 @@ namespace Tests
             Assert.Equal(4.29 * sigma, FWHMCalculator.calculateFWHM(f, 40, out left, out right, 0.1), 1);
         }
 
-        // Job 11: a feature seen in scans 0, 1, 2 and 4 is one trace with its apex in the most
+        // A feature seen in scans 0, 1, 2 and 4 is one trace with its apex in the most
         // intense scan; one seen in scans 0 and 3 only is no trace.
         [Fact]
         public void FeatureTrackingJoinsScansAndBridgesOneMissedScan()
@@ -199,7 +199,7 @@ namespace Tests
             Assert.Equal(800.4, found[0].MZ, 3);
         }
 
-        // Job 11: an MS3DFeature closes when the signal rises again after its valley and keeps
+        // An MS3DFeature closes when the signal rises again after its valley and keeps
         // its apex; the isotopes' intensities correlate across scans.
         [Fact]
         public void MS3DFeatureStopsAtASecondElutionPeak()
@@ -220,7 +220,7 @@ namespace Tests
             Assert.Equal(3, feature.Features.Count);
         }
 
-        // Job 16: a large ion set is extracted from every scan into one trace per ion, sorted by
+        // A large ion set is extracted from every scan into one trace per ion, sorted by
         // m/z, with the calibration's tolerance; a lone point in the window is taken as it is.
         [Fact]
         public void LargeIonSetXICsHoldOneTracePerIon()
@@ -244,7 +244,7 @@ namespace Tests
             Assert.All(Enumerable.Range(0, 3), i => Assert.InRange(xics[0].getRawTrace()[1, i], 0.001f, 1.01f));
         }
 
-        // Job 17: each peak-selection strategy picks its own point in the same window.
+        // Each peak-selection strategy picks its own point in the same window.
         [Fact]
         public void PeakSelectionStrategiesPickTheirPoint()
         {
@@ -270,7 +270,7 @@ namespace Tests
             Assert.InRange(pick(new FullIntegrationStrategy()), 0.904 * whole, 0.95 * whole);
         }
 
-        // Job 1: profile peaks are picked at their apex, in float and double scans and within an
+        // Profile peaks are picked at their apex, in float and double scans and within an
         // m/z window; centroids are taken point by point above the cutoff.
         [Fact]
         public void ProfilePeaksArePickedAtTheirApex()
@@ -294,7 +294,7 @@ namespace Tests
             Assert.Equal(new[] { 600.3 }, new DoubleCentroidedMSPeakDetector(2).detect(toDouble(centroids), 450.0, 700.0).Select(p => Math.Round(p.ApexMZ, 1)));
         }
 
-        // Job 3: the resolving power at an m/z is read from the fitted widths of the scan's peaks.
+        // The resolving power at an m/z is read from the fitted widths of the scan's peaks.
         [Fact]
         public void ResolutionIsEstimatedFromPeakWidths()
         {
@@ -331,7 +331,7 @@ namespace Tests
             Assert.Equal(600 / orbitrap(600) / 2, predictor.getToleranceRegression(false).predict(600), 3);
         }
 
-        // Job 7a: the first charge, from high to low, whose envelope matches the prediction; a
+        // The first charge, from high to low, whose envelope matches the prediction; a
         // peak one isotope below the monoisotope, at 40% of its height, is shifted out of the feature.
         [Fact]
         public void FirstGenerationFeaturesFindTheMonoisotopeBehindALowerPeak()
@@ -343,7 +343,7 @@ namespace Tests
             Assert.Equal(new[] { "600.30/2", "901.40/3" }, features.OrderBy(f => f.MZ).Select(f => f.MZ.ToString("F2") + "/" + f.Charge));
         }
 
-        // Job 7b: the best-scoring charge per peak.
+        // The best-scoring charge per peak.
         [Fact]
         public void SecondGenerationFeaturesTakeTheBestCharge()
         {
@@ -354,7 +354,7 @@ namespace Tests
             Assert.Empty(new MSFeatureDetector_MKII(10).detectFeatures(new List<MSPeak>()));
         }
 
-        // Job 8: in a DDA precursor window only features whose monoisotope lies in the window.
+        // In a DDA precursor window only features whose monoisotope lies in the window.
         [Fact]
         public void DDAPrecursorWindowFeaturesLieInTheWindow()
         {
@@ -367,7 +367,7 @@ namespace Tests
             Assert.Equal(2, f.Charge);
         }
 
-        // Job 9: fragment isotope groups of an MS2 scan, with no charge above the precursor's.
+        // Fragment isotope groups of an MS2 scan, with no charge above the precursor's.
         [Fact]
         public void DDAFragmentIsotopeGroupsStayWithinThePrecursorCharge()
         {
@@ -378,7 +378,7 @@ namespace Tests
             Assert.DoesNotContain(features, x => x.Charge > 2);
         }
 
-        // Job 16: XICs of profile scans with the mass shift of each match, by each mass-shift
+        // XICs of profile scans with the mass shift of each match, by each mass-shift
         // calculator; a target without signal has no shift.
         [Fact]
         public void XICsRecordTheMassShiftOfEachMatch()
@@ -405,7 +405,7 @@ namespace Tests
             Assert.Equal(0.004 / window / 3, xics[0].getMassShifts()[1, 2], 1);
         }
 
-        // Job 16: the isotope targets of a precursor under a calibration with no shift lie one
+        // The isotope targets of a precursor under a calibration with no shift lie one
         // neutron over the charge apart, the first at the precursor itself.
         [Fact]
         public void IsotopeTargetsStartAtThePrecursor()
@@ -420,7 +420,7 @@ namespace Tests
             Assert.All(isotopes, f => Assert.Equal(7, f.FragmentIndex));
         }
 
-        // Job 18: the common elution peak of several XICs, with borders from the traces' widths
+        // The common elution peak of several XICs, with borders from the traces' widths
         // at 20% height, widened by 15%.
         [Fact]
         public void XICPeaksAreFoundAtTheCommonApex()
@@ -473,7 +473,7 @@ namespace Tests
             return new MSFeatureRanking().getRankedFeatures(new Dictionary<int, List<MSFeature>> { { 0, features } });
         }
 
-        // Job 13: a spectrum that holds a peptide's b and y ions among noise scores far higher for
+        // A spectrum that holds a peptide's b and y ions among noise scores far higher for
         // it than for another peptide; an empty spectrum scores nothing.
         [Fact]
         public void BinomialScoreFavoursThePeptideWhoseIonsAreRankedHigh()
@@ -495,7 +495,7 @@ namespace Tests
             Assert.Equal(double.Epsilon, score.score(new Dictionary<int, List<RankedMSFeature>>(), 10, "PEPTIDEK", ions));
         }
 
-        // Job 7c: rounds of best non-clashing candidates find each envelope once, at its
+        // Rounds of best non-clashing candidates find each envelope once, at its
         // monoisotope and charge.
         [Fact]
         public void IsotopeFeaturesAreFoundAtTheirMonoisotopeAndCharge()
@@ -510,7 +510,7 @@ namespace Tests
             Assert.Empty(new MSFeatureDetector_MKIII(10).detectFeatures(new List<MSPeak>()));
         }
 
-        // Job 10: the best-scoring feature for each target m/z and charge; a target without
+        // The best-scoring feature for each target m/z and charge; a target without
         // peaks gives none.
         [Fact]
         public void TargetedFeaturesAreFoundAtTheirTargets()
@@ -530,7 +530,7 @@ namespace Tests
             Assert.Equal(new[] { 700.35, 850.42 }, found.Select(x => Math.Round(x.MZ, 2)));
         }
 
-        // Job 12: features are ranked by intensity within each 100 Da bucket and keyed by mass
+        // Features are ranked by intensity within each 100 Da bucket and keyed by mass
         // hash; the ranked dictionary knows the highest charge seen near a mass.
         [Fact]
         public void FeaturesAreRankedPerMassBucketWithTheirCharges()
@@ -551,7 +551,7 @@ namespace Tests
             Assert.Equal(3, dictionary.getMaxObservedChargeAt(20000));
         }
 
-        // Job 14: centroids of several scans within 5 ppm merge into one, summed, at their
+        // Centroids of several scans within 5 ppm merge into one, summed, at their
         // intensity-weighted m/z.
         [Fact]
         public void ScansMergeIntoOneCentroidScan()
@@ -568,7 +568,7 @@ namespace Tests
             Assert.Equal(0, merger.BuildScan().GetLength(1));
         }
 
-        // Job 15: peaks are kept under their m/z hash up to the table's maximum m/z.
+        // Peaks are kept under their m/z hash up to the table's maximum m/z.
         [Fact]
         public void PeakHashTableKeepsPeaksUnderTheirHash()
         {
@@ -586,7 +586,7 @@ namespace Tests
             Assert.Throws<IndexOutOfRangeException>(() => table.Add(2000, new List<MSPeak>()));
         }
 
-        // Job 20: the calibration search of the main calibration raises the Dynamic factor to 2;
+        // The calibration search of the main calibration raises the Dynamic factor to 2;
         // each analyzer has its own settings, and an analyzer without settings takes the Orbitrap's.
         [Fact]
         public void ToleranceParametersChooseTheAnalyzersSettings()
@@ -716,7 +716,7 @@ namespace Tests
             return tree;
         }
 
-        // Job 21: precursor trees go to the run's store file and come back group by group, PSM by
+        // Precursor trees go to the run's store file and come back group by group, PSM by
         // PSM; an invalid item is not loaded, and releasing the run deletes the file.
         [Fact]
         public void PrecursorStoreWritesItemsToTheRunsFileAndReadsThemBack()
