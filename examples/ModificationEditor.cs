@@ -7,13 +7,13 @@ using ProteomicsTools.GUIElements;
 namespace Examples
 {
     /// <summary>
-    /// 007 GUI elements: the modification / label editor in a window. Press the H, C, N, O, S
+    /// ProteomicsTools GUI elements: the modification / label editor in a window. Press the H, C, N, O, S
     /// tiles (pick an isotope from a tile's arrow first, toggle the sign with the +/- button) or
     /// the periodic-table link to add atoms; the generated label title follows. "Save" stores the
     /// label in the folder given as the first argument (default: a temporary folder), where the
     /// editor also lists the saved labels. The example starts from a heavy-lysine label.
     /// </summary>
-    public static class ProteomicsTools007
+    public static class ModificationEditor
     {
         public static void Run(string[] args)
         {

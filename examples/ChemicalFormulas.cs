@@ -5,10 +5,10 @@ using ProteomicsTools.Molecule;
 namespace Examples
 {
     /// <summary>
-    /// ProteomicsTools (008): parses two chemical formulas (arguments, or a carbamidomethyl delta
+    /// ProteomicsTools molecules: parses two chemical formulas (arguments, or a carbamidomethyl delta
     /// and a 13C6 label), adds them and prints the monoisotopic mass and the CLPPID string.
     /// </summary>
-    public static class ProteomicsTools008
+    public static class ChemicalFormulas
     {
         public static void Run(string[] args)
         {
