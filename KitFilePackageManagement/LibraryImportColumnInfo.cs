@@ -28,8 +28,7 @@ namespace KitFilePackageManagement {
             add(labelList, EnumMTFKeys.PG_ProteinName, new string[] { "PG.BGSProteinName", "PG.ProteinName", "protein_label", "PG.ProteinDescription" });
             add(labelList, EnumMTFKeys.ProteinDescription, new string[] { "PG.BGSProteinHeader" });
             add(labelList, EnumMTFKeys.ProteinGroupDescription, new string[] { "PG.BGSProteinDescription", "PG.ProteinDescription" });
-            // GeneDescription is fed from the "decoy" header.
-            add(labelList, EnumMTFKeys.GeneDescription, new string[] { "decoy" });
+            add(labelList, EnumMTFKeys.eg_isDecoy, new string[] { "decoy" });
             add(labelList, EnumMTFKeys.DecoyAlgorithm, new string[] { "decoy_algorithm" });
             add(labelList, EnumMTFKeys.PG_Index, new string[] { "PICMID", "PG.PICMID" });
             add(labelList, EnumMTFKeys.PG_StrippedSequence, new string[] { "StrippedSequence", "stripped_sequence", "PG.StrippedSequence", "peptide_sequence" });

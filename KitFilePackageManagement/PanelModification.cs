@@ -98,13 +98,6 @@ namespace KitFilePackageManagement
 
                 // arrange data
                 List<Dictionary<EnumMTFKeys, object>> entries = new List<Dictionary<EnumMTFKeys, object>>();
-                // entries was just created empty, so this test always passes and every version
-                // hits the message box and continue.
-                if (entries == null || entries.Count <= 0)
-                {
-                    Telerik.WinControls.RadMessageBox.Show("Selection does not contain any transitions!", "Invalid Selection", System.Windows.Forms.MessageBoxButtons.OK, Telerik.WinControls.RadMessageIcon.Error);
-                    continue;
-                }
                 AReader reader = versioned_kit.getKitReader(true);
                 line = reader.ReadLine();
                 // The first kit line is the header; each column name must parse as an EnumMTFKeys
@@ -131,6 +124,12 @@ namespace KitFilePackageManagement
                     }
 
                     entries.Add(entry);
+                }
+                // A version without transitions is reported and skipped.
+                if (entries == null || entries.Count <= 0)
+                {
+                    Telerik.WinControls.RadMessageBox.Show("Selection does not contain any transitions!", "Invalid Selection", System.Windows.Forms.MessageBoxButtons.OK, Telerik.WinControls.RadMessageIcon.Error);
+                    continue;
                 }
 
                 System.Threading.Thread.Sleep(5000);

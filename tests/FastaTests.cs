@@ -121,6 +121,10 @@ namespace Tests
             file.clearCache();
             file.ReplaceIsolycineWithLycine();
             Assert.DoesNotContain('I', file.Proteins[0].Sequence);
+
+            // A save that cannot be written fails and leaves the file where it was.
+            Assert.ThrowsAny<IOException>(() => file.saveAs(Path.Combine(destination + "_missing", "c")));
+            Assert.Equal(destination, file.FilePath.Replace("\\", "/"));
         }
 
         [Fact]

@@ -416,6 +416,11 @@ namespace Tests
             options.Charges = new List<ushort> { 2 };
             options.Charges = new List<ushort> { 1, 2 };
             Assert.Equal(2, new Trypsin().digest("PEPTIDEK", options).Count);
+            options.Charges = new List<ushort> { 2, 1, 2 };
+            ushort[] charges;
+            double[] masses;
+            Assert.True(options.isInAnyMzAndMassRange("PEPTIDEK", out charges, out masses));
+            Assert.Equal(new ushort[] { 1, 2 }, charges.OrderBy(c => c));
 
             // The mass bounds (neutral mass) are applied.
             options = Options(new Trypsin(), 0, false, 1, 2);

@@ -256,7 +256,22 @@ namespace Tests
             ManagedGeneAnnotationFile headerOnly = new ManagedGeneAnnotationFile(saved);
             Assert.Equal(10, headerOnly.NrOfEntries);
             Assert.EndsWith("toy.gaf", headerOnly.OriginalFileName);
+            // a progress handler that reads the entries sees them whole, not half loaded
+            int seen = -1;
+            headerOnly.DataEntriesLoading += (sender, e) => { if (seen < 0) { seen = 0; seen = headerOnly.Entries.Count; } };
             Assert.Equal(2, headerOnly.getAnnotation("P00001").Count);
+            Assert.Equal(10, seen);
+
+            // a header-only file saved elsewhere takes its entries along; a failed save is reported
+            string copy = Path.Combine(dir, "copy" + ManagedGeneAnnotationFile.GENEANNOTATIONFILEEXTENSION);
+            ManagedGeneAnnotationFile moved = new ManagedGeneAnnotationFile(saved);
+            moved.saveAs(copy);
+            Assert.Equal(16, ManagedGeneAnnotationFile.load(copy, false).getAllEntriesAsList().Count);
+            Assert.ThrowsAny<IOException>(() => moved.saveAs(Path.Combine(dir, "missing", "x")));
+            // entries of a file that is gone are an error, not an empty answer
+            ManagedGeneAnnotationFile gone = new ManagedGeneAnnotationFile(copy);
+            File.Delete(copy);
+            Assert.ThrowsAny<IOException>(() => gone.getAnnotation("P00001"));
             ManagedGeneAnnotationFile full = ManagedGeneAnnotationFile.load(saved, false);
             Assert.True(full.Equals(gaf));
             Assert.Equal(16, full.getAllEntriesAsList().Count);

@@ -171,6 +171,9 @@ namespace Tests
             Assert.Equal("...K[+13C6-C1-Fe1-H1]_", saved.Text);
             Assert.Equal(" + <sup> 13</sup>C<sub>6</sub> - CFeH", editor.getComplexHTMLFormula());
             Assert.Equal("+13C6-C1-Fe1-H1", editor.getLabelSpecification().Formula);
+            // a saved formula with such atoms, and with an isotope only the table lists, reads back
+            editor.ParseFormula("+13C6-C1-Fe1-H1+14C2");
+            Assert.Equal(" + <sup> 13</sup>C<sub>6</sub><sup> 14</sup>C<sub>2</sub> - CFeH", editor.getComplexHTMLFormula());
 
             editor.ClearSpecification();
             Assert.Equal("...A_", saved.Text);

@@ -149,6 +149,7 @@ namespace Tests
             reopened.SaveVersionAs(versions[0], copy);
             KitFileManager single = new KitFileManager(copy);
             Assert.Single(single.getKitVersions());
+            Assert.False(single.deleteVersion(single.getKitVersions()[0]));
             Assert.Equal(new HashSet<string> { "AAAK", "CCCK", "DDDK" }, peptidesOf(single));
         }
 
@@ -349,6 +350,7 @@ namespace Tests
             Assert.Equal("Kit Import", info.getShortDisplayDescription());
             Assert.Equal(EnumMTFKeys.PrecursorIndex.ToString(), info.parse("FG.CMID"));
             Assert.Equal(EnumMTFKeys.PG_ProteinName.ToString(), info.parse("protein_label"));
+            Assert.Equal(EnumMTFKeys.eg_isDecoy.ToString(), info.parse("decoy"));
             Assert.Null(info.parse("no such column"));
             Assert.True(info.isSynonyme("StrippedSequence", EnumMTFKeys.PEPTIDE_SEQUENCE.ToString()));
         }

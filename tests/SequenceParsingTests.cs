@@ -63,6 +63,7 @@ namespace Tests
             "  <modification_site site=\"S\"><neutralloss_collection><neutralloss name=\"H3O4P\" shortname=\"H3O4P\" composition=\"H(3) O(4) P\" /></neutralloss_collection><diagnostic_collection /></modification_site>\n" +
             "  <modification_site site=\"Y\"><neutralloss_collection /><diagnostic_collection><diagnostic name=\"Y\" shortname=\"Y\" composition=\"C(8) H(10) N O(4) P\" /></diagnostic_collection></modification_site>\n" +
             "  <type>Standard</type>\n </modification>\n" +
+            " <modification title=\"No position\" description=\"skipped\" composition=\"O\">\n  <type>Standard</type>\n </modification>\n" +
             " <modification title=\"Label:18O(1)\" description=\"heavy water\" composition=\"Ox O(-1)\">\n" +
             "  <position>anyCterm</position>\n" +
             "  <modification_site site=\"-\"><neutralloss_collection /><diagnostic_collection /></modification_site>\n" +
@@ -113,6 +114,7 @@ namespace Tests
 
             ModificationObject phospho = mods[2];
             Assert.Equal(new[] { "S", "Y" }, phospho.getSites().Keys.OrderBy(k => k));
+            Assert.Equal(phospho.TotalChemicalFormulaString + "|anywhere", phospho.getCanonicalKeyWithoutSite());
             Assert.Equal(215.035, phospho.getSiteSpecificDiagnosticPeak("Y")[0].DeltaMass.Value, 3);
             Assert.Contains("|S NL: ", phospho.CanonicalKey);
 

@@ -246,8 +246,8 @@ namespace FragLib.Digest
         public List<ushort> Charges
         {
             get { return new List<ushort>(_charges); }
-            // Null or empty falls back to {1}. Other lists are sorted, but duplicates are left
-            // as they are.
+            // Null or empty falls back to {1}. Other lists are sorted, and duplicates are dropped
+            // as the constructor drops them.
             set
             {
                 if (value == null || value.Count == 0)
@@ -257,7 +257,7 @@ namespace FragLib.Digest
                 }
                 else
                 {
-                    _charges = value.ToArray();
+                    _charges = value.Distinct().ToArray();
                     Array.Sort(_charges);
                 }
                 _isOddNrOfCharges = _charges.Length % 2 != 0;

@@ -317,7 +317,7 @@ namespace KitFilePackageManagement.FileFormatVersions
         {
             String[] allVersions = this.getAllVersionNames();
 
-            if (version.Length > 1)
+            if (allVersions.Length > 1)
             {
                 if (version.Equals(this.activeVersion))
                 {

@@ -426,7 +426,6 @@ namespace ProteomicsTools.GUIElements
             // No digits after the symbol means one atom.
             abundance = abundance != 0 ? abundance : 1;
             RadSplitButton b = null;
-            // Only H, C, N, O and S map to a button; any other symbol adds nothing here.
             if (element.Equals("H"))
                 b = H_Button;
             else if (element.Equals("C"))
@@ -437,10 +436,14 @@ namespace ProteomicsTools.GUIElements
                 b = O_Button;
             else if (element.Equals("S"))
                 b = S_Button;
+            // Isotope 13 and element C look up "13C"; isotope 0 looks up the plain symbol.
+            string isotopesymbol = (isotope > 0 ? isotope.ToString() : "") + element;
+            // Any other element, or an isotope that the five buttons do not list, was picked from
+            // the periodic table, whose button for the element lists all its isotopes.
+            if (b == null || !b.Items.OfType<ChemicalElement>().Any(x => x.IsotopeSymbol.Equals(isotopesymbol)))
+                b = new ChemicalElementSplitButton(element, false);
             if (b != null)
             {
-                // Isotope 13 and element C look up "13C"; isotope 0 looks up the plain symbol.
-                string isotopesymbol = (isotope > 0 ? isotope.ToString() : "") + element;
                 ChemicalElement ec = null;
                 foreach (var child in b.Items)
                     if (child is ChemicalElement && ((ChemicalElement)child).IsotopeSymbol.Equals(isotopesymbol))
@@ -627,10 +630,10 @@ namespace ProteomicsTools.GUIElements
             int isotope = 0;
             int abundance = 0;
             int t;
-            // Each term is a sign, optional isotope digits, a one-letter element and optional
-            // count digits. A term is flushed when the next sign or the end is reached, so
-            // "+13C6-H2" adds six 13C with "+" and two H with "-". A formula without any sign adds
-            // nothing.
+            // Each term is a sign, optional isotope digits, an element symbol (an upper-case letter
+            // and any lower-case ones) and optional count digits. A term is flushed when the next
+            // sign or the end is reached, so "+13C6-H2" adds six 13C with "+" and two H with "-".
+            // A formula without any sign adds nothing.
             for (int i = 0; i < formula.Length; i++)
             {
                 if (formula[i] == '+' || formula[i] == '-')
@@ -648,6 +651,8 @@ namespace ProteomicsTools.GUIElements
                     isotope = isotope * 10 + t;
                 else if (int.TryParse(formula[i] + "", out t) && element != null)
                     abundance = abundance * 10 + t;
+                else if (char.IsLower(formula[i]) && element != null)
+                    element += formula[i];
                 else
                     element = formula[i] + "";
             }

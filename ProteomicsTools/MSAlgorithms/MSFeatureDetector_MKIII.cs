@@ -211,11 +211,13 @@ namespace ProteomicsTools.MSAlgorithms
                                 double[] newIntensities = new double[subIsotopes.Count];
                                 Buffer.BlockCopy(measuredIntensities, 0, newIntensities, 0, (sizeof(double) * newIntensities.Length));
                                 addCandidate(candidates, getCandidate(subIsotopes, charge, minMatchLength, newIntensities, predictedIntensities));
-                                toTake += 2;
 
 
                             }
                             catch { /* doesn't matter */}
+                            // The length advances after the catch, so a length that fails is
+                            // not tried again.
+                            toTake += 2;
                         }
 
                         // Check the final one
@@ -264,11 +266,13 @@ namespace ProteomicsTools.MSAlgorithms
                                 // Only the copied intensity array is shortened; the full isotope
                                 // list is still passed to scoring.
                                 addCandidate(candidates, getCandidate(isotopes, charge, minMatchLength, newIntensities, predictedIntensities));
-                                toTake += 2;
 
 
                             }
                             catch { /* doesn't matter */}
+                            // The length advances after the catch, so a length that fails is
+                            // not tried again.
+                            toTake += 2;
                         }
 
                         // Check the final one

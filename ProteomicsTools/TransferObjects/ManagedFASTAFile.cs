@@ -693,6 +693,17 @@ namespace ProteomicsTools.TransferObjects
             }
             catch
             {
+                // The error reaches the caller, and a half-written temporary file is removed.
+                if (fileStream != null)
+                {
+                    fileStream.Close();
+                    fileStream = null;
+                }
+                if (File.Exists(tmpDestination))
+                {
+                    File.Delete(tmpDestination);
+                }
+                throw;
             }
             finally
             {

@@ -185,11 +185,10 @@ namespace ProteomicsTools.TransferObjects {
                     Stream stream = null;
                     try {
                         stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                        // Read errors are swallowed, so the result can be null or a partly filled
-                        // map when the file is missing or unreadable.
+                        // A read error reaches the caller; a partly read map is never kept.
                         this.loadEntriesFromStream(stream);
                     } catch {
-
+                        throw;
                     } finally {
                         if (stream != null) {
                             stream.Close();
@@ -284,14 +283,13 @@ namespace ProteomicsTools.TransferObjects {
         #region storing
         public void saveAs(string destination) {
             Stream stream = null;
+            // Data is written to a temporary file first and only then moved over the
+            // destination, so a failed write leaves the old file in place.
+            string tmpFilePath = destination + "tmp";
             try {
-                // Data is written to a temporary file first and only then moved over the
-                // destination, so a failed write leaves the old file in place.
-                string tmpFilePath = destination + "tmp";
                 stream = new FileStream(tmpFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
-                // filePath is set before saving because saveToStream reads Entries, which may load
-                // from this path.
-                filePath = destination;
+                // saveToStream reads Entries, which may load them from the current path, so the
+                // path changes only once the file has been written.
                 saveToStream(stream);
                 stream.Close();
                 stream = null;
@@ -299,8 +297,17 @@ namespace ProteomicsTools.TransferObjects {
                     File.Delete(destination);
                 }
                 File.Move(tmpFilePath, destination);
+                filePath = destination;
             } catch {
-
+                // The error reaches the caller, and a half-written temporary file is removed.
+                if (stream != null) {
+                    stream.Close();
+                    stream = null;
+                }
+                if (File.Exists(tmpFilePath)) {
+                    File.Delete(tmpFilePath);
+                }
+                throw;
             } finally {
                 if (stream != null) {
                     stream.Close();
@@ -367,7 +374,9 @@ namespace ProteomicsTools.TransferObjects {
             // last save.
             stream.Position = entriesOffset;
             loadingCanceled = false;
-            allEntries = new Dictionary<string, List<GeneAnnotationEntry>>(nrOfEntries);
+            // The map is filled here and set only when complete, so that a reader on another
+            // thread never sees it half filled.
+            Dictionary<string, List<GeneAnnotationEntry>> entries = new Dictionary<string, List<GeneAnnotationEntry>>(nrOfEntries);
             // CancelLoading can stop the loop between accessions; a cancelled load leaves
             // allEntries null and does not raise FinishedLoading.
             for(int c=0; (c < nrOfEntries) && (!loadingCanceled); c++) {
@@ -385,10 +394,12 @@ namespace ProteomicsTools.TransferObjects {
                 if (DataEntriesLoading != null) {
                     DataEntriesLoading.Invoke(this, new Tuple<int, int>(c, nrOfEntries));
                 }
-                allEntries[accession] = entryList;
+                entries[accession] = entryList;
             }
             if (loadingCanceled) {
                 allEntries = null;
+            } else {
+                allEntries = entries;
             }
             if (FinishedLoading != null && !loadingCanceled) {
                 FinishedLoading.Invoke(this, null);

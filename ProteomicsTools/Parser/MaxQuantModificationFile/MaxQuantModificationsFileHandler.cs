@@ -70,108 +70,115 @@ namespace ProteomicsTools.Parser.MaxQuantModificationFile
                 }
                 foreach (XmlNode modNode in parser.fetchNodeList("/modifications/modification"))
                 {
-                    string addChemicalFormula = string.Empty;
-                    string subtractChemicalFormula = string.Empty;
-                    string title = modNode.Attributes["title"].Value;
-                    string description = modNode.Attributes["description"].Value;
-                    // A missing title, description or composition attribute throws here, and the
-                    // outer catch then stops parsing of all later modifications.
-                    parseMaxQuantComposition(modNode.Attributes["composition"].Value, ref addChemicalFormula,
-                        ref subtractChemicalFormula);
-                    XmlNode position = modNode.SelectSingleNode("./position");
-                    string strPosition = position == null ? string.Empty : position.InnerText;
-                    // A missing position node gives an empty string, which Enum.Parse rejects, so
-                    // every modification needs a position that names a ModificationPositionType
-                    // member in lower case.
-                    ModificationPositionType modPositionType =
-                        (ModificationPositionType)
-                            Enum.Parse(typeof(ModificationPositionType), strPosition.ToLower());
-
-                    XmlNode modTypeNode = modNode.SelectSingleNode("./type");
-                    // A missing type defaults to "standard"; an unknown value falls back to custom
-                    // further down, unlike position, which has no fallback.
-                    string type = modTypeNode == null ? "standard" : modTypeNode.InnerText;
-
-                    XmlNode terminusNode = null;
                     try
                     {
-                        terminusNode = modNode.SelectSingleNode("./terminus_type");
-                    }
-                    catch (Exception)
-                    {
-                    }
-                    string terminus = terminusNode == null ? "none" : terminusNode.InnerText;
+                        string addChemicalFormula = string.Empty;
+                        string subtractChemicalFormula = string.Empty;
+                        string title = modNode.Attributes["title"].Value;
+                        string description = modNode.Attributes["description"].Value;
+                        // A missing title, description or composition attribute throws here; the
+                        // catch below then skips this modification, and the later ones are read.
+                        parseMaxQuantComposition(modNode.Attributes["composition"].Value, ref addChemicalFormula,
+                            ref subtractChemicalFormula);
+                        XmlNode position = modNode.SelectSingleNode("./position");
+                        string strPosition = position == null ? string.Empty : position.InnerText;
+                        // A missing position node gives an empty string, which Enum.Parse rejects, so
+                        // every modification needs a position that names a ModificationPositionType
+                        // member in lower case.
+                        ModificationPositionType modPositionType =
+                            (ModificationPositionType)
+                                Enum.Parse(typeof(ModificationPositionType), strPosition.ToLower());
 
-                    ModificationType modType;
-                    try
-                    {
-                        // Values are lower-cased before parsing, so the enum member names must be
-                        // lower case to match.
-                        modType = (ModificationType) Enum.Parse(typeof(ModificationType), type.ToLower());
-                    }
-                    catch (Exception)
-                    {
-                        modType = ModificationType.custom;
-                    }
+                        XmlNode modTypeNode = modNode.SelectSingleNode("./type");
+                        // A missing type defaults to "standard"; an unknown value falls back to custom
+                        // further down, unlike position, which has no fallback.
+                        string type = modTypeNode == null ? "standard" : modTypeNode.InnerText;
 
-                    TerminusType terminusType;
-                    try
-                    {
-                        terminusType = (TerminusType) Enum.Parse(typeof(TerminusType),
-                                    terminus.ToLower());
-                    }
-                    catch (Exception)
-                    {
-                        terminusType = TerminusType.none;
-                    }
-
-                    var sites = modNode.SelectNodes("./modification_site");
-                    var addFormula = new Molecule.ChemicalFormula(addChemicalFormula);
-                    var subtractFormula = new Molecule.ChemicalFormula(subtractChemicalFormula);
-                    // The formulas are passed as strings; addFormula and subtractFormula above are
-                    // built but not handed on.
-                    ModificationObject newMod = new ModificationObject(title, addChemicalFormula, subtractChemicalFormula,
-                        modPositionType, modType, true);
-                    newMod.NewTerminus = terminusType;
-                    newMod.addSourceInfo(ModificationSource.maxquant,
-                        new ModificationSourceInfo(title, title, ModificationSource.maxquant, description));
-                    foreach (XmlNode siteNode in sites)
-                    {
-                        var modSites = siteNode.Attributes["site"].Value;
-                        var nlNodes = siteNode.SelectNodes("./neutralloss_collection/neutralloss");
-                        List<ModificationNeutralLossType> neutralLossTypes = new List<ModificationNeutralLossType>();
-                        List<ModificationDiagnosticPeakType> diagnosticPeaks;
-                        foreach (XmlNode neutralLossNode in nlNodes)
+                        XmlNode terminusNode = null;
+                        try
                         {
-                            string nlAddChemForm = string.Empty;
-                            string nlSubChemForm = string.Empty;
-                            string composition = neutralLossNode.Attributes["composition"].Value;
-                            string shortNameNL = neutralLossNode.Attributes["shortname"].Value;
-                            parseMaxQuantComposition(composition, ref nlAddChemForm, ref nlSubChemForm);
-                            var neutralLossType = new ModificationNeutralLossType(shortNameNL, nlAddChemForm,
-                                nlSubChemForm);
-                            neutralLossTypes.Add(neutralLossType);
+                            terminusNode = modNode.SelectSingleNode("./terminus_type");
                         }
-                        // Neutral losses and diagnostic peaks are both keyed by the raw site
-                        // attribute string, so two site nodes with the same site value go to the
-                        // same key.
-                        newMod.addSite(modSites, neutralLossTypes);
-                        var dNodes = siteNode.SelectNodes("./diagnostic_collection/diagnostic");
-                        diagnosticPeaks = new List<ModificationDiagnosticPeakType>();
-                        foreach (XmlNode dChemForm in dNodes)
+                        catch (Exception)
                         {
-                            string dAddChemForm = string.Empty;
-                            string dSubChemForm = string.Empty;
-                            string composition = dChemForm.Attributes["composition"].Value;
-                            string shortNameD = dChemForm.Attributes["shortname"].Value;
-                            parseMaxQuantComposition(composition, ref dAddChemForm, ref dSubChemForm);
-                            var diagnosticPeak = new ModificationDiagnosticPeakType(shortNameD, dAddChemForm,
-                                dSubChemForm);
-                            diagnosticPeaks.Add(diagnosticPeak);
                         }
-                        newMod.addDiagnosticPeak(modSites, diagnosticPeaks);
+                        string terminus = terminusNode == null ? "none" : terminusNode.InnerText;
+
+                        ModificationType modType;
+                        try
+                        {
+                            // Values are lower-cased before parsing, so the enum member names must be
+                            // lower case to match.
+                            modType = (ModificationType) Enum.Parse(typeof(ModificationType), type.ToLower());
+                        }
+                        catch (Exception)
+                        {
+                            modType = ModificationType.custom;
+                        }
+
+                        TerminusType terminusType;
+                        try
+                        {
+                            terminusType = (TerminusType) Enum.Parse(typeof(TerminusType),
+                                        terminus.ToLower());
+                        }
+                        catch (Exception)
+                        {
+                            terminusType = TerminusType.none;
+                        }
+
+                        var sites = modNode.SelectNodes("./modification_site");
+                        var addFormula = new Molecule.ChemicalFormula(addChemicalFormula);
+                        var subtractFormula = new Molecule.ChemicalFormula(subtractChemicalFormula);
+                        // The formulas are passed as strings; addFormula and subtractFormula above are
+                        // built but not handed on.
+                        ModificationObject newMod = new ModificationObject(title, addChemicalFormula, subtractChemicalFormula,
+                            modPositionType, modType, true);
+                        newMod.NewTerminus = terminusType;
+                        newMod.addSourceInfo(ModificationSource.maxquant,
+                            new ModificationSourceInfo(title, title, ModificationSource.maxquant, description));
+                        foreach (XmlNode siteNode in sites)
+                        {
+                            var modSites = siteNode.Attributes["site"].Value;
+                            var nlNodes = siteNode.SelectNodes("./neutralloss_collection/neutralloss");
+                            List<ModificationNeutralLossType> neutralLossTypes = new List<ModificationNeutralLossType>();
+                            List<ModificationDiagnosticPeakType> diagnosticPeaks;
+                            foreach (XmlNode neutralLossNode in nlNodes)
+                            {
+                                string nlAddChemForm = string.Empty;
+                                string nlSubChemForm = string.Empty;
+                                string composition = neutralLossNode.Attributes["composition"].Value;
+                                string shortNameNL = neutralLossNode.Attributes["shortname"].Value;
+                                parseMaxQuantComposition(composition, ref nlAddChemForm, ref nlSubChemForm);
+                                var neutralLossType = new ModificationNeutralLossType(shortNameNL, nlAddChemForm,
+                                    nlSubChemForm);
+                                neutralLossTypes.Add(neutralLossType);
+                            }
+                            // Neutral losses and diagnostic peaks are both keyed by the raw site
+                            // attribute string, so two site nodes with the same site value go to the
+                            // same key.
+                            newMod.addSite(modSites, neutralLossTypes);
+                            var dNodes = siteNode.SelectNodes("./diagnostic_collection/diagnostic");
+                            diagnosticPeaks = new List<ModificationDiagnosticPeakType>();
+                            foreach (XmlNode dChemForm in dNodes)
+                            {
+                                string dAddChemForm = string.Empty;
+                                string dSubChemForm = string.Empty;
+                                string composition = dChemForm.Attributes["composition"].Value;
+                                string shortNameD = dChemForm.Attributes["shortname"].Value;
+                                parseMaxQuantComposition(composition, ref dAddChemForm, ref dSubChemForm);
+                                var diagnosticPeak = new ModificationDiagnosticPeakType(shortNameD, dAddChemForm,
+                                    dSubChemForm);
+                                diagnosticPeaks.Add(diagnosticPeak);
+                            }
+                            newMod.addDiagnosticPeak(modSites, diagnosticPeaks);
+                        }
+                        modifications.Add(newMod);
                     }
-                    modifications.Add(newMod);
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                    }
                 }
             }
             catch (Exception e)

@@ -788,12 +788,9 @@ namespace ProteomicsTools.TransferObjects.SearchEngine.Modification
 
         public ModificationType Type { get; set; }
 
-        /// <summary>
-        /// This also stores the site-less key in the cache that CanonicalKey returns.
-        /// </summary>
         public string getCanonicalKeyWithoutSite()
         {
-            return canonicalKey = TotalChemicalFormulaString + "|" + PositionType;
+            return TotalChemicalFormulaString + "|" + PositionType;
         }
 
         public string CanonicalKey
