@@ -41,7 +41,7 @@ namespace ProteomicsTools.Data
 			// the kit files' columns
 			PeptideModAllString, IntLabeledPeptide, LabeledPeptide, ProductCharge, FragmentType, FragmentLossType, TELVOTROProteinInferenceGroup, UniprotProteinId, ProteinIds, FastaSpecies,
 			TELVOTROInferenceId, IntModifiedPeptide, IsProteotypic, EntryName, RawRunName, ProteinGroupQvalue, RetentionTimeNormalized, PrecursorEvidenceCount, PG_ProteinId, PG_ProteinName,
-			PG_GeneName, ProteinDescription, ProteinGroupDescription, GeneDescription, DecoyAlgorithm, PG_Index, PG_StrippedSequence, PG_Method, PG_Species, Precursor_Mz,
+			PG_GeneName, ProteinDescription, ProteinGroupDescription, DecoyAlgorithm, PG_Index, PG_StrippedSequence, PG_Method, PG_Species, Precursor_Mz,
 			PrecursorMonoisotopicPeakIntensity, PrecursorNormalizedMonoisotopicPeakIntensity, PrecursorIndex, PrecursorLabel, Precursor_Z, IntPepIndex, IntModifiedPepIdex, PepId, ModifiedPepId, Magda_FragmentMz,
 			Magda_FragmentId, Magda_Height, FragmentSeriesNumber, Filter, Magda_User, Magda_Comment, TRANSITION_MODIFIED_SEQUENCE, PEPTIDE_FORMULA, PEPTIDE_MODIFIED, PEPTIDE_MODIFIED_SAVE,
 			PEPTIDE_CE, PEPTIDE_COLLISION_ENERGY, PEPTIDE_COLLISION_ENERGY_SAVE, PEPTIDE_CE_SAVE, PRODUCT_DETECTINGWINDOW, PARENT_DRIFTTIME, FORWARD_ONLY, COMPETITOR_COUNT, TRANS_NAME, PROTEIN_NAME,
